@@ -1,0 +1,16 @@
+using UnityEngine;
+
+public class AutoDestroy : MonoBehaviour
+{
+    [SerializeField]
+    protected float DestroyTimer;
+
+    void Start()
+    {
+    }
+
+    void Update()
+    {
+        Destroy(gameObject, DestroyTimer);
+    }
+}

@@ -1,0 +1,14 @@
+using UnityEngine;
+
+public class DontDestroy : MonoBehaviour
+{
+    void Start()
+    {
+        DontDestroyOnLoad(gameObject);
+
+    }
+
+    void Update()
+    {
+    }
+}
