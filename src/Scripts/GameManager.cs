@@ -500,9 +500,12 @@ public class GameManager : MonoBehaviour
 
                 Camera.main.GetComponent<CameraController>().State = GameState.Mine;
 
-                localPlayer.PlayerName = newPlayerName;
+                if (transitionType == (int)startType.NewGame)
+                {
+                    localPlayer.PlayerName = newPlayerName;
 
-                localPlayer.PlayerHUD.AssignPlayerName(newPlayerName);
+                    localPlayer.PlayerHUD.AssignPlayerName(newPlayerName);
+                }
 
                 localPlayer.TopUIpanelScript.DisplayGreenTray(MarketManager.Instance.PortalIsActivated);
 

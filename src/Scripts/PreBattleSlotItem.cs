@@ -43,7 +43,7 @@ public partial class PreBattleSlotItem : MonoBehaviour, IPointerClickHandler
 
 		itemName.text = obj.ObjectName;
 
-		if ((obj as BaseScroll).typeScroll == TypeConsumable.Weapon) 
+		if ((obj as BaseScroll).typeScroll == BaseScroll.Type.Attack) 
 		{
 			typeImage.sprite = SwordSprite;
 		} 

@@ -510,7 +510,7 @@ public class CombatManager : MonoBehaviour {
 
 		damage *= damageResistanceMultiplyer;
 
-		if (_scroll.typeDamage == BaseScroll.DamageType.Instant || _feedback)
+		if (_scroll.typeDamage == BaseScroll.TypeDamage.OneTime || _feedback)
 		{
 			ReduceHealth( !isAttaker, damage, damageType );
 		}

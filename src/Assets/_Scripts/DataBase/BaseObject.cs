@@ -8,7 +8,8 @@ public class BaseObject : ScriptableObject {
         NONE,
         Simple,
         Rare,
-        Legendary
+        Legendary,
+        Special
     }
 
     public enum Currency {

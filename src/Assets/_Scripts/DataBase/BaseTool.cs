@@ -21,10 +21,6 @@ public class BaseTool : BaseBreakableObject {
         return false;
     }
 
-    public void NotifyLoseStrength() {
-        Strength--;
-    }
-
     public void RestoreSaveStrength(int _strength) {
         Strength = _strength;
     }

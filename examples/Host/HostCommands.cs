@@ -1,0 +1,129 @@
+// The host's part of the Unity player: builds the first scene and turns command lines into frames, touches and UI events.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Text.RegularExpressions;
+using CyroNor.MessageServer;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class HostCommands
+{
+    // The first scene's objects, in the order the scene holds them (the menu before the manager, so its Start runs first).
+    static readonly string[] firstScene = { "Main Camera", "EventSystem", "Swap Canvas", "MainMenu", "GameManager" };
+
+    public bool Quit { get; private set; }
+
+    public static HostCommands Start(string saveFolder, string serverFolder)
+    {
+        EngineHost.Reset();
+        Directory.CreateDirectory(saveFolder);
+        Application.persistentDataPath = Path.GetFullPath(saveFolder);
+        Application.dataPath = FindAssets();
+        MessageServer.DataFolder = Path.GetFullPath(serverFolder);
+        var roots = new Dictionary<string, GameObject>();
+        foreach (string name in firstScene)
+        {
+            GameObject root = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("Prefabs/" + name));
+            root.name = name;
+            roots[name] = root;
+        }
+        // The scene's reference from the manager to the menu.
+        typeof(GameManager).GetField("startScript", BindingFlags.Instance | BindingFlags.NonPublic)
+            .SetValue(roots["GameManager"].GetComponent<GameManager>(), roots["MainMenu"].GetComponent<MainMenuScript>());
+        EngineHost.Run(1f);
+        return new HostCommands();
+    }
+
+    static string FindAssets()
+    {
+        for (string dir = AppContext.BaseDirectory; dir != null; dir = Path.GetDirectoryName(dir))
+            if (Directory.Exists(Path.Combine(dir, "src", "Assets", "Resources")))
+                return Path.Combine(dir, "src", "Assets");
+        throw new DirectoryNotFoundException("src/Assets/Resources not found above " + AppContext.BaseDirectory);
+    }
+
+    /// <summary>
+    /// Runs one command line: words separated by spaces, "quoted" where a path holds spaces.
+    /// </summary>
+    public void Execute(string line)
+    {
+        var args = new List<string>();
+        foreach (Match m in Regex.Matches(line, "\"([^\"]*)\"|(\\S+)"))
+            args.Add(m.Groups[1].Success ? m.Groups[1].Value : m.Groups[2].Value);
+        if (args.Count == 0)
+            return;
+        switch (args[0])
+        {
+            case "type":
+                Check(EngineHost.Type(Find(args[1]), string.Join(" ", args.GetRange(2, args.Count - 2))), args[1]);
+                break;
+            case "click":
+                Check(EngineHost.Click(Find(args[1])), args[1]);
+                break;
+            case "tap":
+            case "hold":
+                if (args.Count >= 4)
+                {
+                    var point = new Vector3(Number(args[1]), Number(args[2]), Number(args[3]));
+                    EngineHost.Tap(Camera.main.WorldToScreenPoint(point), args.Count > 4 ? Number(args[4]) : 0f);
+                }
+                else
+                {
+                    Check(EngineHost.Hold(Find(args[1]), args.Count > 2 ? Number(args[2]) : 0f), args[1]);
+                }
+                break;
+            case "drag":
+                Check(EngineHost.Drag(Find(args[1]), Find(args[2])), args[1]);
+                break;
+            case "wait":
+                EngineHost.Run(Number(args[1]));
+                break;
+            case "show":
+                Show(Find(args[1]).transform, "");
+                break;
+            case "pause":
+            case "resume":
+                EngineHost.SendToAll("OnApplicationPause", args[0] == "pause");
+                break;
+            case "quit":
+                EngineHost.SendToAll("OnApplicationQuit");
+                Quit = true;
+                return;
+            default:
+                throw new ArgumentException("unknown command " + args[0]);
+        }
+        EngineHost.Run(0.1f);
+        if (EngineHost.QuitRequested)
+            Execute("quit");
+    }
+
+    static float Number(string text)
+    {
+        return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
+    }
+
+    static GameObject Find(string path)
+    {
+        GameObject found = GameObject.Find(path);
+        if (found == null)
+            throw new ArgumentException("no active object " + path);
+        return found;
+    }
+
+    static void Check(bool done, string path)
+    {
+        if (!done)
+            throw new ArgumentException(path + " takes no such event");
+    }
+
+    static void Show(Transform item, string indent)
+    {
+        Text text = item.GetComponent<Text>();
+        Console.WriteLine(indent + item.name + (text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : ""));
+        foreach (Transform child in item)
+            if (child.gameObject.activeSelf)
+                Show(child, indent + "  ");
+    }
+}

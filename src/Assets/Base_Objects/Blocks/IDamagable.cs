@@ -1,0 +1,3 @@
+public interface IDamagable {
+    bool TakeDamage(BaseTool damageCauser);
+}

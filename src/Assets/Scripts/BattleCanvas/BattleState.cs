@@ -1,0 +1,5 @@
+public enum BattleState {
+    NotStarted,
+    InProgress,
+    Finished
+}

@@ -1,0 +1,3 @@
+public interface IPickable {
+    bool PickUp(Player player);
+}

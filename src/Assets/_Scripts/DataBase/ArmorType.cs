@@ -1,0 +1,7 @@
+// Armour slots in the order of the player's armour array and the pawn's materials.
+public enum ArmorType {
+    Helmet,
+    Chestplate,
+    Pants,
+    Boots
+}

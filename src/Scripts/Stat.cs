@@ -1,0 +1,5 @@
+public enum Stat {
+    Power,
+    Dexterity,
+    Intelligence
+}
