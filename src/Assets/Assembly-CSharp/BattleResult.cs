@@ -41,7 +41,7 @@ public class BattleResult : MonoBehaviour {
 
         if (isWinner && NetworkManager.IsConected)
         {
-            NetworkManager.Instance.SendDiamonds(1);
+            NetworkManager.Instance.SendDiamonds(1, false);
         }
     }
 

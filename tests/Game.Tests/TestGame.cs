@@ -1,0 +1,44 @@
+using System;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+// The engine stand-in is one static world: tests run one at a time.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+// A game started from the host, as a player would, with fresh save and server folders.
+public class TestGame
+{
+    public readonly string SaveFolder;
+    public readonly string ServerFolder;
+    public HostCommands Host;
+
+    public TestGame(string serverFolder = null)
+    {
+        string root = Path.Combine(Path.GetTempPath(), "mine-tests", Guid.NewGuid().ToString("N"));
+        SaveFolder = Path.Combine(root, "save");
+        ServerFolder = serverFolder ?? Path.Combine(root, "server");
+        UnityEngine.Random.InitState(1);
+        Host = HostCommands.Start(SaveFolder, ServerFolder);
+    }
+
+    public void Run(params string[] lines)
+    {
+        foreach (string line in lines)
+            Host.Execute(line);
+        Assert.Empty(EngineHost.Exceptions);
+    }
+
+    // A new game: the name typed into the menu's name window, then the mine generated.
+    public static TestGame NewGame(string name = "Miner")
+    {
+        var game = new TestGame();
+        game.Run("wait 2", "type " + MenuNameInput + " " + name);
+        for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
+            EngineHost.Run(1f);
+        game.Run("wait 1");
+        return game;
+    }
+
+    public const string MenuNameInput = "MainMenu/NameInput";
+}
