@@ -95,8 +95,9 @@ namespace UnityEngine
             }
             foreach (var a in animators.ToArray()) if (!a.destroyed && a.enabled && a.gameObject.activeInHierarchy) a.Tick(Time.deltaTime);
             CallAll("LateUpdate");
-            var due = destroyQueue.Where(d => d.time < 0 || Time.time >= d.time - 1e-4f).ToList();
-            destroyQueue.RemoveAll(due.Contains);
+            Predicate<(Object obj, float time)> isDue = d => d.time < 0 || Time.time >= d.time - 1e-4f;
+            var due = destroyQueue.FindAll(isDue);
+            destroyQueue.RemoveAll(isDue);
             foreach (var d in due) DestroyNow(d.obj);
             var loads = sceneLoads.ToArray();
             sceneLoads.Clear();

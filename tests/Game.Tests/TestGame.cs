@@ -40,5 +40,5 @@ public class TestGame
         return game;
     }
 
-    public const string MenuNameInput = "MainMenu/NameInput";
+    public const string MenuNameInput = "MainMenu/GameStartPanel/NameInput";
 }

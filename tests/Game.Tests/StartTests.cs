@@ -1,0 +1,26 @@
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// A: start and save.
+public class StartTests
+{
+    // J1: no save → name window; an empty name is ignored; a name generates the mine with the player, HUD, balance and tutorial 0.
+    [Fact]
+    public void NewGameAsksANameAndGeneratesTheMine()
+    {
+        var game = new TestGame();
+        game.Run("wait 2", "type " + TestGame.MenuNameInput + " ", "wait 2");
+        Assert.Null(GameManager.Instance.LocalPlayer);
+
+        game.Run("type " + TestGame.MenuNameInput + " Vasya", "wait 30");
+        Assert.True(GameManager.Instance.generationIsFinished);
+        Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
+        Player player = GameManager.Instance.LocalPlayer;
+        Assert.Equal("Vasya", player.PlayerName);
+        Assert.Equal("Vasya", player.PlayerHUD.transform.Find("CharacterBase/Player Name").GetComponent<Text>().text);
+        Assert.Equal("50", GameObject.Find("TopPanel(Clone)/Money/Text").GetComponent<Text>().text);
+        Assert.Equal(1, GameManager.Instance.tutorialStep[0]);
+        Assert.NotNull(GameObject.Find("TutorialCanvas(Clone)"));
+    }
+}
