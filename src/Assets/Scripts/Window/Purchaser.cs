@@ -8,10 +8,9 @@ public class Purchaser : MonoBehaviour
     // its rouble cost) on the server; the top panel follows its reply.
     public void BuyHard(BaseObject product)
     {
-        if (product == null || product.objectCurrency != BaseObject.Currency.Hard || !NetworkManager.Instance.isLoggedIn
-            || !BillingService.Purchase("pack" + product.ObjectID))
+        if (!NetworkManager.Instance.isLoggedIn || !BillingService.Purchase("pack" + product.ObjectID))
         {
-            Debug.Log("Purchase not paid: " + (product != null ? product.ObjectID : 0));
+            Debug.Log("Purchase not paid: " + product.ObjectID);
             return;
         }
         NetworkManager.Instance.SendDiamonds(product.ObjectDiamondPrice, false);
