@@ -217,6 +217,7 @@ public class BattlePre : MonoBehaviour
         AvailableBattles = AvailableBattles - 1;
 
         battleButton.interactable = false;
+        CombatManager.Instance.battleWithBot = false;
         if (enemies[0].isOn)
         {
             rivalID = IDs[0];
@@ -356,7 +357,7 @@ public class BattlePre : MonoBehaviour
             enemies[i].isOn = false;
 
             enemiesName[i] = enemies[i].transform.FindChild("Name").GetComponent<Text>();
-            enemiesName[0].text = string.Empty;
+            enemiesName[i].text = string.Empty;
         }
 
         group = enemies[0].group;
