@@ -1,0 +1,150 @@
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// F: battles against a rival and the training bot, scrolls, battle attempts.
+public class BattleTests
+{
+    const string BattleButton = "\"PlayerHUD(Clone)/SideMenu/BattleButton\"";
+    const string Pre = "BattlePre(Clone)/";
+
+    // A game in the given server folder: a new game under that name, the mine generated, signed in.
+    static TestGame Start(string name, string server)
+    {
+        var game = new TestGame(server);
+        game.Run("wait 2", "type " + TestGame.MenuNameInput + " " + name);
+        for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
+            EngineHost.Run(1f);
+        game.Run("wait 1");
+        return game;
+    }
+
+    // A rival on the server: another save folder's game, uploaded with the given power.
+    static string ServerWithRival(int power)
+    {
+        string server = Path.Combine(Path.GetTempPath(), "mine-tests", Guid.NewGuid().ToString("N"), "server");
+        var rival = Start("Rival", server);
+        GameManager.Instance.LocalPlayer.Stats.Power = power;
+        NetworkManager.Instance.SavePlayerData();
+        rival.Run("wait 1", "quit");
+        return server;
+    }
+
+    static float Fill(string path) => GameObject.Find(path).GetComponent<Image>().fillAmount;
+
+    static int ActiveSwords() =>
+        Enumerable.Range(0, 5).Count(i => GameObject.Find(Pre + "SelectEnemySet/Attempts/Sword" + i).GetComponent<Image>().sprite.name == "ActiveSword");
+
+    // J36: no rival → the notification offers the bot; the fight runs to its end with no experience and returns to the mine.
+    [Fact]
+    public void TrainingBotFightRunsToItsEndAndReturnsToTheMine()
+    {
+        var game = TestGame.NewGame();
+        game.Run("click " + BattleButton, "wait 2");
+        Assert.Equal("Противник не найден. Провести тренировку?",
+            GameObject.Find("PlayerHUD(Clone)/NotificationWindow/Text").GetComponent<Text>().text);
+
+        game.Run("click \"PlayerHUD(Clone)/NotificationWindow/AcceptButton\"", "wait 8");
+        Assert.Equal(GameState.Battle, GameManager.Instance.State);
+        Assert.Equal("Тренер", GameObject.Find("MainBattleCanvas/RightName").GetComponent<Text>().text);
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<CombatPawn>().Length);
+        Assert.False(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
+
+        for (int i = 0; i < 300 && GameObject.Find("BattleResult(Clone)") == null; i++)
+            game.Run("wait 1");
+        Assert.True(Fill("MainBattleCanvas/LeftHealth") <= 0 || Fill("MainBattleCanvas/RightHealth") <= 0);
+        Assert.Equal("0", GameObject.Find("BattleResult(Clone)/Experience").GetComponent<Text>().text);
+        Assert.Equal(0, GameManager.Instance.LocalPlayer.Experience);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<Player>());
+
+        game.Run("click \"BattleResult(Clone)/BackButton\"", "wait 3");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.True(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
+    }
+
+    // J35: a strong rival on the server is listed, fought with its saved stats; the loss costs 20 experience and the rival is told.
+    [Fact]
+    public void RivalFightUsesTheRivalsSaveAndGivesExperience()
+    {
+        string server = ServerWithRival(30);
+        var game = Start("Vasya", server);
+        GameManager.Instance.LocalPlayer.ApplyExperience(40);
+        game.Run("click " + BattleButton, "wait 2");
+        Assert.Equal("Rival", GameObject.Find(Pre + "SelectEnemySet/Enemies/Enemy0/Name").GetComponent<Text>().text);
+        Assert.Equal("", GameObject.Find(Pre + "SelectEnemySet/Enemies/Enemy1/Name").GetComponent<Text>().text);
+
+        game.Run("click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 5");
+        Assert.False(CombatManager.Instance.battleWithBot);
+        Assert.Equal("Rival", GameObject.Find("MainBattleCanvas/RightName").GetComponent<Text>().text);
+        for (int i = 0; i < 300 && GameObject.Find("BattleResult(Clone)") == null; i++)
+            game.Run("wait 1");
+
+        Assert.Equal("-20", GameObject.Find("BattleResult(Clone)/Experience").GetComponent<Text>().text);
+        Assert.Equal(20, GameManager.Instance.LocalPlayer.Experience);
+        string rivalRecord = File.ReadAllText(Path.Combine(server, "player1.json"));
+        Assert.Contains("[\"Vasya\",\"True\",\"-20\"]", rivalRecord);
+    }
+
+    // J37: chosen scrolls leave the inventory, become battle buttons; casting spends energy and deals the scroll's damage.
+    [Fact]
+    public void ChosenScrollIsCastInTheFight()
+    {
+        string server = ServerWithRival(1);
+        var game = Start("Vasya", server);
+        Player player = GameManager.Instance.LocalPlayer;
+        player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/351"));
+        player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/350"));
+        game.Run("click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
+        string slots = Pre + "PrepareScrollsSet/ScrollInventory/Inventory Panel/Inventory Scroll/";
+        game.Run("click \"" + slots + "SCroll Inventory Slot 0/PreBattleSlotItem(Clone)\"",
+                 "click \"" + slots + "SCroll Inventory Slot 1/PreBattleSlotItem(Clone)\"");
+        Assert.Equal(351, GameObject.Find(Pre + "PrepareScrollsSet/BattleSlots/Attack1").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
+        Assert.Equal(350, GameObject.Find(Pre + "PrepareScrollsSet/BattleSlots/Def").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
+
+        game.Run("click " + Pre + "EnemiesTab", "click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton");
+        Assert.DoesNotContain(player.Inventory.Concat(player.HotInventory), x => x != null && x is BaseScroll);
+        game.Run("wait 3.2");
+        Scroll[] buttons = GameObject.Find("MainBattleCanvas/Scrolls").GetComponentsInChildren<Scroll>();
+        Assert.Equal(2, buttons.Length);
+        Scroll icicle = buttons.First(b => b.BaseScroll.ObjectID == 351);
+        float energy = ScrollsManager.Instance.EnergyFloat;
+        Assert.True(energy > 5f);
+
+        EngineHost.Click(icicle.gameObject);
+        Assert.Equal(energy - 3f, ScrollsManager.Instance.EnergyFloat, 3);
+        Assert.Equal(1f - 15f * 1.1f / 100f, Fill("MainBattleCanvas/RightHealth"), 3);
+    }
+
+    // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more.
+    [Fact]
+    public void AttemptsLimitTheFightAndComeBack()
+    {
+        string server = ServerWithRival(1);
+        var game = Start("Vasya", server);
+        game.Run("click " + BattleButton, "wait 2");
+        Assert.Equal(5, ActiveSwords());
+
+        GameManager.Instance.possibleBattles = 0;
+        GameManager.Instance.lastSwordAddTime = DateTime.Now;
+        game.Run("click " + Pre + "BackButton", "click " + BattleButton, "wait 2",
+                 "click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 1");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.Equal(0, ActiveSwords());
+
+        GameManager.Instance.lastSwordAddTime = DateTime.Now.AddSeconds(-3601);
+        game.Run("click " + Pre + "BackButton", "click " + BattleButton, "wait 2");
+        Assert.Equal(1, GameManager.Instance.possibleBattles);
+
+        game.Run("click " + Pre + "SelectEnemySet/AdButton");
+        Assert.Equal(1, GameManager.Instance.possibleBattles);
+        game.Run("click " + Pre + "SelectEnemySet/AdButton");
+        Assert.Equal(2, ActiveSwords());
+
+        game.Run("click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 1");
+        Assert.Equal(GameState.Battle, GameManager.Instance.State);
+        Assert.Equal(1, GameManager.Instance.possibleBattles);
+    }
+}
