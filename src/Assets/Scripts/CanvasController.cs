@@ -428,6 +428,7 @@ public class CanvasController : MonoBehaviour {
 
         playerName = Character.transform.FindChild("Player Name").GetComponent<Text>();
         editNameButton = Character.transform.FindChild("EditNameButton").GetComponent<Button>();
+        nameInput = Character.transform.FindChild("NameInput").GetComponent<InputField>();
 
         marketManagerScript = GameManager.Instance.gameObject.GetComponent<MarketManager>();
 

@@ -86,6 +86,10 @@ public class Player : MonoBehaviour {
     /// <summary>
     /// Entering the mine; the first time it builds the HUD and the controllers (0 is the return from the market or a battle).
     /// </summary>
+    private void Update() {
+        stats.RestoreHealth(Time.deltaTime);
+    }
+
     public void OnMineState(int transitionType) {
         if (playerHUD == null) {
             playerHUD = Instantiate(hudPrefab);
@@ -329,6 +333,7 @@ public class Player : MonoBehaviour {
                 playerHUD.AddWeaponUI();
             else
                 ClearSlotUI(slot);
+            playerHUD.UpdateCharactersStats();
             return;
         }
         BaseObject[] items = GetItems(slot.Location);
@@ -343,6 +348,10 @@ public class Player : MonoBehaviour {
             UpdateSlotUI(items, slot.Index);
         if (slot.Location == SlotLocation.CraftGrid)
             CraftController.CheckRecipe();
+        if (slot.Location == SlotLocation.Armor) {
+            playerHUD.UpdateCharactersStats();
+            pawn.GetComponent<CombatPawn>().EquipArmor(armors);
+        }
     }
 
     private static void ClearSlotUI(InventorySlot slot) {
@@ -390,7 +399,7 @@ public class Player : MonoBehaviour {
 
     public void EatFood(BaseFood food) {
         stats.ApplyHealthRestoreMod(new HealthRestore(food.RestoreAmount, food.RestoreTime));
-        RemoveObjectFromPlayer(food);
+        food.StackSize--;
     }
 
     public void InitRandomStats(int maxStatLevel) {
