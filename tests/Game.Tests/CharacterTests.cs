@@ -132,6 +132,8 @@ public class CharacterTests
         GameManager.Instance.GoToMine();
         game.Run("wait 3");
         Assert.True(player.PlayerHUD.newLevelWindow.activeSelf);
+        game.Run("click " + Hud + "NewLevelWindow/OkButton");
+        Assert.False(player.PlayerHUD.newLevelWindow.activeSelf);
         game.Run("click " + Hud + "InventoryButton", "click " + Hud + "Tabs/RightTab");
         Assert.Equal("2", GameObject.Find(Stats + "Level").GetComponent<Text>().text);
         Assert.Equal(25f / 150f, GameObject.Find(Stats + "Experience").GetComponent<Slider>().value, 3);
