@@ -38,11 +38,14 @@ public class BattleTests
     static int ActiveSwords() =>
         Enumerable.Range(0, 5).Count(i => GameObject.Find(Pre + "SelectEnemySet/Attempts/Sword" + i).GetComponent<Image>().sprite.name == "ActiveSword");
 
-    // J36: no rival → the notification offers the bot; the fight runs to its end with no experience and returns to the mine.
+    // J36: no rival → the notification offers the bot; the fight runs to its end with no experience, wears the weapon and returns to the mine.
     [Fact]
     public void TrainingBotFightRunsToItsEndAndReturnsToTheMine()
     {
         var game = TestGame.NewGame();
+        Player player = GameManager.Instance.LocalPlayer;
+        player.Weapon = UnityEngine.Object.Instantiate(Resources.Load<BaseWeapon>("Items/Weapons/WoodenSword"));
+        int strength = player.Weapon.Strength;
         game.Run("click " + BattleButton, "wait 2");
         Assert.Equal("Противник не найден. Провести тренировку?",
             GameObject.Find("PlayerHUD(Clone)/NotificationWindow/Text").GetComponent<Text>().text);
@@ -50,7 +53,7 @@ public class BattleTests
         game.Run("click \"PlayerHUD(Clone)/NotificationWindow/AcceptButton\"", "wait 8");
         Assert.Equal(GameState.Battle, GameManager.Instance.State);
         Assert.Equal("Тренер", GameObject.Find("MainBattleCanvas/RightName").GetComponent<Text>().text);
-        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<CombatPawn>().Length);
+        Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<CombatPawn>().Count(p => p.transform.root.GetComponent<Player>() == null));
         Assert.False(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
 
         for (int i = 0; i < 300 && GameObject.Find("BattleResult(Clone)") == null; i++)
@@ -58,6 +61,7 @@ public class BattleTests
         Assert.True(Fill("MainBattleCanvas/LeftHealth") <= 0 || Fill("MainBattleCanvas/RightHealth") <= 0);
         Assert.Equal("0", GameObject.Find("BattleResult(Clone)/Experience").GetComponent<Text>().text);
         Assert.Equal(0, GameManager.Instance.LocalPlayer.Experience);
+        Assert.Equal(strength - 1, player.Weapon.Strength);
         Assert.Single(UnityEngine.Object.FindObjectsOfType<Player>());
 
         game.Run("click \"BattleResult(Clone)/BackButton\"", "wait 3");
@@ -118,7 +122,7 @@ public class BattleTests
         Assert.Equal(1f - 15f * 1.1f / 100f, Fill("MainBattleCanvas/RightHealth"), 3);
     }
 
-    // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more.
+    // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more, so do diamonds.
     [Fact]
     public void AttemptsLimitTheFightAndComeBack()
     {
@@ -143,8 +147,27 @@ public class BattleTests
         game.Run("click " + Pre + "SelectEnemySet/AdButton");
         Assert.Equal(2, ActiveSwords());
 
+        int id = int.Parse(File.ReadAllText(Path.Combine(game.SaveFolder, "ServerPlayerId.txt")));
+        CyroNor.MessageServer.MessageServer.SendDiamonds(id, 20, false);
+        game.Run("click " + Pre + "SelectEnemySet/DiamondButton", "wait 0.5", "click PurchaseCanvas(Clone)/Window/AcceptButton", "wait 0.5");
+        Assert.Equal(3, ActiveSwords());
+        Assert.Equal(10, CyroNor.MessageServer.MessageServer.Load(id).Diamonds);
+
         game.Run("click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 1");
         Assert.Equal(GameState.Battle, GameManager.Instance.State);
-        Assert.Equal(1, GameManager.Instance.possibleBattles);
+        Assert.Equal(2, GameManager.Instance.possibleBattles);
+    }
+
+    // J39: the rating window lists the server's players, most experienced first.
+    [Fact]
+    public void RatingListsThePlayersByExperience()
+    {
+        var game = Start("Vasya", ServerWithRival(1));
+        GameManager.Instance.LocalPlayer.ApplyExperience(40);
+        NetworkManager.Instance.SavePlayerData();
+        game.Run("wait 0.5", "click " + BattleButton, "wait 2", "click " + Pre + "SelectEnemySet/RatingButton", "wait 0.5");
+        Assert.Equal("Vasya", GameObject.Find(Pre + "RatingWindow/Row0/Name").GetComponent<Text>().text);
+        Assert.Equal("40", GameObject.Find(Pre + "RatingWindow/Row0/Rating").GetComponent<Text>().text);
+        Assert.Equal("Rival", GameObject.Find(Pre + "RatingWindow/Row1/Name").GetComponent<Text>().text);
     }
 }
