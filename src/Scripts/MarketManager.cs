@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 /// <summary>
 /// An object the market offers (MarketManager.BlackMarketAddifyer, ScrollItems).
@@ -40,6 +41,8 @@ public class MarketManager : MonoBehaviour {
     private DateTime lastBrotherhoodItemAddTime;
     private bool portalIsActivated;
     private OreExcange exchangeScript;
+    private DateTime lastMarketUpdate;
+    private bool chestCreated;
 
     public float MinutesPerItemAdd { get { return minutesPerItemAdd; } }
     public bool MarketState { get { return marketState; } set { marketState = value; } }
@@ -55,18 +58,64 @@ public class MarketManager : MonoBehaviour {
         objectSale = null;
     }
 
+    /// <summary>
+    /// Entering the market: the shops' stock (new every day), the brotherhood's new items and, once, the magic chest's slots.
+    /// </summary>
     public void OnNewBattle(Player player) {
         marketState = true;
+        CanvasController hud = player.PlayerHUD;
+        bool neededUpdate = lastMarketUpdate.Date != DateTime.Now.Date;
+        lastMarketUpdate = DateTime.Now;
+        hud.UpdateItemsInMarket(neededUpdate);
+        if (!chestCreated) {
+            chestCreated = true;
+            hud.CreateChestHUD(hud.ActiveChestSlotsCount);
+            for (int i = 0; i < player.MarketChestInventory.Length && i < hud.ActiveChestSlotsCount; i++)
+                if (player.MarketChestInventory[i] != null)
+                    hud.AddChestInventoryUI(i);
+        }
     }
 
+    /// <summary>
+    /// One new brotherhood item for every MinutesPerItemAdd passed since the last one, into the free brotherhood slots.
+    /// </summary>
     public void CheckBrotherhoodNewObject() {
+        Player player = GameManager.Instance.LocalPlayer;
+        if (player == null || brotherhoodObjects.Length == 0)
+            return;
+        int newItems = Mathf.FloorToInt((float)(DateTime.Now - lastBrotherhoodItemAddTime).TotalMinutes / minutesPerItemAdd);
+        if (newItems <= 0)
+            return;
+        lastBrotherhoodItemAddTime = lastBrotherhoodItemAddTime.AddMinutes(newItems * minutesPerItemAdd);
+        BaseObject[] items = player.BrotherhoodInventory;
+        for (int i = 0; i < items.Length && newItems > 0; i++) {
+            if (items[i] == null) {
+                items[i] = Instantiate(brotherhoodObjects[UnityEngine.Random.Range(0, brotherhoodObjects.Length)]);
+                player.PlayerHUD.AddBrotherhoodInventoryUI(i);
+                newItems--;
+            }
+        }
     }
 
     public void ClearMarketItem() {
         objectSale = null;
     }
 
+    /// <summary>
+    /// The market tutorial's arrows: the camera goes to the character left (-1) or right (1) of the nearest one.
+    /// </summary>
     public void PressedTutorialArrow(int direction) {
+        GameObject[] views = GameObject.FindGameObjectsWithTag("CameraView").OrderBy(v => v.name).ToArray();
+        if (views.Length == 0)
+            return;
+        Transform cam = Camera.main.transform;
+        int nearest = 0;
+        for (int i = 1; i < views.Length; i++)
+            if (Vector3.Distance(cam.position, views[i].transform.position) < Vector3.Distance(cam.position, views[nearest].transform.position))
+                nearest = i;
+        int index = Mathf.Clamp(nearest + direction, 0, views.Length - 1);
+        cam.position = views[index].transform.position;
+        cam.rotation = views[index].transform.rotation;
     }
 
     public MarketSave MakeSaveData() {

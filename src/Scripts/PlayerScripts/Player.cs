@@ -22,6 +22,8 @@ public class Player : MonoBehaviour {
     private BaseObject[] marketChestInventory;
     [SerializeField]
     private BaseObject[] sharpenShopInventory;
+    [SerializeField]
+    private InventorySlotItem slotItemPrefab;
     public BaseArmor[] armors;
     [SerializeField]
     private BaseWeapon weapon;
@@ -309,6 +311,7 @@ public class Player : MonoBehaviour {
             case SlotLocation.Brotherhood: return brotherhoodInventory;
             case SlotLocation.MarketChest: return marketChestInventory;
             case SlotLocation.SharpenItem: return sharpenShopInventory;
+            case SlotLocation.SharpenResult: return sharpenShopInventory;
         }
         return null;
     }
@@ -334,6 +337,8 @@ public class Player : MonoBehaviour {
         BaseObject[] items = GetItems(slot.Location);
         if (items == null) {
             ClearSlotUI(slot);
+            if (slot.Location == SlotLocation.OreExcange)
+                SetMarketSlot(slot, item);
             return;
         }
         items[slot.Index] = item;
@@ -343,6 +348,26 @@ public class Player : MonoBehaviour {
             UpdateSlotUI(items, slot.Index);
         if (slot.Location == SlotLocation.CraftGrid)
             CraftController.CheckRecipe();
+        if (items == sharpenShopInventory)
+            playerHUD.UpdateSharpenShop();
+    }
+
+    /// <summary>
+    /// The guild's sale slot (index 0): the object is quoted; the woodshop's slot (index 1): its wood was taken.
+    /// </summary>
+    private void SetMarketSlot(InventorySlot slot, BaseObject item) {
+        MarketManager market = MarketManager.Instance;
+        if (slot.Index != 0) {
+            market.LastItemPickUp = DateTime.Now;
+            return;
+        }
+        market.objectSale = item;
+        if (item != null) {
+            InventorySlotItem slotItem = Instantiate(slotItemPrefab);
+            slotItem.Object = item;
+            slotItem.Owner = slot;
+        }
+        market.ExchangeScript.ReceivedObjectToExchange(item);
     }
 
     private static void ClearSlotUI(InventorySlot slot) {
@@ -414,10 +439,49 @@ public class Player : MonoBehaviour {
         ChangePlayerBalance(-100000);
     }
 
+    /// <summary>
+    /// Two identical weapons in the blacksmith's slots become one sharpened weapon in the result slot:
+    /// the better damage plus a tenth of the native damage, up to 1.65 times the native damage.
+    /// </summary>
     public void ApplyItemSharpen(GameObject source, GameObject result) {
+        BaseWeapon first = sharpenShopInventory[0] as BaseWeapon;
+        BaseWeapon second = sharpenShopInventory[1] as BaseWeapon;
+        int nativeDamage = (BaseObjectResources.GetObjectByID(first.ObjectID) as BaseWeapon).Damage;
+        BaseWeapon sharpened = Instantiate(first.Damage >= second.Damage ? first : second);
+        sharpened.ObjectStonesID = (int[])(first.Damage >= second.Damage ? first : second).ObjectStonesID.Clone();
+        sharpened.Damage = Mathf.Min(Mathf.Max(first.Damage, second.Damage) + Mathf.CeilToInt(nativeDamage * 0.1f),
+            Mathf.FloorToInt(nativeDamage * 1.65f));
+        ApplySharpenShopResult(source, result, null, sharpened);
     }
 
+    /// <summary>
+    /// A stone (first slot) goes into the first free socket of the item in the second slot.
+    /// </summary>
     public void ApplyStoneInstallation(GameObject source, GameObject result) {
+        BaseObject stone = sharpenShopInventory[0];
+        BaseObject item = sharpenShopInventory[1];
+        BaseObject installed = Instantiate(item);
+        installed.ObjectStonesID = (int[])item.ObjectStonesID.Clone();
+        installed.ObjectStonesID[Array.IndexOf(installed.ObjectStonesID, 0)] = stone.ObjectID;
+        BaseObject restStones = null;
+        if (stone.StackSize > 1) {
+            restStones = stone;
+            restStones.StackSize--;
+        }
+        ApplySharpenShopResult(source, result, restStones, installed);
+    }
+
+    private void ApplySharpenShopResult(GameObject source, GameObject result, BaseObject restOfFirst, BaseObject made) {
+        sharpenShopInventory[0] = restOfFirst;
+        sharpenShopInventory[1] = null;
+        sharpenShopInventory[2] = made;
+        if (restOfFirst == null)
+            DestroyImmediate(source);
+        else
+            playerHUD.AddSharpenshopInventoryUI(0);
+        DestroyImmediate(result);
+        playerHUD.ApplySharpenResult(made);
+        playerHUD.UpdateSharpenShop();
     }
 
     #endregion
