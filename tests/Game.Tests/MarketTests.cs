@@ -1,0 +1,212 @@
+using System;
+using System.Linq;
+using System.Reflection;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// E: the market town.
+public class MarketTests
+{
+    const string Hud = "PlayerHUD(Clone)/";
+    const string Inv = "\"" + Hud + "Inventory/Inventory Panel/Inventory Scroll/Inventory Slot {0}/InventorySlotItem(Clone)\"";
+    static Player P => GameManager.Instance.LocalPlayer;
+    static MarketManager M => MarketManager.Instance;
+
+    // A new game taken to the market, the camera snapped to the dealer.
+    static TestGame InMarket()
+    {
+        var game = TestGame.NewGame();
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2");
+        return game;
+    }
+
+    static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
+    static BaseObject Item(int id) => BaseObjectResources.GetObjectByID(id);
+
+    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner) → back to the mine.
+    [Fact]
+    public void SideMenuTravelsToTheMarketAndBack()
+    {
+        var game = InMarket();
+        Assert.Equal(GameState.Market, GameManager.Instance.State);
+        Assert.Equal(1, GameManager.Instance.tutorialStep[3]);
+        Assert.Equal(GameObject.Find("CameraView2").transform.position, Camera.main.transform.position, new Vec3Near());
+        Assert.Equal("Продавец", Text(Hud + "MarketBanners/LeftTopBanner/Name"));
+
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.True(GameManager.Instance.currentMine.gameObject.activeSelf);
+    }
+
+    // J24: 7 simple and 5 rare items; buying for gold adds the item, lowers the gold and marks it sold; too little gold, no room.
+    [Fact]
+    public void MarketSellsItsStockForGold()
+    {
+        var game = InMarket();
+        game.Run("click " + Hud + "MarketBanners/Dealer");
+        string slot = "\"" + Hud + "MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot {0}\"";
+        MarketSlotItem[] items = Enumerable.Range(0, 12)
+            .Select(i => GameObject.Find(string.Format(slot, i).Trim('"')).GetComponentInChildren<MarketSlotItem>()).ToArray();
+        Assert.All(items.Take(7), i => Assert.Equal(BaseObject.Rarity.Simple, i.Object.objectRarity));
+        Assert.All(items.Skip(7), i => Assert.Equal(BaseObject.Rarity.Rare, i.Object.objectRarity));
+
+        int cheap = Array.FindIndex(items, i => i.Price <= 50);
+        BaseObject bought = items[cheap].Object;
+        game.Run("click " + string.Format(slot, cheap), "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal(bought.ObjectID, P.Inventory[0].ObjectID);
+        Assert.Equal(50 - bought.ObjectGoldPrice, P.Stats.GoldBalance);
+        Assert.Equal("Продано", Text(string.Format(slot, cheap).Trim('"') + "/MarketSlotItem(Clone)/Price"));
+
+        game.Run("click " + string.Format(slot, 11), "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal("Нужно больше золота!", Text("PurchaseCanvas(Clone)/Window/Result"));
+        game.Run("click PurchaseCanvas(Clone)/Window/CloseButton");
+
+        P.ChangePlayerBalance(10000);
+        while (P.AddNewItem(Item(130))) { }
+        game.Run("click " + string.Format(slot, 11), "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal("Нет свободного места.", Text("PurchaseCanvas(Clone)/Window/Result"));
+    }
+
+    // J25: the black market (server connection): its six packs, the ability item and five legendary items.
+    [Fact]
+    public void BlackMarketListsPacksAbilityAndLegendaryItems()
+    {
+        var game = InMarket();
+        game.Run("click " + Hud + "MarketBanners/Dealer", "click " + Hud + "Tabs/RightTab");
+        MarketSlotItem[] items = GameObject.Find(Hud + "MarketCanvas/BlackMarketItemsPanel/BlackMarketScroll")
+            .GetComponentsInChildren<MarketSlotItem>();
+        Assert.Equal(new[] { 201, 202, 203, 204, 210, 211, 206 }, items.Take(7).Select(i => i.Object.ObjectID));
+        Assert.All(items.Skip(7), i => Assert.Equal(BaseObject.Rarity.Legendary, i.Object.objectRarity));
+        Assert.Equal(5, items.Skip(7).Select(i => i.Object.ObjectID).Distinct().Count());
+    }
+
+    // J28: an ore in the guild's sale slot is quoted, then sold for gold.
+    [Fact]
+    public void GuildBuysTheOreInItsSaleSlot()
+    {
+        var game = InMarket();
+        BaseObject ore = UnityEngine.Object.Instantiate(Item(4));
+        ore.StackSize = 3;
+        P.AddNewItem(ore);
+        game.Run("click " + Hud + "MarketBanners/Brotherhood",
+            "drag " + string.Format(Inv, 0) + " " + Hud + "GuildPanel/SaleOreScroll/SaleSlot");
+        Assert.Equal("45", Text(Hud + "GuildPanel/Price"));
+        Assert.Null(P.Inventory[0]);
+
+        game.Run("click " + Hud + "GuildPanel/ApplyButton");
+        Assert.Equal(95, P.Stats.GoldBalance);
+        Assert.Null(M.objectSale);
+        Assert.Equal(0, GameObject.Find(Hud + "GuildPanel/SaleOreScroll/SaleSlot").transform.childCount);
+    }
+
+    // J29: the woodshop gives one wood per 120 minutes since the last pick-up; upgrading costs gold.
+    [Fact]
+    public void WoodshopGivesAccruedWoodAndUpgrades()
+    {
+        var game = InMarket();
+        M.LastItemPickUp = DateTime.Now.AddMinutes(-250);
+        game.Run("click " + Hud + "MarketBanners/Brotherhood",
+            "drag " + Hud + "GuildPanel/WoodShop/Slot/InventorySlotItem(Clone) \"" + Hud + "Inventory/Inventory Panel/Inventory Scroll/Inventory Slot 0\"");
+        Assert.Equal(120, P.Inventory[0].ObjectID);
+        Assert.Equal(2, P.Inventory[0].StackSize);
+        Assert.True((DateTime.Now - M.LastItemPickUp).TotalMinutes < 1);
+
+        P.ChangePlayerBalance(5000);
+        game.Run("click " + Hud + "GuildPanel/WoodShop/UpgradeButton", "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal(1, M.WoodShopLevel);
+        Assert.Equal(50, P.Stats.GoldBalance);
+        Assert.Equal("Уровень 2 (до 20 дерева)", Text(Hud + "GuildPanel/WoodShop/Level"));
+    }
+
+    // J30: two identical swords sharpen into a stronger one; a stone goes into a free socket.
+    [Fact]
+    public void BlacksmithSharpensSwordsAndInstallsStones()
+    {
+        var game = InMarket();
+        P.AddNewItem(Item(130));
+        P.AddNewItem(Item(130));
+        P.AddNewItem(Item(131));
+        string top = " " + Hud + "BlacksmithSharpen/Top", bottom = " " + Hud + "BlacksmithSharpen/Bottom";
+        game.Run("click " + Hud + "MarketBanners/Blacksmith",
+            "drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
+            "click " + Hud + "BlacksmithSharpen/SharpenButton");
+        var sword = (BaseWeapon)P.SharpenShopInventory[2];
+        Assert.Equal(11, sword.Damage);
+        Assert.Null(P.SharpenShopInventory[0]);
+        Assert.NotNull(GameObject.Find(Hud + "BlacksmithSharpen/Result/InventorySlotItem(Clone)"));
+
+        game.Run("drag " + Hud + "BlacksmithSharpen/Result/InventorySlotItem(Clone) \"" + Hud + "Inventory/Inventory Panel/Inventory Scroll/Inventory Slot 0\"",
+            "drag " + string.Format(Inv, 2) + top, "drag " + string.Format(Inv, 0) + bottom,
+            "click " + Hud + "BlacksmithSharpen/SharpenButton");
+        Assert.Equal(new[] { 131, 0, 0 }, P.SharpenShopInventory[2].ObjectStonesID);
+        Assert.Equal(11, ((BaseWeapon)P.SharpenShopInventory[2]).Damage);
+    }
+
+    // J31: one brotherhood item for every MinutesPerItemAdd since the last one.
+    [Fact]
+    public void BrotherhoodAddsItemsOverTime()
+    {
+        var game = InMarket();
+        Assert.Single(P.BrotherhoodInventory, i => i != null);  // a new game's clock starts one period back
+        M.LastBrotherhoodItemAddTime = DateTime.Now.AddMinutes(-3.5 * M.MinutesPerItemAdd);
+        game.Run("click " + Hud + "MarketBanners/Brotherhood", "click " + Hud + "Tabs/RightTab");
+        Assert.Equal(4, P.BrotherhoodInventory.Count(i => i != null));
+        Assert.Equal(4, GameObject.Find(Hud + "BrotherhoodPanel/BrotherhoodScroll").GetComponentsInChildren<InventorySlotItem>().Length);
+        game.Run("click " + Hud + "Tabs/LeftTab", "click " + Hud + "Tabs/RightTab");
+        Assert.Equal(4, P.BrotherhoodInventory.Count(i => i != null));
+    }
+
+    // J32: an item dragged into the magic chest is kept there; the next line is offered for diamonds.
+    [Fact]
+    public void MagicChestStoresItemsAndOffersALine()
+    {
+        var game = InMarket();
+        P.AddNewItem(Item(131));
+        game.Run("click " + Hud + "MarketBanners/Chest",
+            "drag " + string.Format(Inv, 0) + " " + Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot0");
+        Assert.Equal(131, P.MarketChestInventory[0].ObjectID);
+        Assert.Null(P.Inventory[0]);
+
+        game.Run("click " + Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot29/ActivateLineButton(Clone)");
+        Assert.Equal("50", Text("PurchaseCanvas(Clone)/Window/Product/Price"));
+    }
+
+    // J33: with 3 artifacts, the level and the gold the portal teleports to the next biome's new mine; regenerating costs 100000.
+    [Fact]
+    public void ConductorTeleportsToTheNextBiomeAndRegeneratesTheMine()
+    {
+        var game = InMarket();
+        game.Run("click " + Hud + "MarketBanners/Conductor", "click " + Hud + "ConductorTeleport/WarpButton");
+        Assert.False(M.PortalIsActivated);
+
+        typeof(Player).GetField("countOfArtifacts", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(P, 3);
+        P.ApplyExperience(1000);
+        P.ChangePlayerBalance(150);
+        game.Run("click " + Hud + "Tabs/BigButtonPanel", "click " + Hud + "MarketBanners/Conductor",
+            "click " + Hud + "ConductorTeleport/WarpButton");
+        Assert.True(GameObject.Find("Conductor/Portal").activeSelf);
+        Assert.Equal(0, P.CountOfArtifacts);
+        Assert.Equal(0, P.Stats.GoldBalance);
+
+        game.Run("click " + Hud + "AcceptTeleportWindow/AcceptButton", "wait 40");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.Equal(1, GameManager.Instance.currentMine.mineNumber);
+        Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
+
+        P.ChangePlayerBalance(100000);
+        Mine old = GameManager.Instance.currentMine;
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2",
+            "click " + Hud + "MarketBanners/Conductor", "click " + Hud + "Tabs/RightTab",
+            "click " + Hud + "ConductorMineRestart/RegenerateButton", "wait 40");
+        Assert.Equal(0, P.Stats.GoldBalance);
+        Assert.False(old);
+        Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
+    }
+
+    class Vec3Near : System.Collections.Generic.IEqualityComparer<Vector3>
+    {
+        public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.2f;
+        public int GetHashCode(Vector3 v) => 0;
+    }
+}
