@@ -298,6 +298,8 @@ public class Player : MonoBehaviour {
             case SlotLocation.BlacksmithShop:
             case SlotLocation.ScrollInvetory:
                 return false;
+            case SlotLocation.OreExcange:
+                return slot.Index == 0;
         }
         return true;
     }
