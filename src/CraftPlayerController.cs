@@ -168,7 +168,7 @@ public class CraftPlayerController : MonoBehaviour {
         string receipString = receipKey.ToString();
         //borrar los 0 y / sobrantes
         receipString = receipString.TrimStart('0', '/');
-        receipString = receipString.TrimEnd('0', '/');
+        receipString = System.Text.RegularExpressions.Regex.Replace(receipString, "(/0)*/$", "");
         lastFoundRecipe = CraftRecipesManager.Instance.FindCraftRecipe(receipString);
         
         if (lastFoundRecipe != null)

@@ -19,7 +19,7 @@ namespace UnityEngine
     //                      EventSystem.IsPointerOverGameObject answers), QuitRequested (set by Application.Quit).
     //   UI events, delivered like Unity's ExecuteEvents to the first object up the parent chain with an enabled handler:
     //   Click (down, up, click), Hold (down, frames, up; a click too only if held no longer than 0.3 s), Drag (down,
-    //   begin-drag, drag, up, drop on the target, end-drag), Type (InputField text + onEndEdit). Each returns false
+    //   begin-drag, drag, up, drop on the target, end-drag), Type (InputField text + onEndEdit; a Slider's value + onValueChanged). Each returns false
     //   when the object can't take it (inactive, or under a CanvasGroup that doesn't block raycasts).
     //   Exceptions thrown by game code inside engine callbacks are printed and kept in Exceptions, as Unity logs them.
     public static class EngineHost
@@ -398,6 +398,13 @@ namespace UnityEngine
 
         public static bool Type(GameObject inputField, string text)
         {
+            var slider = inputField != null && inputField.activeInHierarchy ? inputField.GetComponent<Slider>() : null;
+            if (slider != null && slider.interactable)
+            {
+                try { slider.value = float.Parse(text, System.Globalization.CultureInfo.InvariantCulture); }
+                catch (Exception e) { Report(e); }
+                return true;
+            }
             var field = inputField != null && inputField.activeInHierarchy ? inputField.GetComponent<InputField>() : null;
             if (field == null || !field.interactable) return false;
             field.text = text;

@@ -67,9 +67,23 @@ namespace UnityEngine.UI
 
     public class Slider : Selectable
     {
-        public float minValue, maxValue = 1f;
-        [SerializeField] float m_value;
-        public float value { get => m_value; set => m_value = Mathf.Clamp(value, minValue, maxValue); }
+        [Serializable] public class SliderEvent : UnityEvent<float> { }
+        [SerializeField] float m_minValue, m_maxValue = 1f, m_value;
+        public SliderEvent onValueChanged = new SliderEvent();
+        // As Unity's: a new range clamps the value, and a changed value calls onValueChanged.
+        public float minValue { get => m_minValue; set { m_minValue = value; this.value = m_value; } }
+        public float maxValue { get => m_maxValue; set { m_maxValue = value; this.value = m_value; } }
+        public float value
+        {
+            get => m_value;
+            set
+            {
+                float v = Mathf.Clamp(value, m_minValue, m_maxValue);
+                if (v == m_value) return;
+                m_value = v;
+                onValueChanged.Invoke(v);
+            }
+        }
     }
 
     public class InputField : Selectable

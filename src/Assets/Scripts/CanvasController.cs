@@ -19,6 +19,7 @@ public class CanvasController : MonoBehaviour {
 
     [SerializeField]
     protected InventorySlotItem slotItemPrefab;
+    public InventorySlotItem SlotItemPrefab { get { return slotItemPrefab; } }
 
     protected GameObject Inventory;
     protected GameObject HotInventory;

@@ -121,9 +121,12 @@ public class Player : MonoBehaviour {
         MineController.RestartInputCorouteine();
     }
 
+    // Closing only hides the inventory: the furnace's close calls it from inside DeactivateAllWindows.
     public void ShowInventory(bool show) {
-        if (show != playerHUD.IsInventoryActive)
+        if (show)
             playerHUD.ToggleInventory(show);
+        else
+            playerHUD.transform.Find("Inventory").gameObject.SetActive(false);
     }
 
     public void SelectPanel(int panel) {
@@ -289,6 +292,7 @@ public class Player : MonoBehaviour {
             case SlotLocation.Weapon:
                 return item is BaseWeapon;
             case SlotLocation.CraftResult:
+            case SlotLocation.Chest:
             case SlotLocation.FurnaceResult:
             case SlotLocation.SharpenResult:
             case SlotLocation.MarketDealerShop:
@@ -309,6 +313,7 @@ public class Player : MonoBehaviour {
             case SlotLocation.Brotherhood: return brotherhoodInventory;
             case SlotLocation.MarketChest: return marketChestInventory;
             case SlotLocation.SharpenItem: return sharpenShopInventory;
+            case SlotLocation.Chest: return FindObjectOfType<ChestMenu>().ChestContainer.ChestItems;
         }
         return null;
     }
@@ -316,6 +321,10 @@ public class Player : MonoBehaviour {
     private BaseObject GetItem(InventorySlot slot) {
         if (slot.Location == SlotLocation.Weapon)
             return weapon;
+        FurnaceContainer furnace = FurnaceContainer.LastSelectedFurnace;
+        if (slot.Location == SlotLocation.FurnaceResource) return furnace.Resource;
+        if (slot.Location == SlotLocation.FurnaceFuel) return furnace.Fuel;
+        if (slot.Location == SlotLocation.FurnaceResult) return furnace.Result;
         BaseObject[] items = GetItems(slot.Location);
         if (items != null)
             return items[slot.Index];
@@ -331,6 +340,10 @@ public class Player : MonoBehaviour {
                 ClearSlotUI(slot);
             return;
         }
+        if (slot.Location >= SlotLocation.FurnaceResource && slot.Location <= SlotLocation.FurnaceResult) {
+            SetFurnaceItem(slot, item);
+            return;
+        }
         BaseObject[] items = GetItems(slot.Location);
         if (items == null) {
             ClearSlotUI(slot);
@@ -343,6 +356,32 @@ public class Player : MonoBehaviour {
             UpdateSlotUI(items, slot.Index);
         if (slot.Location == SlotLocation.CraftGrid)
             CraftController.CheckRecipe();
+    }
+
+    // The open furnace's slots: its setters start or stop the baking, its canvas shows the result and whether it may be broken.
+    private void SetFurnaceItem(InventorySlot slot, BaseObject item) {
+        FurnaceContainer furnace = FurnaceContainer.LastSelectedFurnace;
+        FurnaceCanvasController canvas = playerHUD.FurnanceCanvasControllerScript;
+        if (slot.Location == SlotLocation.FurnaceResult) {
+            furnace.Result = item;
+            canvas.UpdateResult();
+        } else {
+            if (item == null) {
+                ClearSlotUI(slot);
+            } else {
+                InventorySlotItem icon = slot.SlotItem;
+                if (icon == null) {
+                    icon = Instantiate(playerHUD.SlotItemPrefab);
+                    icon.Owner = slot;
+                }
+                icon.Object = item;
+            }
+            if (slot.Location == SlotLocation.FurnaceResource)
+                furnace.Resource = item;
+            else
+                furnace.Fuel = item;
+        }
+        canvas.CheckBreakPossibility();
     }
 
     private static void ClearSlotUI(InventorySlot slot) {
