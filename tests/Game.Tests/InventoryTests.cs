@@ -129,4 +129,40 @@ public class InventoryTests
         game.Run("drag " + In(Inv(0)) + " " + Grid(7), "drag " + In(Inv(5)) + " " + Grid(12));
         Assert.Equal(41, GameObject.Find(Result + Item).GetComponent<InventorySlotItem>().Object.ObjectID);
     }
+
+    // J16: digging the nearest furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is
+    // taken; the furnace doesn't break while not empty; the big button closes it.
+    [Fact]
+    public void FurnaceBakesWhileOreAndFuelLast()
+    {
+        var game = Open((4, 3), (3, 2));
+        game.Run("click " + Hud + "Tabs/BigButtonPanel");
+        FurnaceContainer furnace = Object.FindObjectsOfType<FurnaceContainer>()
+            .OrderBy(f => f.transform.position.z).First();
+        Vector3 at = furnace.transform.position;
+        string tap = string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1} {2} ", at.x, at.y, at.z);
+        // Blocks in front are dug through first (a furnace opened under a held finger closes again); a short tap opens it.
+        if (at.z > 0)
+            game.Run(tap + 4 * at.z);
+        if (FurnaceContainer.LastSelectedFurnace == null)
+            game.Run(tap + "0.13");
+        Assert.Same(furnace, FurnaceContainer.LastSelectedFurnace);
+        const string Slots = "FurnaceCanvas(Clone)/Furnace/";
+        game.Run("drag " + In(Inv(0)) + " " + Slots + "Resource", "drag " + In(Inv(1)) + " " + Slots + "Fuel", "wait 5.2");
+        Assert.Equal(1, furnace.Result.StackSize);
+        Assert.Equal(40, furnace.Result.ObjectID);
+        game.Run("wait 5");
+        Assert.Equal(2, furnace.Result.StackSize);
+        Assert.True(furnace.Fuel == null);
+        Assert.Equal(1, furnace.Resource.StackSize);
+        Assert.False(furnace.IsWorking);
+        game.Run("drag " + Slots + "Result" + Item + " " + Inv(5), "click FurnaceCanvas(Clone)/BreakButton");
+        Assert.Equal(2, player.Inventory[5].StackSize);
+        Assert.True(furnace.Result == null);
+        Assert.True(furnace != null);
+        game.Run("click " + Hud + "Tabs/BigButtonPanel");
+        Assert.Null(GameObject.Find("FurnaceCanvas(Clone)"));
+        Assert.Null(FurnaceContainer.LastSelectedFurnace);
+        Assert.False(player.PlayerHUD.IsInventoryActive);
+    }
 }
