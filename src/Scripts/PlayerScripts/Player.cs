@@ -22,8 +22,6 @@ public class Player : MonoBehaviour {
     private BaseObject[] marketChestInventory;
     [SerializeField]
     private BaseObject[] sharpenShopInventory;
-    [SerializeField]
-    private InventorySlotItem slotItemPrefab;
     public BaseArmor[] armors;
     [SerializeField]
     private BaseWeapon weapon;
@@ -127,9 +125,12 @@ public class Player : MonoBehaviour {
         MineController.RestartInputCorouteine();
     }
 
+    // Closing only hides the inventory: the furnace's close calls it from inside DeactivateAllWindows.
     public void ShowInventory(bool show) {
-        if (show != playerHUD.IsInventoryActive)
+        if (show)
             playerHUD.ToggleInventory(show);
+        else
+            playerHUD.transform.Find("Inventory").gameObject.SetActive(false);
     }
 
     public void SelectPanel(int panel) {
@@ -295,6 +296,7 @@ public class Player : MonoBehaviour {
             case SlotLocation.Weapon:
                 return item is BaseWeapon;
             case SlotLocation.CraftResult:
+            case SlotLocation.Chest:
             case SlotLocation.FurnaceResult:
             case SlotLocation.SharpenResult:
             case SlotLocation.MarketDealerShop:
@@ -318,6 +320,7 @@ public class Player : MonoBehaviour {
             case SlotLocation.MarketChest: return marketChestInventory;
             case SlotLocation.SharpenItem: return sharpenShopInventory;
             case SlotLocation.SharpenResult: return sharpenShopInventory;
+            case SlotLocation.Chest: return FindObjectOfType<ChestMenu>().ChestContainer.ChestItems;
         }
         return null;
     }
@@ -325,6 +328,10 @@ public class Player : MonoBehaviour {
     private BaseObject GetItem(InventorySlot slot) {
         if (slot.Location == SlotLocation.Weapon)
             return weapon;
+        FurnaceContainer furnace = FurnaceContainer.LastSelectedFurnace;
+        if (slot.Location == SlotLocation.FurnaceResource) return furnace.Resource;
+        if (slot.Location == SlotLocation.FurnaceFuel) return furnace.Fuel;
+        if (slot.Location == SlotLocation.FurnaceResult) return furnace.Result;
         BaseObject[] items = GetItems(slot.Location);
         if (items != null)
             return items[slot.Index];
@@ -339,6 +346,10 @@ public class Player : MonoBehaviour {
             else
                 ClearSlotUI(slot);
             playerHUD.UpdateCharactersStats();
+            return;
+        }
+        if (slot.Location >= SlotLocation.FurnaceResource && slot.Location <= SlotLocation.FurnaceResult) {
+            SetFurnaceItem(slot, item);
             return;
         }
         BaseObject[] items = GetItems(slot.Location);
@@ -374,11 +385,37 @@ public class Player : MonoBehaviour {
         }
         market.objectSale = item;
         if (item != null) {
-            InventorySlotItem slotItem = Instantiate(slotItemPrefab);
+            InventorySlotItem slotItem = Instantiate(playerHUD.SlotItemPrefab);
             slotItem.Object = item;
             slotItem.Owner = slot;
         }
         market.ExchangeScript.ReceivedObjectToExchange(item);
+    }
+
+    // The open furnace's slots: its setters start or stop the baking, its canvas shows the result and whether it may be broken.
+    private void SetFurnaceItem(InventorySlot slot, BaseObject item) {
+        FurnaceContainer furnace = FurnaceContainer.LastSelectedFurnace;
+        FurnaceCanvasController canvas = playerHUD.FurnanceCanvasControllerScript;
+        if (slot.Location == SlotLocation.FurnaceResult) {
+            furnace.Result = item;
+            canvas.UpdateResult();
+        } else {
+            if (item == null) {
+                ClearSlotUI(slot);
+            } else {
+                InventorySlotItem icon = slot.SlotItem;
+                if (icon == null) {
+                    icon = Instantiate(playerHUD.SlotItemPrefab);
+                    icon.Owner = slot;
+                }
+                icon.Object = item;
+            }
+            if (slot.Location == SlotLocation.FurnaceResource)
+                furnace.Resource = item;
+            else
+                furnace.Fuel = item;
+        }
+        canvas.CheckBreakPossibility();
     }
 
     private static void ClearSlotUI(InventorySlot slot) {
