@@ -20,6 +20,8 @@ public class TestGame
         ServerFolder = serverFolder ?? Path.Combine(root, "server");
         UnityEngine.Random.InitState(1);
         Host = HostCommands.Start(SaveFolder, ServerFolder);
+        // The same mine every run (the game seeds it from the clock).
+        Resources.Load<Mine>("Prefabs/Mines/Mine0").seed = "tests";
     }
 
     public void Run(params string[] lines)
