@@ -70,9 +70,27 @@ public class MarketManager : MonoBehaviour {
     }
 
     public MarketSave MakeSaveData() {
-        return new MarketSave();
+        MarketSave save = new MarketSave();
+        save.lastWoodPuckUpTimeString = lastItemPickUp.ToString();
+        save.lastLowItemAddTimeString = lastBrotherhoodItemAddTime.ToString();
+        save.woodshopLevel = woodShopLevel;
+        save.portalIsActive = portalIsActivated;
+        Player player = GameManager.Instance.LocalPlayer;
+        if (player != null)
+            player.MakeMarketSave(save);
+        return save;
     }
 
     public void ApplySaveData(string save) {
+        SimpleJSON.JSONNode node = SimpleJSON.JSON.Parse(save);
+        if (node == null)
+            return;
+        DateTime.TryParse(node["lastWoodPuckUpTimeString"], out lastItemPickUp);
+        DateTime.TryParse(node["lastLowItemAddTimeString"], out lastBrotherhoodItemAddTime);
+        woodShopLevel = node["woodshopLevel"].AsInt;
+        portalIsActivated = node["portalIsActive"].AsBool;
+        Player player = GameManager.Instance.LocalPlayer;
+        if (player != null)
+            player.ApplyMarketSave(node);
     }
 }

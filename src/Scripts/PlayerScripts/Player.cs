@@ -534,5 +534,22 @@ public class Player : MonoBehaviour {
         TopUIpanelScript.UpdateArtifactsImage(countOfArtifacts);
     }
 
+    // The market's slots the player fills (brotherhood, magic chest, blacksmith), saved with the market (MarketManager).
+    public void MakeMarketSave(MarketSave save) {
+        save.brotherhood = SaveItems(brotherhoodInventory);
+        save.chest = SaveItems(marketChestInventory);
+        save.sharpenshop = SaveItems(sharpenShopInventory);
+    }
+
+    public void ApplyMarketSave(JSONNode node) {
+        LoadItems(node["brotherhood"], brotherhoodInventory);
+        LoadItems(node["chest"], marketChestInventory);
+        LoadItems(node["sharpenshop"], sharpenShopInventory);
+        foreach (BaseObject[] items in new[] { brotherhoodInventory, marketChestInventory, sharpenShopInventory })
+            for (int i = 0; i < items.Length; i++)
+                if (items[i] != null)
+                    UpdateSlotUI(items, i);
+    }
+
     #endregion
 }

@@ -1,0 +1,103 @@
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+// A: save, load and restart (J2, J3, J4).
+public class SaveTests
+{
+    const string SideMenu = "PlayerHUD(Clone)/SideMenu/";
+
+    static string SaveFile(TestGame game) { return Path.Combine(game.SaveFolder, "MyMineSave.sav"); }
+
+    // Digs a visible dirt block at the surface (and what lies behind it) and picks the drops up.
+    static void Dig(TestGame game)
+    {
+        Vector3 p = System.Array.Find(GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>(),
+            b => b.Block.ObjectID == 1 && b.Visibility == 1 && b.transform.position.y == 0).transform.position;
+        string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
+        UnityEngine.Random.InitState(42); // a seed whose first draws spawn no gem fragment (J6's pick-ups)
+        game.Run("hold " + at + " 6", "wait 1", "tap " + at, "wait 2");
+    }
+
+    static int MineBlocks() { return GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>().Length; }
+
+    // J2: the side menu's save writes the dug mine, the player and the market; in battle saving is refused.
+    [Fact]
+    public void SideMenuSaveWritesMinePlayerAndMarket()
+    {
+        var game = TestGame.NewGame("Vasya");
+        Dig(game);
+        File.Delete(SaveFile(game));
+        game.Run("click " + SideMenu + "SliderButton", "wait 1", "click " + SideMenu + "SaveButton");
+
+        var save = SimpleJSON.JSON.Parse(File.ReadAllText(SaveFile(game)));
+        Assert.Equal("Vasya", (string)save["SavedPlayer"]["SavedPlayerName"]);
+        Assert.Equal(1, save["SavedPlayer"]["inventory"][0]["objectID"].AsInt);
+        Assert.True(save["SavedPlayer"]["inventory"][0]["objects"][0]["stackSize"].AsInt > 0);
+        Assert.True(save["SavedPlayer"]["hotInventory"][0]["objects"][0]["strength"].AsInt < 100);
+        Assert.Equal(MineBlocks(), CountBlocks(save["SavedMine"]["blockParams"]));
+        Assert.NotEqual("", (string)save["savedMarket"]["lastWoodPuckUpTimeString"]);
+
+        File.Delete(SaveFile(game));
+        typeof(GameManager).GetProperty("State").SetValue(GameManager.Instance, GameState.Battle);
+        GameManager.Instance.TryToSaveGame();
+        Assert.False(File.Exists(SaveFile(game)));
+    }
+
+    static int CountBlocks(SimpleJSON.JSONNode blockParams)
+    {
+        int count = 0;
+        for (int i = 0; i < blockParams.Count; i++)
+            count += blockParams[i]["block"].Count;
+        return count;
+    }
+
+    // J3: saved and quit, the next launch with the same save folder skips the name window and brings back
+    // the name, the mine, the inventories, the balance and the market's state.
+    [Fact]
+    public void LaunchWithASaveRestoresTheGame()
+    {
+        var game = TestGame.NewGame("Vasya");
+        Dig(game);
+        GameManager.Instance.LocalPlayer.ChangePlayerBalance(-20);
+        MarketManager.Instance.WoodShopLevel = 2;
+        Player before = GameManager.Instance.LocalPlayer;
+        int blocks = MineBlocks();
+        int dirt = before.Inventory[0].StackSize;
+        int strength = ((BaseTool)before.HotInventory[0]).Strength;
+        game.Run("click " + SideMenu + "SliderButton", "wait 1", "click " + SideMenu + "SaveButton", "quit");
+
+        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Run("wait 5");
+        Assert.False(GameObject.Find("MainMenu/GameStartPanel/NameInput") != null);
+        Player player = GameManager.Instance.LocalPlayer;
+        Assert.Equal("Vasya", player.PlayerName);
+        Assert.Equal("Vasya", player.PlayerHUD.transform.Find("CharacterBase/Player Name").GetComponent<Text>().text);
+        Assert.Equal(blocks, MineBlocks());
+        Assert.Equal(1, player.Inventory[0].ObjectID);
+        Assert.Equal(dirt, player.Inventory[0].StackSize);
+        Assert.Equal(strength, ((BaseTool)player.HotInventory[0]).Strength);
+        Assert.Equal(30, player.Stats.GoldBalance);
+        Assert.Equal("30", GameObject.Find("TopPanel(Clone)/Money/Text").GetComponent<Text>().text);
+        Assert.Equal(2, MarketManager.Instance.WoodShopLevel);
+        Assert.Null(GameObject.Find("TutorialCanvas(Clone)/CharacterWindow"));
+    }
+
+    // J4: settings → game → new game → yes quits and deletes the save; the next launch asks a name.
+    [Fact]
+    public void RestartDeletesTheSaveAndTheNextLaunchAsksAName()
+    {
+        var game = TestGame.NewGame("Vasya");
+        Assert.True(File.Exists(SaveFile(game)));
+        game.Run("click TopPanel(Clone)/OptionsButton", "click PlayerHUD(Clone)/GameSettingsWindow/Tabs/GameTab",
+            "click PlayerHUD(Clone)/GameSettingsWindow/GamePanel/NewGameButton", "click PlayerHUD(Clone)/GameRestartWindow/YesButton");
+        Assert.True(game.Host.Quit);
+        Assert.False(File.Exists(SaveFile(game)));
+
+        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Run("wait 2");
+        Assert.NotNull(GameObject.Find(TestGame.MenuNameInput));
+        Assert.Null(GameManager.Instance.LocalPlayer);
+    }
+}
