@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// Shows each tutorial step once, at its trigger (0 first mine, 1 first inventory, 2 camera swipe, 3 market, 4 first battle);
+/// Shows each tutorial step once, at its trigger (0 first mine, 1 first block picked up: the inventory, 2 enough blocks: the way to the market, 3 market arrival, closed by the first swipe, 4 first battle);
 /// the steps shown are kept in GameManager.tutorialStep and saved with the player.
 /// </summary>
 public class TutorialManager : MonoBehaviour {
@@ -27,7 +27,9 @@ public class TutorialManager : MonoBehaviour {
         }
     }
 
+    // The market's first swipe closes its tutorial screen (step 3).
     public void PlayerSwipedCamera() {
-        ActivateTutorial(2);
+        if (tutorialCanvas != null)
+            tutorialCanvas.CloseTutorialWindow();
     }
 }

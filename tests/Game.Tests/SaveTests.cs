@@ -10,11 +10,10 @@ public class SaveTests
 
     static string SaveFile(TestGame game) { return Path.Combine(game.SaveFolder, "MyMineSave.sav"); }
 
-    // Digs a visible dirt block at the surface (and what lies behind it) and picks the drops up.
+    // Digs a dirt or stone block at the surface (and what lies behind it) and picks the drops up.
     static void Dig(TestGame game)
     {
-        Vector3 p = System.Array.Find(GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>(),
-            b => b.Block.ObjectID == 1 && b.Visibility == 1 && b.transform.position.y == 0).transform.position;
+        Vector3 p = InterfaceTests.FrontBlock();
         string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
         UnityEngine.Random.InitState(42); // a seed whose first draws spawn no gem fragment (J6's pick-ups)
         game.Run("hold " + at + " 6", "wait 1", "tap " + at, "wait 2");
@@ -33,7 +32,6 @@ public class SaveTests
 
         var save = SimpleJSON.JSON.Parse(File.ReadAllText(SaveFile(game)));
         Assert.Equal("Vasya", (string)save["SavedPlayer"]["SavedPlayerName"]);
-        Assert.Equal(1, save["SavedPlayer"]["inventory"][0]["objectID"].AsInt);
         Assert.True(save["SavedPlayer"]["inventory"][0]["objects"][0]["stackSize"].AsInt > 0);
         Assert.True(save["SavedPlayer"]["hotInventory"][0]["objects"][0]["strength"].AsInt < 100);
         Assert.Equal(MineBlocks(), CountBlocks(save["SavedMine"]["blockParams"]));
@@ -75,7 +73,7 @@ public class SaveTests
         Assert.Equal("Vasya", player.PlayerName);
         Assert.Equal("Vasya", player.PlayerHUD.transform.Find("CharacterBase/Player Name").GetComponent<Text>().text);
         Assert.Equal(blocks, MineBlocks());
-        Assert.Equal(1, player.Inventory[0].ObjectID);
+        Assert.Equal(before.Inventory[0].ObjectID, player.Inventory[0].ObjectID);
         Assert.Equal(dirt, player.Inventory[0].StackSize);
         Assert.Equal(strength, ((BaseTool)player.HotInventory[0]).Strength);
         Assert.Equal(30, player.Stats.GoldBalance);

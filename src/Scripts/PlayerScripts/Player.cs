@@ -39,6 +39,9 @@ public class Player : MonoBehaviour {
     private bool canBreak = true;
     private int countOfArtifacts;
     public bool tracingBlocksCount;
+    private int tracedBlocksCount;
+    [SerializeField]
+    private int blocksForMarketTutorial = 10;
 
     public event Action<Player> onPlayerNameChanged;
 
@@ -202,7 +205,21 @@ public class Player : MonoBehaviour {
         ItemPickUpDisplay display = FindObjectOfType<ItemPickUpDisplay>();
         if (display != null)
             display.PlayerPickingObject(position, shown);
+        if (tracingBlocksCount && shown is BaseBlock)
+            TraceBlocksCount(shown.StackSize);
         return true;
+    }
+
+    // The first mine's tutorial: the first block picked up shows the inventory (step 1),
+    // enough blocks the way to the market (step 2).
+    private void TraceBlocksCount(int count) {
+        TutorialManager tutorial = GameManager.Instance.GetComponent<TutorialManager>();
+        tracedBlocksCount += count;
+        tutorial.ActivateTutorial(1);
+        if (tracedBlocksCount >= blocksForMarketTutorial) {
+            tracingBlocksCount = false;
+            tutorial.ActivateTutorial(2);
+        }
     }
 
     /// <summary>
