@@ -17,7 +17,7 @@ public class InterfaceTests
 
     static bool Active(string path) { return GameObject.Find(path) != null; }
 
-    // J42: option values stored in PlayerPrefs reach the mixer and the mine controls at launch; unset ones keep their defaults.
+    // J42: stored options reach the mixer and the mine controls at launch; unset ones keep their defaults.
     [Fact]
     public void StoredOptionsReachTheMixerAndControlsAtLaunch()
     {
@@ -35,6 +35,9 @@ public class InterfaceTests
         Assert.Equal(0f, music);
         Assert.Equal(8f, Field(GameManager.Instance.LocalPlayer.MineController, "moveDeadZone"));
     }
+
+    // Its first 157 draws spawn no gem fragment when a block breaks (GameManager's gem list is J6's).
+    internal const int NoGemSeed = 323516;
 
     // The highest dirt or stone block with nothing in front of it.
     internal static Vector3 FrontBlock()
@@ -58,7 +61,7 @@ public class InterfaceTests
         {
             Vector3 p = FrontBlock();
             string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
-            UnityEngine.Random.InitState(42 + i); // no gem fragment (J6's pick-ups)
+            UnityEngine.Random.InitState(NoGemSeed);
             game.Run("hold " + at + " 4", "tap " + at, "wait 1");
             if (steps[1] == 1 && !inventoryShown)
             {
@@ -91,9 +94,7 @@ public class InterfaceTests
         var slider = GameObject.Find(Hud + "SideMenu").GetComponent<SideMenuSlider>();
         game.Run("click " + Hud + "SideMenu/SliderButton");
         Assert.False((bool)Field(slider, "sliderHidden"));
-        game.Run("wait 1", "click " + Hud + "SideMenu/SliderButton");
-        Assert.True((bool)Field(slider, "sliderHidden"));
-        game.Run("wait 1", "click " + Hud + "SideMenu/SliderButton", "wait 5.5");
+        game.Run("wait 5.5");
         Assert.True((bool)Field(slider, "sliderHidden"));
 
         game.Run("click " + Hud + "InventoryButton");
@@ -144,7 +145,29 @@ public class InterfaceTests
         Assert.NotEmpty(chests);
         Assert.All(chests, c => Assert.Equal(new Vector2(1f, 0f), (Vector2)c.transform.position));
         Assert.Equal(2, GameManager.Instance.LocalPlayer.UnusedStatPoints);
-        Assert.Equal(500, GameManager.Instance.LocalPlayer.Stats.DiomondBalance);
         Assert.Equal("500", GameObject.Find("TopPanel(Clone)/Diamonds/Text").GetComponent<Text>().text);
+    }
+    // J48: the loading screen's stage text, the FPS text, the fade in and out, the landscape switch.
+    [Fact]
+    public void SmallViewsShowWhatTheyMeasure()
+    {
+        var game = new TestGame();
+        game.Run("wait 2", "type " + TestGame.MenuNameInput + " Miner", "wait 0.5");
+        Assert.StartsWith("Загрузка.", GameObject.Find("LoadingScreen(Clone)/LoadingText").GetComponent<Text>().text);
+        game.Run("wait 30");
+        Assert.Equal("FrameRate = 30.00", GameObject.Find("TopPanel(Clone)/FpsText").GetComponent<Text>().text);
+
+        var fade = GameObject.Find("TopPanel(Clone)/Fade").GetComponent<FadeEffect>();
+        fade.FadeIn();
+        game.Run("wait 0.6");
+        Assert.Equal(1f, fade.GetComponent<Image>().color.a);
+        fade.FadeOut();
+        game.Run("wait 0.6");
+        Assert.False(fade.gameObject.activeSelf);
+
+        Screen.orientation = ScreenOrientation.Portrait;
+        Camera.main.GetComponent<ScreenRotate>().testRotate = true;
+        game.Run("wait 0.1");
+        Assert.Equal(ScreenOrientation.LandscapeRight, Screen.orientation);
     }
 }

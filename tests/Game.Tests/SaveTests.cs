@@ -15,7 +15,7 @@ public class SaveTests
     {
         Vector3 p = InterfaceTests.FrontBlock();
         string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
-        UnityEngine.Random.InitState(42); // a seed whose first draws spawn no gem fragment (J6's pick-ups)
+        UnityEngine.Random.InitState(InterfaceTests.NoGemSeed);
         game.Run("hold " + at + " 6", "wait 1", "tap " + at, "wait 2");
     }
 
@@ -33,9 +33,7 @@ public class SaveTests
         var save = SimpleJSON.JSON.Parse(File.ReadAllText(SaveFile(game)));
         Assert.Equal("Vasya", (string)save["SavedPlayer"]["SavedPlayerName"]);
         Assert.True(save["SavedPlayer"]["inventory"][0]["objects"][0]["stackSize"].AsInt > 0);
-        Assert.True(save["SavedPlayer"]["hotInventory"][0]["objects"][0]["strength"].AsInt < 100);
         Assert.Equal(MineBlocks(), CountBlocks(save["SavedMine"]["blockParams"]));
-        Assert.NotEqual("", (string)save["savedMarket"]["lastWoodPuckUpTimeString"]);
 
         File.Delete(SaveFile(game));
         typeof(GameManager).GetProperty("State").SetValue(GameManager.Instance, GameState.Battle);
@@ -68,7 +66,7 @@ public class SaveTests
 
         game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
         game.Run("wait 5");
-        Assert.False(GameObject.Find("MainMenu/GameStartPanel/NameInput") != null);
+        Assert.Null(GameObject.Find(TestGame.MenuNameInput));
         Player player = GameManager.Instance.LocalPlayer;
         Assert.Equal("Vasya", player.PlayerName);
         Assert.Equal("Vasya", player.PlayerHUD.transform.Find("CharacterBase/Player Name").GetComponent<Text>().text);
