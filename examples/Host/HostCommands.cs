@@ -85,7 +85,12 @@ public class HostCommands
                 break;
             case "pause":
             case "resume":
+                // As on the phone: the app loses focus and pauses, and comes back the other way round.
+                if (args[0] == "pause")
+                    EngineHost.SendToAll("OnApplicationFocus", false);
                 EngineHost.SendToAll("OnApplicationPause", args[0] == "pause");
+                if (args[0] == "resume")
+                    EngineHost.SendToAll("OnApplicationFocus", true);
                 break;
             case "quit":
                 EngineHost.SendToAll("OnApplicationQuit");

@@ -21,7 +21,7 @@ public class SaveTests
 
     static int MineBlocks() { return GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>().Length; }
 
-    // J2: the side menu's save writes the dug mine, the player and the market; in battle saving is refused.
+    // J2: the side menu's save (and the app's pause) writes the dug mine, the player and the market; in battle saving is refused.
     [Fact]
     public void SideMenuSaveWritesMinePlayerAndMarket()
     {
@@ -34,6 +34,10 @@ public class SaveTests
         Assert.Equal("Vasya", (string)save["SavedPlayer"]["SavedPlayerName"]);
         Assert.True(save["SavedPlayer"]["inventory"][0]["objects"][0]["stackSize"].AsInt > 0);
         Assert.Equal(MineBlocks(), CountBlocks(save["SavedMine"]["blockParams"]));
+
+        File.Delete(SaveFile(game));
+        game.Run("pause", "resume");
+        Assert.True(File.Exists(SaveFile(game)));
 
         File.Delete(SaveFile(game));
         typeof(GameManager).GetProperty("State").SetValue(GameManager.Instance, GameState.Battle);
