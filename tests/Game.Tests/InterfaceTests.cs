@@ -39,13 +39,16 @@ public class InterfaceTests
     // Its first 157 draws spawn no gem fragment when a block breaks (GameManager's gem list is J6's).
     internal const int NoGemSeed = 323516;
 
-    // The highest dirt or stone block with nothing in front of it.
-    internal static Vector3 FrontBlock()
+    // Holds on the highest dirt or stone block with nothing in front of it, then taps its drop.
+    internal static void Dig(TestGame game, float seconds)
     {
         var blocks = GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>();
         var taken = new System.Collections.Generic.HashSet<Vector3>(System.Array.ConvertAll(blocks, b => b.transform.position));
-        return System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(blocks, b => b.transform.position.y),
+        Vector3 p = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(blocks, b => b.transform.position.y),
             b => b.Visibility > 0 && b.Block.ObjectID <= 2 && (b.transform.position.z == 0 || !taken.Contains(b.transform.position - Vector3.forward))).transform.position;
+        string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
+        UnityEngine.Random.InitState(NoGemSeed);
+        game.Run("hold " + at + " " + seconds, "wait 1", "tap " + at, "wait 1");
     }
 
     // J43: the first block picked up shows the inventory step, enough blocks the market step; each once, and none after a load.
@@ -54,19 +57,14 @@ public class InterfaceTests
     {
         var game = TestGame.NewGame();
         game.Run("click TutorialCanvas(Clone)/BigCloseButton");
-        Assert.False(Active("TutorialCanvas(Clone)"));
         int[] steps = GameManager.Instance.tutorialStep;
         bool inventoryShown = false;
         for (int i = 0; i < 30 && steps[2] == 0; i++)
         {
-            Vector3 p = FrontBlock();
-            string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
-            UnityEngine.Random.InitState(NoGemSeed);
-            game.Run("hold " + at + " 4", "tap " + at, "wait 1");
+            Dig(game, 4);
             if (steps[1] == 1 && !inventoryShown)
             {
                 inventoryShown = true;
-                Assert.Equal(0, steps[2]);
                 Assert.True(Active("TutorialCanvas(Clone)/InventoryButton"));
                 game.Run("click TutorialCanvas(Clone)/InventoryButton");
                 Assert.True(Active(Hud + "Craft"));

@@ -10,15 +10,6 @@ public class SaveTests
 
     static string SaveFile(TestGame game) { return Path.Combine(game.SaveFolder, "MyMineSave.sav"); }
 
-    // Digs a dirt or stone block at the surface (and what lies behind it) and picks the drops up.
-    static void Dig(TestGame game)
-    {
-        Vector3 p = InterfaceTests.FrontBlock();
-        string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
-        UnityEngine.Random.InitState(InterfaceTests.NoGemSeed);
-        game.Run("hold " + at + " 6", "wait 1", "tap " + at, "wait 2");
-    }
-
     static int MineBlocks() { return GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>().Length; }
 
     // J2: the side menu's save (and the app's pause) writes the dug mine, the player and the market; in battle saving is refused.
@@ -26,7 +17,7 @@ public class SaveTests
     public void SideMenuSaveWritesMinePlayerAndMarket()
     {
         var game = TestGame.NewGame("Vasya");
-        Dig(game);
+        InterfaceTests.Dig(game, 6);
         File.Delete(SaveFile(game));
         game.Run("click " + SideMenu + "SliderButton", "wait 1", "click " + SideMenu + "SaveButton");
 
@@ -59,7 +50,7 @@ public class SaveTests
     public void LaunchWithASaveRestoresTheGame()
     {
         var game = TestGame.NewGame("Vasya");
-        Dig(game);
+        InterfaceTests.Dig(game, 6);
         GameManager.Instance.LocalPlayer.ChangePlayerBalance(-20);
         MarketManager.Instance.WoodShopLevel = 2;
         Player before = GameManager.Instance.LocalPlayer;
