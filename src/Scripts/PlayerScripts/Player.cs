@@ -39,6 +39,9 @@ public class Player : MonoBehaviour {
     private bool canBreak = true;
     private int countOfArtifacts;
     public bool tracingBlocksCount;
+    private int tracedBlocksCount;
+    [SerializeField]
+    private int blocksForMarketTutorial = 10;
 
     public event Action<Player> onPlayerNameChanged;
 
@@ -209,7 +212,21 @@ public class Player : MonoBehaviour {
         ItemPickUpDisplay display = FindObjectOfType<ItemPickUpDisplay>();
         if (display != null)
             display.PlayerPickingObject(position, shown);
+        if (tracingBlocksCount && shown is BaseBlock)
+            TraceBlocksCount(shown.StackSize);
         return true;
+    }
+
+    // The first mine's tutorial: the first block picked up shows the inventory (step 1),
+    // enough blocks the way to the market (step 2).
+    private void TraceBlocksCount(int count) {
+        TutorialManager tutorial = GameManager.Instance.GetComponent<TutorialManager>();
+        tracedBlocksCount += count;
+        tutorial.ActivateTutorial(1);
+        if (tracedBlocksCount >= blocksForMarketTutorial) {
+            tracingBlocksCount = false;
+            tutorial.ActivateTutorial(2);
+        }
     }
 
     /// <summary>
@@ -644,6 +661,23 @@ public class Player : MonoBehaviour {
         if (weapon != null)
             playerHUD.AddWeaponUI();
         TopUIpanelScript.UpdateArtifactsImage(countOfArtifacts);
+    }
+
+    // The market's slots the player fills (brotherhood, magic chest, blacksmith), saved with the market (MarketManager).
+    public void MakeMarketSave(MarketSave save) {
+        save.brotherhood = SaveItems(brotherhoodInventory);
+        save.chest = SaveItems(marketChestInventory);
+        save.sharpenshop = SaveItems(sharpenShopInventory);
+    }
+
+    public void ApplyMarketSave(JSONNode node) {
+        LoadItems(node["brotherhood"], brotherhoodInventory);
+        LoadItems(node["chest"], marketChestInventory);
+        LoadItems(node["sharpenshop"], sharpenShopInventory);
+        foreach (BaseObject[] items in new[] { brotherhoodInventory, marketChestInventory, sharpenShopInventory })
+            for (int i = 0; i < items.Length; i++)
+                if (items[i] != null)
+                    UpdateSlotUI(items, i);
     }
 
     #endregion
