@@ -43,6 +43,8 @@ public class MarketManager : MonoBehaviour {
     private OreExcange exchangeScript;
     private DateTime lastMarketUpdate;
     private bool chestCreated;
+    // The magic chest's open slots from the save (its lines bought for diamonds).
+    private int activeChestSlots;
 
     public float MinutesPerItemAdd { get { return minutesPerItemAdd; } }
     public bool MarketState { get { return marketState; } set { marketState = value; } }
@@ -69,7 +71,7 @@ public class MarketManager : MonoBehaviour {
         hud.UpdateItemsInMarket(neededUpdate);
         if (!chestCreated) {
             chestCreated = true;
-            hud.CreateChestHUD(hud.ActiveChestSlotsCount);
+            hud.CreateChestHUD(activeChestSlots > 0 ? activeChestSlots : hud.ActiveChestSlotsCount);
             for (int i = 0; i < player.MarketChestInventory.Length && i < hud.ActiveChestSlotsCount; i++)
                 if (player.MarketChestInventory[i] != null)
                     hud.AddChestInventoryUI(i);
@@ -125,8 +127,10 @@ public class MarketManager : MonoBehaviour {
         save.woodshopLevel = woodShopLevel;
         save.portalIsActive = portalIsActivated;
         Player player = GameManager.Instance.LocalPlayer;
-        if (player != null)
+        if (player != null) {
+            save.activeMarketSlotsCount = player.PlayerHUD.ActiveChestSlotsCount;
             player.MakeMarketSave(save);
+        }
         return save;
     }
 
@@ -138,6 +142,7 @@ public class MarketManager : MonoBehaviour {
         DateTime.TryParse(node["lastLowItemAddTimeString"], out lastBrotherhoodItemAddTime);
         woodShopLevel = node["woodshopLevel"].AsInt;
         portalIsActivated = node["portalIsActive"].AsBool;
+        activeChestSlots = node["activeMarketSlotsCount"].AsInt;
         Player player = GameManager.Instance.LocalPlayer;
         if (player != null)
             player.ApplyMarketSave(node);

@@ -157,7 +157,7 @@ public class MarketTests
         Assert.Equal(4, P.BrotherhoodInventory.Count(i => i != null));
     }
 
-    // J32: an item dragged into the magic chest is kept there; the next line is offered for diamonds.
+    // J32: an item dragged into the magic chest is kept there, across a save; the next line is offered for diamonds.
     [Fact]
     public void MagicChestStoresItemsAndOffersALine()
     {
@@ -167,6 +167,11 @@ public class MarketTests
             "drag " + string.Format(Inv, 0) + " " + Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot0");
         Assert.Equal(131, P.MarketChestInventory[0].ObjectID);
         Assert.Null(P.Inventory[0]);
+
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "quit");
+        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Run("wait 3", "click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click " + Hud + "MarketBanners/Chest");
+        Assert.Equal(131, GameObject.Find(Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot0").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
 
         game.Run("click " + Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot29/ActivateLineButton(Clone)");
         Assert.Equal("50", Text("PurchaseCanvas(Clone)/Window/Product/Price"));

@@ -674,7 +674,8 @@ public class Player : MonoBehaviour {
         LoadItems(node["brotherhood"], brotherhoodInventory);
         LoadItems(node["chest"], marketChestInventory);
         LoadItems(node["sharpenshop"], sharpenShopInventory);
-        foreach (BaseObject[] items in new[] { brotherhoodInventory, marketChestInventory, sharpenShopInventory })
+        // The magic chest's slots are built on the first market visit (MarketManager.OnNewBattle), from the array.
+        foreach (BaseObject[] items in new[] { brotherhoodInventory, sharpenShopInventory })
             for (int i = 0; i < items.Length; i++)
                 if (items[i] != null)
                     UpdateSlotUI(items, i);
