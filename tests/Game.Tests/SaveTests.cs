@@ -1,4 +1,7 @@
+using System;
 using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -45,7 +48,7 @@ public class SaveTests
     }
 
     // J3: saved and quit, the next launch with the same save folder skips the name window and brings back
-    // the name, the mine, the inventories, the balance and the market's state.
+    // the name, the mine, the inventories, the balance, the market's state and the furnace, which baked meanwhile.
     [Fact]
     public void LaunchWithASaveRestoresTheGame()
     {
@@ -57,7 +60,15 @@ public class SaveTests
         int blocks = MineBlocks();
         int dirt = before.Inventory[0].StackSize;
         int strength = ((BaseTool)before.HotInventory[0]).Strength;
+        FurnaceContainer furnace = GameManager.Instance.currentMine.GetComponentInChildren<FurnaceContainer>();
+        Vector3 furnacePlace = furnace.transform.position;
+        furnace.Resource = Stack(4, 3);
+        furnace.Fuel = Stack(3, 3);
         game.Run("click " + SideMenu + "SliderButton", "wait 1", "click " + SideMenu + "SaveButton", "quit");
+        // Half a minute away: the furnace bakes meanwhile (5 s an ingot, 3 ores).
+        string saved = File.ReadAllText(SaveFile(game));
+        File.WriteAllText(SaveFile(game), Regex.Replace(saved, "\"gameSaveTimeString\":\"[^\"]*\"",
+            "\"gameSaveTimeString\":\"" + DateTime.Now.AddSeconds(-30) + "\""));
 
         game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
         game.Run("wait 5");
@@ -72,7 +83,17 @@ public class SaveTests
         Assert.Equal(30, player.Stats.GoldBalance);
         Assert.Equal("30", GameObject.Find("TopPanel(Clone)/Money/Text").GetComponent<Text>().text);
         Assert.Equal(2, MarketManager.Instance.WoodShopLevel);
+        furnace = UnityEngine.Object.FindObjectsOfType<FurnaceContainer>().First(f => f.transform.position == furnacePlace);
+        Assert.Equal(40, furnace.Result.ObjectID);
+        Assert.Equal(3, furnace.Result.StackSize);
         Assert.Null(GameObject.Find("TutorialCanvas(Clone)/CharacterWindow"));
+    }
+
+    static BaseObject Stack(int id, int count)
+    {
+        BaseObject item = UnityEngine.Object.Instantiate(BaseObjectResources.GetObjectByID(id));
+        item.StackSize = count;
+        return item;
     }
 
     // J4: settings → game → new game → yes quits and deletes the save; the next launch asks a name.
