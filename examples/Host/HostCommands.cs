@@ -75,7 +75,11 @@ public class HostCommands
                 }
                 break;
             case "drag":
-                Check(EngineHost.Drag(Find(args[1]), Find(args[2])), args[1]);
+                if (args.Count >= 7)
+                    Swipe(Camera.main.WorldToScreenPoint(new Vector3(Number(args[1]), Number(args[2]), Number(args[3]))),
+                          Camera.main.WorldToScreenPoint(new Vector3(Number(args[4]), Number(args[5]), Number(args[6]))));
+                else
+                    Check(EngineHost.Drag(Find(args[1]), Find(args[2])), args[1]);
                 break;
             case "wait":
                 EngineHost.Run(Number(args[1]));
@@ -97,6 +101,22 @@ public class HostCommands
         EngineHost.Run(0.1f);
         if (EngineHost.QuitRequested)
             Execute("quit");
+    }
+
+    // A finger swipe over the screen from one point to another in 10 frames (Began, Moved…, Ended).
+    static void Swipe(Vector2 from, Vector2 to)
+    {
+        EngineHost.SetTouches(new Touch { position = from, phase = TouchPhase.Began });
+        EngineHost.Frame();
+        for (int i = 1; i <= 10; i++)
+        {
+            Vector2 step = (to - from) / 10f;
+            EngineHost.SetTouches(new Touch { position = new Vector2(from.x + step.x * i, from.y + step.y * i), deltaPosition = step, phase = TouchPhase.Moved });
+            EngineHost.Frame();
+        }
+        EngineHost.SetTouches(new Touch { position = to, phase = TouchPhase.Ended });
+        EngineHost.Frame();
+        EngineHost.ClearTouches();
     }
 
     static float Number(string text)

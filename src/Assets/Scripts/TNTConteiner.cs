@@ -19,8 +19,9 @@ public class TNTConteiner : BlockContainer{
 	/// <summary>
 	/// Start this instance.
 	/// </summary>
-	void Start()
+	public override void Start()
 	{
+		base.Start();
 		StartCoroutine(Explosion());
 	}
 

@@ -167,6 +167,10 @@ public class Player : MonoBehaviour {
     public bool AddNewItem(BaseObject newObject) {
         if (newObject == null)
             return false;
+        if (newObject.ObjectID == 200) {
+            countOfArtifacts++;
+            return true;
+        }
         int count = newObject.StackSize;
         int room = 0;
         foreach (BaseObject[] items in new[] { inventory, hotInventory })

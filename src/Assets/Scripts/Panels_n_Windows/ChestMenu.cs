@@ -62,6 +62,7 @@ public class ChestMenu : MonoBehaviour
                 
                 // сообщаем гейм менеджеру о том, что получен артефакт
                 GameManager.Instance.TopPanelUIScript.ChestHasArtifact(node);
+                GameManager.Instance.LocalPlayer.AddNewItem(chestContainer.ChestItems[i]);
                 continue;
             }
 

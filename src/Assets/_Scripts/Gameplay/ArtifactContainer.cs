@@ -10,7 +10,7 @@ public class ArtifactContainer : BlockContainer {
     [SerializeField]
     private int quantityOfPieces;
 
-    void Start() { }
+    public override void Start() { base.Start(); }
     void Update() { }
 
     public void ChangeImage(int piecesQty) {
