@@ -348,7 +348,7 @@ namespace UnityEngine
             ev.clickTime = Time.time;
             var pressed = Execute<IPointerDownHandler>(target, h => h.OnPointerDown(ev)) ?? target;
             Execute<IPointerUpHandler>(pressed, h => h.OnPointerUp(ev));
-            return Execute<IPointerClickHandler>(target, h => h.OnPointerClick(ev)) != null;
+            return !ReferenceEquals(Execute<IPointerClickHandler>(target, h => h.OnPointerClick(ev)), null);   // the click may destroy its object
         }
 
         const float ClickSeconds = 0.3f;   // a press held longer than this is no click

@@ -58,4 +58,89 @@ public class MineTests
         game.Run("hold " + Point(hidden.transform.position) + " 3");
         Assert.NotNull(At(hidden.transform.position));
     }
+
+    static T Copy<T>(string path, int stack = 1) where T : BaseObject
+    {
+        T item = Object.Instantiate(Resources.Load<T>(path));
+        item.StackSize = stack;
+        return item;
+    }
+
+    // J6: tapping a drop puts it into the inventory onto its stack; with no room for it the drop stays.
+    [Fact]
+    public void TappingADropTakesItOntoItsStackUnlessThereIsNoRoom()
+    {
+        var game = TestGame.NewGame();
+        for (int i = 0; i < Player.Inventory.Length; i++)
+            Player.Inventory[i] = Copy<BaseObject>(i == 0 ? "Items/Blocks/DirtBlock" : "Items/Blocks/StoneBlock", 64);
+        for (int i = 1; i < Player.HotInventory.Length; i++)
+            Player.HotInventory[i] = Copy<BaseObject>("Items/Blocks/StoneBlock", 64);
+        Vector3 p = Front("DirtBlock")[0].transform.position;
+        game.Run("hold " + Point(p) + " 1.8", "tap " + Point(p));
+        Assert.Null(At(p));
+        PickUpContainer drop = Object.FindObjectsOfType<PickUpContainer>().Single(x => x.name == "DirtBlockPickUp(Clone)");
+        Assert.Equal(64, Count("DirtBlock"));
+
+        Player.Inventory[0].StackSize = 10;
+        game.Run("tap " + Point(p));
+        Assert.True(drop == null);
+        Assert.Equal(11, Count("DirtBlock"));
+        Assert.NotNull(GameObject.Find("PlayerHUD(Clone)/MovingIcon(Clone)"));
+    }
+
+    // J7: digging a visible chest opens its menu (the first opening holds the artifact, counted on the top panel);
+    // "take all" puts its items into the inventory; cancelling (confirmed) takes nothing; both remove the chest.
+    [Fact]
+    public void AChestOpensItsMenuAndTakeAllFillsTheInventory()
+    {
+        var game = TestGame.NewGame();
+        BlockContainer[] dirt = Front("DirtBlock");
+        ChestContainer[] chests = new ChestContainer[2];
+        for (int i = 0; i < 2; i++)
+        {
+            Vector3 p = dirt[i].transform.position;
+            Object.DestroyImmediate(dirt[i].gameObject);
+            chests[i] = (ChestContainer)Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Chest"), p, Quaternion.identity);
+            chests[i].OnPlace();
+        }
+        game.Run("wait 1", "hold " + Point(chests[0].transform.position) + " 0.3");
+        Assert.NotNull(GameObject.Find("ChestMenu(Clone)"));
+        Assert.Equal(1, Player.CountOfArtifacts);
+        Assert.NotNull(GameObject.Find("TopPanel(Clone)/ArtifactsSet/Artifact0"));
+        BaseObject[] items = chests[0].ChestItems.Where(x => x != null && x.ObjectID != 200).ToArray();
+        Assert.Single(chests[0].ChestItems, x => x != null && x.ObjectID == 200);
+
+        game.Run("click ChestMenu(Clone)/TakeAllButton", "wait 0.5");
+        Assert.True(chests[0] == null);
+        Assert.Null(GameObject.Find("ChestMenu(Clone)"));
+        foreach (BaseObject item in items)
+            Assert.Equal(items.Where(x => x.Equals(item)).Sum(x => x.StackSize), Count(item.ObjectName));
+        int held = Player.Inventory.Concat(Player.HotInventory).Where(x => x != null).Sum(x => x.StackSize);
+
+        game.Run("hold " + Point(chests[1].transform.position) + " 0.3");
+        Assert.Equal(1, Player.CountOfArtifacts);
+        game.Run("click ChestMenu(Clone)/CloseButton", "click ChestMenu(Clone)/ConfirmationWindow/YesButton", "wait 0.5");
+        Assert.True(chests[1] == null);
+        Assert.Equal(held, Player.Inventory.Concat(Player.HotInventory).Where(x => x != null).Sum(x => x.StackSize));
+    }
+
+    // J8: a selected hot-bar slot digs with its item: a shovel digs dirt faster than the pickaxe, an empty slot is the bare hand.
+    [Fact]
+    public void TheSelectedHotBarSlotDigsWithItsItem()
+    {
+        var game = TestGame.NewGame();
+        Player.HotInventory[1] = Copy<BaseTool>("Items/Tools/WoodenShovel");
+        Player.PlayerHUD.AddHotInventoryUI(1);
+        BlockContainer[] dirt = Front("DirtBlock");
+        game.Run("click \"" + HotSlot + "1\"", "hold " + Point(dirt[0].transform.position) + " 1");
+        Assert.Null(At(dirt[0].transform.position));
+        Assert.Equal(99, ((BaseTool)Player.HotInventory[1]).Strength);
+
+        game.Run("click \"" + HotSlot + "2\"", "hold " + Point(dirt[1].transform.position) + " 1");
+        Assert.NotNull(At(dirt[1].transform.position));
+        game.Run("hold " + Point(dirt[1].transform.position) + " 0.8");
+        Assert.Null(At(dirt[1].transform.position));
+        Assert.Equal(2, Count("DirtBlock"));
+        Assert.Equal(100, ((BaseTool)Player.HotInventory[0]).Strength);
+    }
 }
