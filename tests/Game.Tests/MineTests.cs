@@ -143,4 +143,62 @@ public class MineTests
         Assert.Equal(2, Count("DirtBlock"));
         Assert.Equal(100, ((BaseTool)Player.HotInventory[0]).Strength);
     }
+
+    // J9: digging fills the bonus meter; when full, the main button's abilities place the bonus block (TNT) through the
+    // block placer beside a tapped block: the bomb destroys a line of blocks through it, the light gives its neighbours
+    // the magic torch's light, the radar marks the chests around.
+    [Fact]
+    public void AFullBonusMeterPlacesBombLightAndRadar()
+    {
+        var game = TestGame.NewGame();
+        BonusAbility bonus = Player.PlayerHUD.bonusAbilityScript;
+        BlockContainer dirt = Front("DirtBlock").First(x => At(x.transform.position + Vector3.right) != null);
+        Vector3 free = dirt.transform.position;
+        game.Run("hold " + Point(free) + " 1.8");
+        Assert.True(GameObject.Find(Bonus + "Sector0/Green").GetComponent<Image>().fillAmount > 0);
+        game.Run("wait 1.5");
+        BaseBlock stone = Resources.Load<BaseBlock>("Items/Blocks/StoneBlock");
+        Vector3[] spots = new Vector3[3];
+        for (int ability = 1; ability <= 3; ability++)
+        {
+            while (!bonus.allMarksIsON)
+                bonus.DiggedBlock(stone);
+            Vector3 spot = ability == 1 ? free : spots[ability - 2];
+            if (ability == 3)
+                Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Chest"), spots[0], Quaternion.identity);
+            game.Run("click " + Bonus + "MainButton");
+            if (ability > 1)
+                game.Run("click " + Bonus + "BonusButtons/Ability" + ability);
+            game.Run("tap " + Point(ability == 1 ? spot + Vector3.right : spot + Vector3.down),
+                     "click \"Swap Canvas/BlockPlacer(Clone)/" + (ability == 1 ? "Left" : "Up") + "\"");
+            Assert.False(bonus.allMarksIsON);
+            Assert.True(Player.CanBreak);
+            if (ability == 1)
+            {
+                BlockContainer tnt = At(spot);
+                Assert.Equal("TNT", tnt.Block.ObjectName);
+                game.Run("wait 1");
+                Assert.True(tnt == null);
+                Vector3[] line = { spot + Vector3.right, spot + Vector3.right * 2, spot + Vector3.right * 3 };
+                Assert.All(line, p => Assert.True(At(p) == null || At(p).Block.ObjectID == 18 || At(p).Block.ObjectID == 16));
+                Assert.NotEmpty(Object.FindObjectsOfType<PickUpContainer>());   // blocks blown up drop their pick-ups
+                foreach (Vector3 p in line)
+                    game.Run("tap " + Point(p));
+                spots = new[] { spot }.Concat(line).Where(p => At(p) == null && At(p + Vector3.down) != null && At(p + Vector3.down).Block.CouldBreak).ToArray();
+            }
+            else if (ability == 2)
+            {
+                Assert.Null(At(spot));
+                game.Run("wait 1.5");
+                Assert.InRange(At(spot + Vector3.down).Visibility, 0.5f, 0.7f);
+            }
+            else
+            {
+                Assert.NotNull(GameObject.Find("ChestMark(Clone)"));
+                game.Run("wait 1");
+                Assert.Null(At(spot));
+                Assert.NotNull(GameObject.Find("LocatorWave(Clone)"));
+            }
+        }
+    }
 }
