@@ -201,4 +201,22 @@ public class MineTests
             }
         }
     }
+
+    // J10: a swipe pans the camera against the finger, kept within the mine (x within ±8, y from 0 down to -36).
+    [Fact]
+    public void DraggingPansTheCameraWithinTheMine()
+    {
+        var game = TestGame.NewGame();
+        Transform camera = Camera.main.transform;
+        game.Run("drag 0.5 -1 0 0 -1 0");
+        Assert.InRange(camera.position.x, 1, 2);
+        Assert.Equal(0, camera.position.y);
+        Assert.Equal(-10, camera.position.z);
+        for (int i = 0; i < 8; i++)
+            game.Run("drag 6 3 0 -6 -3 0");
+        Assert.Equal(new Vector3(8, 0, -10), camera.position);
+        for (int i = 0; i < 20; i++)
+            game.Run("drag 0 -4 0 0 4 0");
+        Assert.Equal(-36, camera.position.y);
+    }
 }
