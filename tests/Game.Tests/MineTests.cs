@@ -17,13 +17,19 @@ public class MineTests
         return Object.FindObjectsOfType<BlockContainer>().FirstOrDefault(b => Vector3.Distance(b.transform.position, p) < 0.1f);
     }
 
-    // The front blocks of the top row (the camera looks at them straight on), left to right, of one kind.
+    // The front blocks (the camera looks at them straight on) of one kind, visible ones from the top row, left to right.
     static BlockContainer[] Front(string name, bool visible = true)
     {
-        return Object.FindObjectsOfType<BlockContainer>()
-            .Where(b => b.transform.position.z == 0 && b.Block.ObjectName == name && (b.Visibility > 0) == visible
-                        && b.transform.position.x > -6 && b.transform.position.x < 6)
+        BlockContainer[] all = Object.FindObjectsOfType<BlockContainer>();
+        return all.Where(b => b.transform.position.z == 0 && b.Block.ObjectName == name && (b.Visibility > 0) == visible
+                              && (!visible || b.transform.position.y == 0) && Mathf.Abs(b.transform.position.x) < 6
+                              && all.Count(x => x.transform.position == b.transform.position) == 1)
             .OrderBy(b => b.transform.position.x).ToArray();
+    }
+
+    static bool Breakable(Vector3 p)
+    {
+        return At(p) != null && At(p).Block.CouldBreak;
     }
 
     static string Point(Vector3 p)
@@ -152,7 +158,8 @@ public class MineTests
     {
         var game = TestGame.NewGame();
         BonusAbility bonus = Player.PlayerHUD.bonusAbilityScript;
-        BlockContainer dirt = Front("DirtBlock").First(x => At(x.transform.position + Vector3.right) != null);
+        BlockContainer dirt = Front("DirtBlock").Concat(Front("StoneBlock")).First(x => Breakable(x.transform.position + Vector3.right)
+            && Enumerable.Range(0, 4).Count(i => Breakable(x.transform.position + new Vector3(i, -1, 0))) >= 2);
         Vector3 free = dirt.transform.position;
         game.Run("hold " + Point(free) + " 1.8");
         Assert.True(GameObject.Find(Bonus + "Sector0/Green").GetComponent<Image>().fillAmount > 0);
@@ -182,9 +189,9 @@ public class MineTests
                 Vector3[] line = { spot + Vector3.right, spot + Vector3.right * 2, spot + Vector3.right * 3 };
                 Assert.All(line, p => Assert.True(At(p) == null || At(p).Block.ObjectID == 18 || At(p).Block.ObjectID == 16));
                 Assert.NotEmpty(Object.FindObjectsOfType<PickUpContainer>());   // blocks blown up drop their pick-ups
-                foreach (Vector3 p in line)
+                spots = new[] { spot }.Concat(line).Where(p => At(p) == null && Breakable(p + Vector3.down)).ToArray();
+                foreach (Vector3 p in spots.Concat(spots))
                     game.Run("tap " + Point(p));
-                spots = new[] { spot }.Concat(line).Where(p => At(p) == null && At(p + Vector3.down) != null && At(p + Vector3.down).Block.CouldBreak).ToArray();
             }
             else if (ability == 2)
             {

@@ -288,6 +288,7 @@ public class Mine : MonoBehaviour {
                             hit.transform.position = swapPosition;
                             if (cont != null)
                             {
+                                cont.Start();
                                 cont.InitVisibility();
                             }
                         }
