@@ -45,6 +45,8 @@ public class MarketTests
     {
         var game = InMarket();
         game.Run("click " + Hud + "MarketBanners/Dealer");
+        // J48: the dealer's voice line.
+        Assert.StartsWith("DealerVoice", GameObject.Find(Hud + "MarketBanners/Dealer").GetComponent<AudioSource>().clip.name);
         string slot = "\"" + Hud + "MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot {0}\"";
         MarketSlotItem[] items = Enumerable.Range(0, 12)
             .Select(i => GameObject.Find(string.Format(slot, i).Trim('"')).GetComponentInChildren<MarketSlotItem>()).ToArray();
