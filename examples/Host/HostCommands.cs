@@ -81,6 +81,9 @@ public class HostCommands
                 else
                     Check(EngineHost.Drag(Find(args[1]), Find(args[2])), args[1]);
                 break;
+            case "pinch":
+                Pinch(Number(args[1]));
+                break;
             case "wait":
                 EngineHost.Run(Number(args[1]));
                 break;
@@ -121,6 +124,20 @@ public class HostCommands
         }
         EngineHost.SetTouches(new Touch { position = to, phase = TouchPhase.Ended });
         EngineHost.Frame();
+        EngineHost.ClearTouches();
+    }
+
+    // Two fingers about the screen's centre move apart by that many pixels (together when negative).
+    static void Pinch(float spread)
+    {
+        float x = Screen.width / 2f, y = Screen.height / 2f, step = spread / 20f;
+        for (int i = 1; i <= 10; i++)
+        {
+            float offset = 100 + Mathf.Max(0, -spread / 2) + step * i;
+            EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(x - offset, y), deltaPosition = new Vector2(-step, 0), phase = TouchPhase.Moved },
+                                  new Touch { fingerId = 1, position = new Vector2(x + offset, y), deltaPosition = new Vector2(step, 0), phase = TouchPhase.Moved });
+            EngineHost.Frame();
+        }
         EngineHost.ClearTouches();
     }
 

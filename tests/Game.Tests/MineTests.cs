@@ -209,7 +209,7 @@ public class MineTests
         }
     }
 
-    // J10: a swipe pans the camera against the finger, kept within the mine (x within ±8, y from 0 down to -36).
+    // J10: a swipe pans the camera against the finger, kept within the mine (x within ±8, y from 0 down to -36); a pinch zooms.
     [Fact]
     public void DraggingPansTheCameraWithinTheMine()
     {
@@ -225,5 +225,12 @@ public class MineTests
         for (int i = 0; i < 20; i++)
             game.Run("drag 0 -4 0 0 4 0");
         Assert.Equal(-36, camera.position.y);
+
+        game.Run("pinch 50");
+        Assert.InRange(Camera.main.fieldOfView, 51, 64);
+        game.Run("pinch 1000");
+        Assert.Equal(50, Camera.main.fieldOfView);
+        game.Run("pinch -1000");
+        Assert.Equal(65, Camera.main.fieldOfView);
     }
 }
