@@ -11,22 +11,11 @@ public class BattleTests
     const string BattleButton = "\"PlayerHUD(Clone)/SideMenu/BattleButton\"";
     const string Pre = "BattlePre(Clone)/";
 
-    // A game in the given server folder: a new game under that name, the mine generated, signed in.
-    static TestGame Start(string name, string server)
-    {
-        var game = new TestGame(server);
-        game.Run("wait 2", "type " + TestGame.MenuNameInput + " " + name);
-        for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
-            EngineHost.Run(1f);
-        game.Run("wait 1");
-        return game;
-    }
-
     // A rival on the server: another save folder's game, uploaded with the given power.
     static string ServerWithRival(int power)
     {
         string server = Path.Combine(Path.GetTempPath(), "mine-tests", Guid.NewGuid().ToString("N"), "server");
-        var rival = Start("Rival", server);
+        var rival = TestGame.NewGame("Rival", server);
         GameManager.Instance.LocalPlayer.Stats.Power = power;
         NetworkManager.Instance.SavePlayerData();
         rival.Run("wait 1", "quit");
@@ -74,7 +63,7 @@ public class BattleTests
     public void RivalFightUsesTheRivalsSaveAndGivesExperience()
     {
         string server = ServerWithRival(30);
-        var game = Start("Vasya", server);
+        var game = TestGame.NewGame("Vasya", server);
         GameManager.Instance.LocalPlayer.ApplyExperience(40);
         game.Run("click " + BattleButton, "wait 2");
         Assert.Equal("Rival", GameObject.Find(Pre + "SelectEnemySet/Enemies/Enemy0/Name").GetComponent<Text>().text);
@@ -97,7 +86,7 @@ public class BattleTests
     public void ChosenScrollIsCastInTheFight()
     {
         string server = ServerWithRival(1);
-        var game = Start("Vasya", server);
+        var game = TestGame.NewGame("Vasya", server);
         Player player = GameManager.Instance.LocalPlayer;
         player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/351"));
         player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/350"));
@@ -127,7 +116,7 @@ public class BattleTests
     public void AttemptsLimitTheFightAndComeBack()
     {
         string server = ServerWithRival(1);
-        var game = Start("Vasya", server);
+        var game = TestGame.NewGame("Vasya", server);
         game.Run("click " + BattleButton, "wait 2");
         Assert.Equal(5, ActiveSwords());
 
@@ -162,7 +151,7 @@ public class BattleTests
     [Fact]
     public void RatingListsThePlayersByExperience()
     {
-        var game = Start("Vasya", ServerWithRival(1));
+        var game = TestGame.NewGame("Vasya", ServerWithRival(1));
         GameManager.Instance.LocalPlayer.ApplyExperience(40);
         NetworkManager.Instance.SavePlayerData();
         game.Run("wait 0.5", "click " + BattleButton, "wait 2", "click " + Pre + "SelectEnemySet/RatingButton", "wait 0.5");

@@ -28,17 +28,6 @@ public class ServerTests
         game.Run("wait 1");
     }
 
-    // A second new game on another save folder sharing the server folder.
-    static TestGame SecondPlayer(TestGame first, string name)
-    {
-        var game = new TestGame(first.ServerFolder);
-        game.Run("wait 2", "type " + TestGame.MenuNameInput + " " + name);
-        for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
-            EngineHost.Run(1f);
-        game.Run("wait 1");
-        return game;
-    }
-
     // J41: a new game signs in and uploads the player; the top panel shows the server's balance at the next login;
     // a second save folder on the same server is another player, who gets the first one as a rival.
     [Fact]
@@ -55,7 +44,7 @@ public class ServerTests
         Assert.True(NetworkManager.Instance.isLoggedIn);
         Assert.Equal("7", TextOf("TopPanel(Clone)/Diamonds/Text"));
 
-        TestGame bob = SecondPlayer(ann, "Bob");
+        TestGame bob = TestGame.NewGame("Bob", ann.ServerFolder);
         int bobId = PlayerId(bob);
         Assert.NotEqual(annId, bobId);
         MiniIT.ExpandoObject rivals = MessageServer.FindRivals(bobId);
@@ -147,7 +136,7 @@ public class ServerTests
     {
         TestGame ann = TestGame.NewGame("Ann");
         int annId = PlayerId(ann);
-        TestGame bob = SecondPlayer(ann, "Bob");
+        TestGame bob = TestGame.NewGame("Bob", ann.ServerFolder);
         NetworkManager.Instance.SendNotification(annId, true, 30); // what the battle's end sends
         bob.Run("wait 0.5");
 

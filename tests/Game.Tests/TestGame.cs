@@ -32,9 +32,9 @@ public class TestGame
     }
 
     // A new game: the name typed into the menu's name window, then the mine generated.
-    public static TestGame NewGame(string name = "Miner")
+    public static TestGame NewGame(string name = "Miner", string serverFolder = null)
     {
-        var game = new TestGame();
+        var game = new TestGame(serverFolder);
         game.Run("wait 2", "type " + MenuNameInput + " " + name);
         for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
             EngineHost.Run(1f);
