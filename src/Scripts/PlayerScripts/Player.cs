@@ -86,13 +86,14 @@ public class Player : MonoBehaviour {
 
     #region States
 
-    /// <summary>
-    /// Entering the mine; the first time it builds the HUD and the controllers (0 is the return from the market or a battle).
-    /// </summary>
+    // Health comes back over time, and faster after eating (PlayerStats.RestoreHealth).
     private void Update() {
         stats.RestoreHealth(Time.deltaTime);
     }
 
+    /// <summary>
+    /// Entering the mine; the first time it builds the HUD and the controllers (0 is the return from the market or a battle).
+    /// </summary>
     public void OnMineState(int transitionType) {
         if (playerHUD == null) {
             playerHUD = Instantiate(hudPrefab);
@@ -210,14 +211,13 @@ public class Player : MonoBehaviour {
     }
 
     public bool AddNewItem(BaseObject newObject, Vector3 position) {
-        BaseObject shown = newObject;
         if (!AddNewItem(newObject))
             return false;
         ItemPickUpDisplay display = FindObjectOfType<ItemPickUpDisplay>();
         if (display != null)
-            display.PlayerPickingObject(position, shown);
-        if (tracingBlocksCount && shown is BaseBlock)
-            TraceBlocksCount(shown.StackSize);
+            display.PlayerPickingObject(position, newObject);
+        if (tracingBlocksCount && newObject is BaseBlock)
+            TraceBlocksCount(newObject.StackSize);
         return true;
     }
 
@@ -405,11 +405,8 @@ public class Player : MonoBehaviour {
             return;
         }
         market.objectSale = item;
-        if (item != null) {
-            InventorySlotItem slotItem = Instantiate(playerHUD.SlotItemPrefab);
-            slotItem.Object = item;
-            slotItem.Owner = slot;
-        }
+        if (item != null)
+            ShowInSlot(slot, item);
         market.ExchangeScript.ReceivedObjectToExchange(item);
     }
 
@@ -421,22 +418,26 @@ public class Player : MonoBehaviour {
             furnace.Result = item;
             canvas.UpdateResult();
         } else {
-            if (item == null) {
+            if (item == null)
                 ClearSlotUI(slot);
-            } else {
-                InventorySlotItem icon = slot.SlotItem;
-                if (icon == null) {
-                    icon = Instantiate(playerHUD.SlotItemPrefab);
-                    icon.Owner = slot;
-                }
-                icon.Object = item;
-            }
+            else
+                ShowInSlot(slot, item);
             if (slot.Location == SlotLocation.FurnaceResource)
                 furnace.Resource = item;
             else
                 furnace.Fuel = item;
         }
         canvas.CheckBreakPossibility();
+    }
+
+    // A slot outside the player's arrays shows the item it holds.
+    private void ShowInSlot(InventorySlot slot, BaseObject item) {
+        InventorySlotItem icon = slot.SlotItem;
+        if (icon == null) {
+            icon = Instantiate(playerHUD.SlotItemPrefab);
+            icon.Owner = slot;
+        }
+        icon.Object = item;
     }
 
     private static void ClearSlotUI(InventorySlot slot) {
