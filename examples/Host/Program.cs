@@ -24,7 +24,8 @@ public static class Program
                 Console.WriteLine("! " + e.Message);
             }
         }
-        host.Execute("quit");
+        if (!host.Quit)
+            host.Execute("quit");
         return 0;
     }
 }
