@@ -58,7 +58,8 @@ public class BattleTests
         Assert.True(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
     }
 
-    // J35: a strong rival on the server is listed, fought with its saved stats; the loss costs 20 experience and the rival is told.
+    // J35: a strong rival on the server is listed (tutorial 4 on the first battle window), fought with its saved stats;
+    // the loss costs 20 experience and the rival is told.
     [Fact]
     public void RivalFightUsesTheRivalsSaveAndGivesExperience()
     {
@@ -68,6 +69,7 @@ public class BattleTests
         game.Run("click " + BattleButton, "wait 2");
         Assert.Equal("Rival", GameObject.Find(Pre + "SelectEnemySet/Enemies/Enemy0/Name").GetComponent<Text>().text);
         Assert.Equal("", GameObject.Find(Pre + "SelectEnemySet/Enemies/Enemy1/Name").GetComponent<Text>().text);
+        Assert.Equal(1, GameManager.Instance.tutorialStep[4]);
 
         game.Run("click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 5");
         Assert.False(CombatManager.Instance.battleWithBot);
