@@ -29,7 +29,8 @@ public class ServerTests
     }
 
     // J41: a new game signs in and uploads the player; the top panel shows the server's balance at the next login;
-    // a second save folder on the same server is another player, who gets the first one as a rival.
+    // a second save folder on the same server is another player, who gets the first one as a rival, also when
+    // the battle was asked before the sign-in.
     [Fact]
     public void LoginShowsServerDiamondsAndOtherPlayersAreRivals()
     {
@@ -47,11 +48,13 @@ public class ServerTests
         TestGame bob = TestGame.NewGame("Bob", ann.ServerFolder);
         int bobId = PlayerId(bob);
         Assert.NotEqual(annId, bobId);
-        MiniIT.ExpandoObject rivals = MessageServer.FindRivals(bobId);
-        rivals.TryGetMember("names", out string names);
-        Assert.Equal("Ann", names);
-        rivals.TryGetMember("data", out string data);
-        Assert.Equal("Ann", SaveLoad_Data<PlayerSave>.Load(data).SavedPlayerName);
+
+        // A battle asked before the sign-in starts after it.
+        NetworkManager.Instance.isLoggedIn = false;
+        bob.Run("click \"PlayerHUD(Clone)/SideMenu/BattleButton\"", "wait 2");
+        Assert.True(NetworkManager.Instance.isLoggedIn);
+        Assert.Contains(UnityEngine.Object.FindObjectsOfType<BattlePre>(),
+            pre => pre.transform.Find("SelectEnemySet/Enemies/Enemy0/Name").GetComponent<Text>().text == "Ann");
     }
 
     // J26: with enough diamonds a wallet gives its gold and the server's balance drops; with too few it is refused.
