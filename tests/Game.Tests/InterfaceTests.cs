@@ -26,7 +26,7 @@ public class InterfaceTests
         PlayerPrefs.SetFloat("MoveDeadZone", 8f);
         game.Run("quit");
 
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         game.Run("wait 5");
         var mixer = (AudioMixer)Field(GameManager.Instance.GetComponent<AudioManager>(), "mainMixer");
         float volume = 1, music = 1;
@@ -76,7 +76,7 @@ public class InterfaceTests
         Assert.True(Active("TutorialCanvas(Clone)/ArrowToSlider"));
         game.Run("wait 4", "click " + Hud + "SideMenu/SaveButton", "quit");
 
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         game.Run("wait 5");
         Assert.Equal(new[] { 1, 1, 1, 0, 0 }, GameManager.Instance.tutorialStep);
         Assert.False(Active("TutorialCanvas(Clone)"));

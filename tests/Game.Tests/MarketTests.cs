@@ -171,7 +171,7 @@ public class MarketTests
         Assert.Null(P.Inventory[0]);
 
         game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "quit");
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         game.Run("wait 3", "click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click " + Hud + "MarketBanners/Chest");
         Assert.Equal(131, GameObject.Find(Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot0").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
 

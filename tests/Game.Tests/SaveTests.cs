@@ -70,7 +70,7 @@ public class SaveTests
         File.WriteAllText(SaveFile(game), Regex.Replace(saved, "\"gameSaveTimeString\":\"[^\"]*\"",
             "\"gameSaveTimeString\":\"" + DateTime.Now.AddSeconds(-30) + "\""));
 
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         game.Run("wait 5");
         Assert.Null(GameObject.Find(TestGame.MenuNameInput));
         Player player = GameManager.Instance.LocalPlayer;
@@ -107,7 +107,7 @@ public class SaveTests
         Assert.True(game.Host.Quit);
         Assert.False(File.Exists(SaveFile(game)));
 
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         game.Run("wait 2");
         Assert.NotNull(GameObject.Find(TestGame.MenuNameInput));
         Assert.Null(GameManager.Instance.LocalPlayer);

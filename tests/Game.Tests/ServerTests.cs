@@ -22,7 +22,7 @@ public class ServerTests
     // The same save folder started again from the host: the saved game loads and signs in.
     static void Reopen(TestGame game)
     {
-        game.Host = HostCommands.Start(game.SaveFolder, game.ServerFolder);
+        game.Relaunch();
         for (int i = 0; i < 60 && !GameManager.Instance.generationIsFinished; i++)
             EngineHost.Run(1f);
         game.Run("wait 1");

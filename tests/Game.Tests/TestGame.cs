@@ -24,6 +24,12 @@ public class TestGame
         Resources.Load<Mine>("Prefabs/Mines/Mine0").seed = "tests";
     }
 
+    // The same save and server folders launched again from the host.
+    public void Relaunch()
+    {
+        Host = HostCommands.Start(SaveFolder, ServerFolder);
+    }
+
     public void Run(params string[] lines)
     {
         foreach (string line in lines)
