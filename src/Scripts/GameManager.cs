@@ -826,7 +826,7 @@ public class GameManager : MonoBehaviour
     {
         if (swapCanvas.transform.childCount > 0)
         {
-            DestroyImmediate(swapCanvas.transform.GetChild(0).gameObject);
+            DestroyImmediate(placer);
         }
         localPlayer.CanBreak = true;
     }

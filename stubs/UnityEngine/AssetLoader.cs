@@ -24,7 +24,8 @@
 //   [{"target": "Child/Path", "component": "CanvasController", "method": "OpenInventory", "arg": 3}]
 //   ("component" omitted: the GameObject itself; "arg" (number, string, bool or reference) omitted: the event's own argument).
 // Animator: "clips": [{"name": "goTop", "trigger": "goTop", "length": 1.0, "events": [{"time": 1.0, "function": "EventMoveDone"}]}]
-//   (an event may have an "arg"; a clip whose trigger is a bool parameter replays while that bool is true).
+//   (an event may have an "arg"; a clip whose trigger is a bool parameter replays while that bool is true);
+//   "active": [{"path": "Child", "value": false}] shows or hides a child (its path from the animator's object) as the clip starts.
 // A key the class doesn't serialize is an error naming the file and the field, so typos show up.
 using System;
 using System.Collections.Generic;

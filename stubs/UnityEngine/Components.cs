@@ -59,6 +59,15 @@ namespace UnityEngine
             public string name, trigger;
             public float length;
             public List<ClipEvent> events;
+            public List<ClipActive> active;
+        }
+
+        // A curve on a child's active flag (m_IsActive): the clip shows or hides the object at that path when it starts.
+        [Serializable]
+        internal class ClipActive
+        {
+            public string path;
+            public bool value;
         }
 
         [Serializable]
@@ -108,6 +117,7 @@ namespace UnityEngine
             {
                 float from = p.time;
                 p.time += dt * speed;
+                if (from == 0) foreach (var a in p.clip.active) transform.Find(a.path).gameObject.SetActive(a.value);
                 foreach (var e in p.clip.events)
                     if ((e.time > from || (from == 0 && e.time == 0)) && e.time <= p.time && p.time > from) Fire(e);
                 if (p.time >= p.clip.length && p.time > from)

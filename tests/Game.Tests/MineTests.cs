@@ -150,14 +150,16 @@ public class MineTests
         Assert.Equal(100, ((BaseTool)Player.HotInventory[0]).Strength);
     }
 
-    // J9: digging fills the bonus meter; when full, the main button's abilities place the bonus block (TNT) through the
-    // block placer beside a tapped block: the bomb destroys a line of blocks through it, the light gives its neighbours
-    // the magic torch's light, the radar marks the chests around.
+    // J9: digging fills the bonus meter; only when full is the main button there, and its abilities place the bonus block
+    // (TNT) through the block placer beside a tapped block, also right after a dig: the bomb destroys a line of blocks
+    // through it, then the TNT explodes (chests kept); the light gives its neighbours the magic torch's light, the radar
+    // marks the chests around.
     [Fact]
     public void AFullBonusMeterPlacesBombLightAndRadar()
     {
         var game = TestGame.NewGame();
         BonusAbility bonus = Player.PlayerHUD.bonusAbilityScript;
+        Assert.Throws<System.ArgumentException>(() => game.Run("click " + Bonus + "MainButton"));
         BlockContainer dirt = Front("DirtBlock").Concat(Front("StoneBlock")).First(x => Breakable(x.transform.position + Vector3.right)
             && Enumerable.Range(0, 4).Count(i => Breakable(x.transform.position + new Vector3(i, -1, 0))) >= 2);
         Vector3 free = dirt.transform.position;
@@ -173,23 +175,35 @@ public class MineTests
             Vector3 spot = ability == 1 ? free : spots[ability - 2];
             if (ability == 3)
                 Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Chest"), spots[0], Quaternion.identity);
-            game.Run("click " + Bonus + "MainButton");
+            if (ability == 1)
+            {
+                game.Run("hold " + Point(spot + Vector3.right) + " 0.4");
+                Assert.NotNull(GameObject.Find("Swap Canvas/BreakProgressBar(Clone)"));
+            }
+            game.Run("wait 0.1", "click " + Bonus + "MainButton");
             if (ability > 1)
                 game.Run("click " + Bonus + "BonusButtons/Ability" + ability);
             game.Run("tap " + Point(ability == 1 ? spot + Vector3.right : spot + Vector3.down),
                      "click \"Swap Canvas/BlockPlacer(Clone)/" + (ability == 1 ? "Left" : "Up") + "\"");
             Assert.False(bonus.allMarksIsON);
             Assert.True(Player.CanBreak);
+            Assert.Null(GameObject.Find("Swap Canvas/BlockPlacer(Clone)"));
             if (ability == 1)
             {
                 BlockContainer tnt = At(spot);
                 Assert.Equal("TNT", tnt.Block.ObjectName);
+                BlockContainer chest = Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Chest"), spot + Vector3.back, Quaternion.identity);
                 game.Run("wait 1");
-                Assert.True(tnt == null);
+                Assert.True(tnt != null);
                 Vector3[] line = { spot + Vector3.right, spot + Vector3.right * 2, spot + Vector3.right * 3 };
                 Assert.All(line, p => Assert.True(At(p) == null || At(p).Block.ObjectID == 18 || At(p).Block.ObjectID == 16));
                 Assert.NotEmpty(Object.FindObjectsOfType<PickUpContainer>());   // blocks blown up drop their pick-ups
-                spots = new[] { spot }.Concat(line).Where(p => At(p) == null && Breakable(p + Vector3.down)).ToArray();
+                game.Run("wait 1.1");
+                Assert.True(tnt == null && chest != null);
+                Assert.All(Object.FindObjectsOfType<BlockContainer>().Where(b => Vector3.Distance(b.transform.position, spot) <= 1),
+                           b => Assert.True(b is ChestContainer || !b.Block.CouldBreak));
+                spots = Enumerable.Range(0, 20).Select(i => spot + new Vector3(i % 5 - 2, -(i / 5), 0))
+                    .Where(p => At(p) == null && Breakable(p + Vector3.down)).ToArray();
                 foreach (Vector3 p in spots.Concat(spots))
                     game.Run("tap " + Point(p));
             }

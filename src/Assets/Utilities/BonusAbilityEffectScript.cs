@@ -72,7 +72,7 @@ public class BonusAbilityEffect : MonoBehaviour
             if (blocksToDestroy[i].transform != null)
             {
                 BlockContainer blockContainer = blocksToDestroy[i].transform.GetComponent<BlockContainer>();
-                if(blockContainer != null && blockContainer.Block.ObjectID != 18 && blockContainer.Block.ObjectID != 16)
+                if(blockContainer != null && blockContainer.Block.ObjectID != 18 && blockContainer.Block.ObjectID != 16 && blockContainer.Block.ObjectID != 19)
                 {
                     blockContainer.DestroyContainer(true);
                 }
