@@ -127,13 +127,19 @@ public class HostCommands
         EngineHost.ClearTouches();
     }
 
-    // Two fingers about the screen's centre move apart by that many pixels (together when negative).
+    // Two fingers about the screen's centre touch down one after the other (Began, as Swipe starts), then move apart by
+    // that many pixels (together when negative).
     static void Pinch(float spread)
     {
-        float x = Screen.width / 2f, y = Screen.height / 2f, step = spread / 20f;
+        float x = Screen.width / 2f, y = Screen.height / 2f, step = spread / 20f, start = 100 + Mathf.Max(0, -spread / 2);
+        EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(x - start, y), phase = TouchPhase.Began });
+        EngineHost.Frame();
+        EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(x - start, y), phase = TouchPhase.Stationary },
+                              new Touch { fingerId = 1, position = new Vector2(x + start, y), phase = TouchPhase.Began });
+        EngineHost.Frame();
         for (int i = 1; i <= 10; i++)
         {
-            float offset = 100 + Mathf.Max(0, -spread / 2) + step * i;
+            float offset = start + step * i;
             EngineHost.SetTouches(new Touch { fingerId = 0, position = new Vector2(x - offset, y), deltaPosition = new Vector2(-step, 0), phase = TouchPhase.Moved },
                                   new Touch { fingerId = 1, position = new Vector2(x + offset, y), deltaPosition = new Vector2(step, 0), phase = TouchPhase.Moved });
             EngineHost.Frame();

@@ -242,7 +242,7 @@ public class MineTests
 
         game.Run("pinch 50");
         Assert.InRange(Camera.main.fieldOfView, 51, 64);
-        game.Run("pinch 1000");
+        game.Run("hold 8 -36 0 1", "pinch 1000");        // a pinch right after a dig's hold
         Assert.Equal(50, Camera.main.fieldOfView);
         game.Run("pinch -1000");
         Assert.Equal(65, Camera.main.fieldOfView);
