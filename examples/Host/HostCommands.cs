@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using CyroNor.MessageServer;
@@ -21,7 +22,7 @@ public class HostCommands
         Directory.CreateDirectory(saveFolder);
         Application.persistentDataPath = Path.GetFullPath(saveFolder);
         Application.dataPath = FindAssets();
-        MessageServer.DataFolder = Path.GetFullPath(serverFolder);
+        MessageServer.DataFolder = serverFolder == "-" ? null : Path.GetFullPath(serverFolder);   // "-": no server, offline
         var roots = new Dictionary<string, GameObject>();
         foreach (string name in firstScene)
         {
@@ -152,12 +153,23 @@ public class HostCommands
         return float.Parse(text, System.Globalization.CultureInfo.InvariantCulture);
     }
 
-    static GameObject Find(string path)
+    // A path's "name#n" is the n-th active object of that name under one parent (from 1), e.g. ScrollButton(Clone)#2.
+    static GameObject Find(string path, Transform under = null)
     {
-        GameObject found = GameObject.Find(path);
-        if (found == null)
+        Match nth = Regex.Match(path, "^([^#]*)#(\\d+)/?(.*)$");
+        string head = nth.Success ? nth.Groups[1].Value : path;
+        Transform found = under == null ? GameObject.Find(head)?.transform : under.Find(head);
+        if (found != null && nth.Success)
+        {
+            string name = found.name;
+            IEnumerable<Transform> siblings = found.parent != null ? found.parent.Cast<Transform>() : UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null);
+            found = siblings.Where(t => t.name == name && t.gameObject.activeSelf).ElementAtOrDefault(int.Parse(nth.Groups[2].Value) - 1);
+            if (found != null && nth.Groups[3].Value != "")
+                return Find(nth.Groups[3].Value, found);
+        }
+        if (found == null || !found.gameObject.activeInHierarchy)
             throw new ArgumentException("no active object " + path);
-        return found;
+        return found.gameObject;
     }
 
     static void Check(bool done, string path)
@@ -166,10 +178,20 @@ public class HostCommands
             throw new ArgumentException(path + " takes no such event");
     }
 
+    // A UI object's text, a filled Image's or a Slider's value, a world object's (collider or renderer) position as tap takes it.
     static void Show(Transform item, string indent)
     {
         Text text = item.GetComponent<Text>();
-        Console.WriteLine(indent + item.name + (text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : ""));
+        Image image = item.GetComponent<Image>();
+        Slider slider = item.GetComponent<Slider>();
+        string shown = text != null && !string.IsNullOrEmpty(text.text) ? ": " + text.text : "";
+        if (image != null && image.type == Image.Type.Filled)
+            shown += FormattableString.Invariant($" fill {image.fillAmount:0.##}");
+        if (slider != null)
+            shown += FormattableString.Invariant($" value {slider.value:0.##} of {slider.minValue:0.##}..{slider.maxValue:0.##}");
+        if (item.GetComponent<Collider>() != null || item.GetComponent<Renderer>() != null)
+            shown += FormattableString.Invariant($" at {item.position.x:0.##} {item.position.y:0.##} {item.position.z:0.##}");
+        Console.WriteLine(indent + item.name + shown);
         foreach (Transform child in item)
             if (child.gameObject.activeSelf)
                 Show(child, indent + "  ");

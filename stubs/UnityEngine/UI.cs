@@ -19,7 +19,9 @@ namespace UnityEngine.UI
 
     public class Image : Graphic
     {
+        public enum Type { Simple, Sliced, Tiled, Filled }
         public Sprite sprite;
+        public Type type;
         public float fillAmount = 1f;
     }
 

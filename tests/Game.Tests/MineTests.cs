@@ -247,4 +247,23 @@ public class MineTests
         game.Run("pinch -1000");
         Assert.Equal(65, Camera.main.fieldOfView);
     }
+
+    // Host: a server folder of "-" runs offline (the side menu's battle is refused); show prints a world object's position
+    // and a filled image's value; "name#n" names the n-th of same-named siblings.
+    [Fact]
+    public void TheHostRunsOfflineAndShowsWhereTheBlocksAre()
+    {
+        var game = TestGame.NewGame(serverFolder: "-");
+        game.Run("click \"PlayerHUD(Clone)/SideMenu/BattleButton\"");
+        Assert.Equal("Нет доступа к серверу. Провести тренировку?", GameObject.Find("PlayerHUD(Clone)/NotificationWindow/Text").GetComponent<Text>().text);
+
+        var output = new System.IO.StringWriter();
+        System.IO.TextWriter console = System.Console.Out;
+        System.Console.SetOut(output);
+        game.Run("show Mine0(Clone)/StoneBlock(Clone)#2", "show " + Bonus + "Sector0");
+        System.Console.SetOut(console);
+        Transform second = GameObject.Find("Mine0(Clone)").transform.Cast<Transform>().Where(t => t.name == "StoneBlock(Clone)").ElementAt(1);
+        Assert.Contains("StoneBlock(Clone) at " + Point(second.position) + "\n", output.ToString());
+        Assert.Contains("Green fill 0\n", output.ToString());
+    }
 }
