@@ -239,7 +239,7 @@ public class GameManager : MonoBehaviour
         if (mine != null)
         {
             GameObject mineObj = mine.gameObject;
-            BlockContainer[] blocks = mineObj.GetComponentsInChildren<BlockContainer>();
+            BlockContainer[] blocks = mineObj.GetComponentsInChildren<BlockContainer>(true);
             if (blocks.Length == 0)
                 emptyMine = true;
         }

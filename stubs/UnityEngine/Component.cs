@@ -14,6 +14,7 @@ namespace UnityEngine
         public T GetComponent<T>() => go.GetComponent<T>();
         public T GetComponentInChildren<T>() => go.GetComponentInChildren<T>();
         public T[] GetComponentsInChildren<T>() => go.GetComponentsInChildren<T>();
+        public T[] GetComponentsInChildren<T>(bool includeInactive) => go.GetComponentsInChildren<T>(includeInactive);
 
         // Called once when the component joins the scene (not for prefab assets).
         internal virtual void OnSceneAdd() { }

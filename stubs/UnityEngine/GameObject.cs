@@ -72,7 +72,7 @@ namespace UnityEngine
         public T GetComponentInChildren<T>() => GetComponentsInChildren<T>(false).FirstOrDefault();
         public T[] GetComponentsInChildren<T>() => GetComponentsInChildren<T>(false);
 
-        internal T[] GetComponentsInChildren<T>(bool includeInactive)
+        public T[] GetComponentsInChildren<T>(bool includeInactive)
         {
             var list = new List<T>();
             if (includeInactive || activeInHierarchy) Collect(transform, includeInactive, list);

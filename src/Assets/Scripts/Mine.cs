@@ -517,7 +517,7 @@ public class Mine : MonoBehaviour {
 	    mine.gameSaveTime = DateTime.Now;
 	    mine.gameSaveTimeString = mine.gameSaveTime.ToString();
 	    mine.openNum = GameManager.Instance.openNumber;
-	    BlockContainer[] conts = this.GetComponentsInChildren<BlockContainer>();
+	    BlockContainer[] conts = this.GetComponentsInChildren<BlockContainer>(true);
 	    Dictionary<int, List<BlockContainerParams>> blockDictionary = new Dictionary<int, List<BlockContainerParams>>();
 	    List<Params> testParams = new List<Params>();
 	    List<int> IDs = new List<int>();
