@@ -39,6 +39,22 @@ public class SaveTests
         Assert.False(File.Exists(SaveFile(game)));
     }
 
+    // J2 in the market, where the mine is inactive: the pause saves the purchase and the whole mine.
+    [Fact]
+    public void PauseInTheMarketSavesThePurchaseAndTheMine()
+    {
+        var game = TestGame.NewGame();
+        int blocks = MineBlocks();
+        game.Run("click " + SideMenu + "MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click PlayerHUD(Clone)/MarketBanners/Dealer",
+            "click \"PlayerHUD(Clone)/MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot 0\"", "click PurchaseCanvas(Clone)/Window/AcceptButton", "pause");
+        int bought = GameManager.Instance.LocalPlayer.Inventory[0].ObjectID;
+
+        game.Relaunch();
+        game.Run("wait 5");
+        Assert.Equal(bought, GameManager.Instance.LocalPlayer.Inventory[0].ObjectID);
+        Assert.Equal(blocks, MineBlocks());
+    }
+
     static int CountBlocks(SimpleJSON.JSONNode blockParams)
     {
         int count = 0;
