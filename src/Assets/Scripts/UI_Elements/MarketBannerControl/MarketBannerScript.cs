@@ -43,12 +43,12 @@ public class MarketBannerScript : MonoBehaviour
 
         downPaper.SetActive(false);
 
-        GameManager.onMineTeleported += DisableMarketBanners;
+        GameManager.onMineTeleported += LeavingMarketScene;
     }
 
     void OnDestroy()
     {
-        GameManager.onMineTeleported -= DisableMarketBanners;
+        GameManager.onMineTeleported -= LeavingMarketScene;
     }
 
     public void CameraMovedRight(bool movedFromRight, int charID)
@@ -109,6 +109,7 @@ public class MarketBannerScript : MonoBehaviour
     public void LeavingMarketScene()
     {
         DisableMarketBanners();
+        gameObject.SetActive(false);
     }
 
     public void DisableMarketBanners()
