@@ -24,9 +24,10 @@ public class MarketTests
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
     static BaseObject Item(int id) => BaseObjectResources.GetObjectByID(id);
 
-    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner) → back to the mine.
+    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner); the top panel's mine, market and
+    // battle buttons and the side menu travel on; back in the mine the characters can't be reached.
     [Fact]
-    public void SideMenuTravelsToTheMarketAndBack()
+    public void SideMenuAndTopPanelTravelToTheMarketAndBack()
     {
         var game = InMarket();
         Assert.Equal(GameState.Market, GameManager.Instance.State);
@@ -34,9 +35,16 @@ public class MarketTests
         Assert.Equal(GameObject.Find("CameraView2").transform.position, Camera.main.transform.position, new Vec3Near());
         Assert.Equal("Продавец", Text(Hud + "MarketBanners/LeftTopBanner/Name"));
 
-        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5");
+        game.Run("click TopPanel(Clone)/MineButton", "wait 5");
         Assert.Equal(GameState.Mine, GameManager.Instance.State);
         Assert.True(GameManager.Instance.currentMine.gameObject.activeSelf);
+        Assert.Null(GameObject.Find(Hud + "MarketBanners/Dealer"));
+
+        game.Run("click TopPanel(Clone)/MarketButton", "wait 5");
+        Assert.Equal(GameState.Market, GameManager.Instance.State);
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "click TopPanel(Clone)/BattleButton", "wait 2");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.Equal("Противник не найден. Провести тренировку?", Text(Hud + "NotificationWindow/Text"));
     }
 
     // J24: 7 simple and 5 rare items; buying for gold adds the item, lowers the gold and marks it sold; too little gold, no room.
