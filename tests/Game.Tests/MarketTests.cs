@@ -78,11 +78,19 @@ public class MarketTests
         Assert.Equal("Нет свободного места.", Text("PurchaseCanvas(Clone)/Window/Result"));
     }
 
-    // J25: the black market (server connection): its six packs, the ability item and five legendary items.
+    // J25: the blacksmith's scrolls are sold for gold; the black market (server connection): its six packs, the ability item
+    // and five legendary items.
     [Fact]
-    public void BlackMarketListsPacksAbilityAndLegendaryItems()
+    public void BlacksmithSellsScrollsAndBlackMarketListsPacksAbilityAndLegendaryItems()
     {
         var game = InMarket();
+        P.ChangePlayerBalance(100);
+        game.Run("click " + Hud + "MarketBanners/Blacksmith", "click " + Hud + "Tabs/RightTab");
+        Assert.All(GameObject.Find(Hud + "BlacksmithShop").GetComponentsInChildren<MarketSlotItem>(), s => Assert.True(s.Object.ObjectGoldPrice > 0));
+        game.Run("click " + Hud + "BlacksmithShop/BlacksmithPanel/BlacksmithScroll/BlacksmithSlot2", "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal(350, P.Inventory[0].ObjectID);
+        Assert.Equal(50, P.Stats.GoldBalance);
+
         game.Run("click " + Hud + "MarketBanners/Dealer", "click " + Hud + "Tabs/RightTab");
         MarketSlotItem[] items = GameObject.Find(Hud + "MarketCanvas/BlackMarketItemsPanel/BlackMarketScroll")
             .GetComponentsInChildren<MarketSlotItem>();
