@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using CyroNor.MessageServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -97,6 +98,23 @@ public class MarketTests
         Assert.Equal(new[] { 201, 202, 203, 204, 210, 211, 206 }, items.Take(7).Select(i => i.Object.ObjectID));
         Assert.All(items.Skip(7), i => Assert.Equal(BaseObject.Rarity.Legendary, i.Object.objectRarity));
         Assert.Equal(5, items.Skip(7).Select(i => i.Object.ObjectID).Distinct().Count());
+    }
+
+    // J26: the stats panel's reset is bought for diamonds: too few are refused; with enough the points come back and the server takes the price.
+    [Fact]
+    public void StatsResetIsBoughtForDiamonds()
+    {
+        var game = TestGame.NewGame();
+        P.Stats.Power = 3;
+        string reset = "click " + Hud + "CharacterBase/Stats/StatsDistribute/Reset", accept = "click PurchaseCanvas(Clone)/Window/AcceptButton";
+        game.Run("click " + Hud + "InventoryButton", "click " + Hud + "Tabs/RightTab", "click " + Hud + "CharacterBase/Stats/SkillsButton", reset, accept, "wait 0.5");
+        Assert.Equal("Нужно больше черепов!", Text("PurchaseCanvas(Clone)/Window/Result"));
+
+        MessageServer.SendDiamonds(ServerTests.PlayerId(game), 40, false);
+        game.Run("click PurchaseCanvas(Clone)/Window/CloseButton", reset, accept, "wait 0.5");
+        Assert.Equal(1, P.Stats.Power);
+        Assert.Equal(2, P.UnusedStatPoints);
+        Assert.Equal(10, MessageServer.Load(ServerTests.PlayerId(game)).Diamonds);
     }
 
     // J28: an ore in the guild's sale slot is quoted, then sold for gold.

@@ -9,7 +9,7 @@ using Xunit;
 // E: the game server: login, diamonds, purchases, daily bonus, rivals, notifications.
 public class ServerTests
 {
-    static int PlayerId(TestGame game)
+    internal static int PlayerId(TestGame game)
     {
         return int.Parse(File.ReadAllText(Path.Combine(game.SaveFolder, "ServerPlayerId.txt")));
     }
