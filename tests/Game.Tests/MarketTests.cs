@@ -155,7 +155,7 @@ public class MarketTests
         Assert.Equal("Уровень 2 (до 20 дерева)", Text(Hud + "GuildPanel/WoodShop/Level"));
     }
 
-    // J30: two identical swords sharpen into a stronger one; a stone goes into a free socket.
+    // J30: wood is refused by both slots; two identical swords sharpen into a stronger one; a stone goes into a free socket.
     [Fact]
     public void BlacksmithSharpensSwordsAndInstallsStones()
     {
@@ -163,9 +163,11 @@ public class MarketTests
         P.AddNewItem(Item(130));
         P.AddNewItem(Item(130));
         P.AddNewItem(Item(131));
+        P.AddNewItem(Item(120));
         string top = " " + Hud + "BlacksmithSharpen/Top", bottom = " " + Hud + "BlacksmithSharpen/Bottom";
-        game.Run("click " + Hud + "MarketBanners/Blacksmith",
-            "drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
+        game.Run("click " + Hud + "MarketBanners/Blacksmith", "drag " + string.Format(Inv, 3) + top, "drag " + string.Format(Inv, 3) + bottom);
+        Assert.Equal(120, P.Inventory[3].ObjectID);
+        game.Run("drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
             "click " + Hud + "BlacksmithSharpen/SharpenButton");
         var sword = (BaseWeapon)P.SharpenShopInventory[2];
         Assert.Equal(11, sword.Damage);

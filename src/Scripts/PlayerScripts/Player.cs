@@ -327,6 +327,8 @@ public class Player : MonoBehaviour {
                 return false;
             case SlotLocation.OreExcange:
                 return slot.Index == 0;
+            case SlotLocation.SharpenItem:
+                return item is BaseWeapon || (slot.Index == 0 ? item is BaseStone : item is BaseArmor);
         }
         return true;
     }
