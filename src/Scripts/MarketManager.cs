@@ -61,7 +61,8 @@ public class MarketManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// Entering the market: the shops' stock (new every day), the brotherhood's new items and, once, the magic chest's slots.
+    /// Entering the market: the shops' stock (new every day), the brotherhood's new items, once, the magic chest's slots,
+    /// and the conductor's portal while it is paid.
     /// </summary>
     public void OnNewBattle(Player player) {
         marketState = true;
@@ -76,6 +77,8 @@ public class MarketManager : MonoBehaviour {
                 if (player.MarketChestInventory[i] != null)
                     hud.AddChestInventoryUI(i);
         }
+        if (portalIsActivated)
+            GameObject.FindGameObjectWithTag("MarketConductor").GetComponent<PortalActivator>().ActivatePortal();
     }
 
     /// <summary>

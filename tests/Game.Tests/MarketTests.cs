@@ -215,7 +215,8 @@ public class MarketTests
         Assert.Equal("50", Text("PurchaseCanvas(Clone)/Window/Product/Price"));
     }
 
-    // J33: with 3 artifacts, the level and the gold the portal teleports to the next biome's new mine; regenerating costs 100000.
+    // J33: with 3 artifacts, the level and the gold the portal opens; declined, it is there again on the next visit after a load,
+    // uncharged, and teleports to the next biome's new mine; regenerating costs 100000.
     [Fact]
     public void ConductorTeleportsToTheNextBiomeAndRegeneratesTheMine()
     {
@@ -232,6 +233,11 @@ public class MarketTests
         Assert.Equal(0, P.CountOfArtifacts);
         Assert.Equal(0, P.Stats.GoldBalance);
 
+        game.Run("click " + Hud + "AcceptTeleportWindow/DeclineButton", "quit");
+        game.Relaunch();
+        game.Run("wait 3", "click " + Hud + "SideMenu/MineMarketButton", "wait 5");
+        Assert.NotNull(GameObject.Find("Conductor/Portal"));
+        Assert.Equal(0, P.Stats.GoldBalance);
         game.Run("click " + Hud + "AcceptTeleportWindow/AcceptButton", "wait 40");
         Assert.Equal(GameState.Mine, GameManager.Instance.State);
         Assert.Equal(1, GameManager.Instance.currentMine.mineNumber);
