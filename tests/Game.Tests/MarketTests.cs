@@ -253,6 +253,15 @@ public class MarketTests
         Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
     }
 
+    // J34: the claimed daily bonus chest stands in front of the mine's top row: a hold on it opens it.
+    [Fact]
+    public void DailyBonusChestOpensInFrontOfTheMine()
+    {
+        var game = TestGame.NewGame();
+        game.Run("click DailyBonus(Clone)/ClaimButton", "wait 0.5", "hold 0 0 -1 0.5");
+        Assert.NotNull(GameObject.Find("ChestMenu(Clone)"));
+    }
+
     class Vec3Near : System.Collections.Generic.IEqualityComparer<Vector3>
     {
         public bool Equals(Vector3 a, Vector3 b) => Vector3.Distance(a, b) < 0.2f;
