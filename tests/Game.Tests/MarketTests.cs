@@ -155,18 +155,18 @@ public class MarketTests
         Assert.Equal("Уровень 2 (до 20 дерева)", Text(Hud + "GuildPanel/WoodShop/Level"));
     }
 
-    // J30: wood is refused by both slots; two identical swords sharpen into a stronger one; a stone goes into a free socket.
+    // J30: wood is refused by both slots; ingots, furnaces and bread show no sockets; two identical swords sharpen into
+    // a stronger one; a stone goes into a free socket.
     [Fact]
     public void BlacksmithSharpensSwordsAndInstallsStones()
     {
         var game = InMarket();
-        P.AddNewItem(Item(130));
-        P.AddNewItem(Item(130));
-        P.AddNewItem(Item(131));
-        P.AddNewItem(Item(120));
+        foreach (int id in new[] { 130, 130, 131, 120, 40, 7, 80 })
+            P.AddNewItem(Item(id));
         string top = " " + Hud + "BlacksmithSharpen/Top", bottom = " " + Hud + "BlacksmithSharpen/Bottom";
         game.Run("click " + Hud + "MarketBanners/Blacksmith", "drag " + string.Format(Inv, 3) + top, "drag " + string.Format(Inv, 3) + bottom);
         Assert.Equal(120, P.Inventory[3].ObjectID);
+        Assert.All(new[] { 4, 5, 6 }, i => Assert.Null(GameObject.Find(string.Format(Inv, i).Trim('"') + "/Stone0")));
         game.Run("drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
             "click " + Hud + "BlacksmithSharpen/SharpenButton");
         var sword = (BaseWeapon)P.SharpenShopInventory[2];
