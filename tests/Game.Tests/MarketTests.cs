@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using CyroNor.MessageServer;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -24,9 +25,10 @@ public class MarketTests
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
     static BaseObject Item(int id) => BaseObjectResources.GetObjectByID(id);
 
-    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner) → back to the mine.
+    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner); the top panel's mine, market and
+    // battle buttons and the side menu travel on; back in the mine the characters can't be reached.
     [Fact]
-    public void SideMenuTravelsToTheMarketAndBack()
+    public void SideMenuAndTopPanelTravelToTheMarketAndBack()
     {
         var game = InMarket();
         Assert.Equal(GameState.Market, GameManager.Instance.State);
@@ -34,9 +36,16 @@ public class MarketTests
         Assert.Equal(GameObject.Find("CameraView2").transform.position, Camera.main.transform.position, new Vec3Near());
         Assert.Equal("Продавец", Text(Hud + "MarketBanners/LeftTopBanner/Name"));
 
-        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5");
+        game.Run("click TopPanel(Clone)/MineButton", "wait 5");
         Assert.Equal(GameState.Mine, GameManager.Instance.State);
         Assert.True(GameManager.Instance.currentMine.gameObject.activeSelf);
+        Assert.Null(GameObject.Find(Hud + "MarketBanners/Dealer"));
+
+        game.Run("click TopPanel(Clone)/MarketButton", "wait 5");
+        Assert.Equal(GameState.Market, GameManager.Instance.State);
+        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "click TopPanel(Clone)/BattleButton", "wait 2");
+        Assert.Equal(GameState.Mine, GameManager.Instance.State);
+        Assert.Equal("Противник не найден. Провести тренировку?", Text(Hud + "NotificationWindow/Text"));
     }
 
     // J24: 7 simple and 5 rare items; buying for gold adds the item, lowers the gold and marks it sold; too little gold, no room.
@@ -70,17 +79,42 @@ public class MarketTests
         Assert.Equal("Нет свободного места.", Text("PurchaseCanvas(Clone)/Window/Result"));
     }
 
-    // J25: the black market (server connection): its six packs, the ability item and five legendary items.
+    // J25: the blacksmith's scrolls are sold for gold; the black market (server connection): its six packs, the ability item
+    // and five legendary items.
     [Fact]
-    public void BlackMarketListsPacksAbilityAndLegendaryItems()
+    public void BlacksmithSellsScrollsAndBlackMarketListsPacksAbilityAndLegendaryItems()
     {
         var game = InMarket();
+        P.ChangePlayerBalance(100);
+        game.Run("click " + Hud + "MarketBanners/Blacksmith", "click " + Hud + "Tabs/RightTab");
+        Assert.All(GameObject.Find(Hud + "BlacksmithShop").GetComponentsInChildren<MarketSlotItem>(), s => Assert.True(s.Object.ObjectGoldPrice > 0));
+        game.Run("click " + Hud + "BlacksmithShop/BlacksmithPanel/BlacksmithScroll/BlacksmithSlot2", "click PurchaseCanvas(Clone)/Window/AcceptButton");
+        Assert.Equal(350, P.Inventory[0].ObjectID);
+        Assert.Equal(50, P.Stats.GoldBalance);
+
         game.Run("click " + Hud + "MarketBanners/Dealer", "click " + Hud + "Tabs/RightTab");
         MarketSlotItem[] items = GameObject.Find(Hud + "MarketCanvas/BlackMarketItemsPanel/BlackMarketScroll")
             .GetComponentsInChildren<MarketSlotItem>();
         Assert.Equal(new[] { 201, 202, 203, 204, 210, 211, 206 }, items.Take(7).Select(i => i.Object.ObjectID));
         Assert.All(items.Skip(7), i => Assert.Equal(BaseObject.Rarity.Legendary, i.Object.objectRarity));
         Assert.Equal(5, items.Skip(7).Select(i => i.Object.ObjectID).Distinct().Count());
+    }
+
+    // J26: the stats panel's reset is bought for diamonds: too few are refused; with enough the points come back and the server takes the price.
+    [Fact]
+    public void StatsResetIsBoughtForDiamonds()
+    {
+        var game = TestGame.NewGame();
+        P.Stats.Power = 3;
+        string reset = "click " + Hud + "CharacterBase/Stats/StatsDistribute/Reset", accept = "click PurchaseCanvas(Clone)/Window/AcceptButton";
+        game.Run("click " + Hud + "InventoryButton", "click " + Hud + "Tabs/RightTab", "click " + Hud + "CharacterBase/Stats/SkillsButton", reset, accept, "wait 0.5");
+        Assert.Equal("Нужно больше черепов!", Text("PurchaseCanvas(Clone)/Window/Result"));
+
+        MessageServer.SendDiamonds(ServerTests.PlayerId(game), 40, false);
+        game.Run("click PurchaseCanvas(Clone)/Window/CloseButton", reset, accept, "wait 0.5");
+        Assert.Equal(1, P.Stats.Power);
+        Assert.Equal(2, P.UnusedStatPoints);
+        Assert.Equal(10, MessageServer.Load(ServerTests.PlayerId(game)).Diamonds);
     }
 
     // J28: an ore in the guild's sale slot is quoted, then sold for gold.
@@ -121,17 +155,19 @@ public class MarketTests
         Assert.Equal("Уровень 2 (до 20 дерева)", Text(Hud + "GuildPanel/WoodShop/Level"));
     }
 
-    // J30: two identical swords sharpen into a stronger one; a stone goes into a free socket.
+    // J30: wood is refused by both slots; ingots, furnaces and bread show no sockets; two identical swords sharpen into
+    // a stronger one; a stone goes into a free socket.
     [Fact]
     public void BlacksmithSharpensSwordsAndInstallsStones()
     {
         var game = InMarket();
-        P.AddNewItem(Item(130));
-        P.AddNewItem(Item(130));
-        P.AddNewItem(Item(131));
+        foreach (int id in new[] { 130, 130, 131, 120, 40, 7, 80 })
+            P.AddNewItem(Item(id));
         string top = " " + Hud + "BlacksmithSharpen/Top", bottom = " " + Hud + "BlacksmithSharpen/Bottom";
-        game.Run("click " + Hud + "MarketBanners/Blacksmith",
-            "drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
+        game.Run("click " + Hud + "MarketBanners/Blacksmith", "drag " + string.Format(Inv, 3) + top, "drag " + string.Format(Inv, 3) + bottom);
+        Assert.Equal(120, P.Inventory[3].ObjectID);
+        Assert.All(new[] { 4, 5, 6 }, i => Assert.Null(GameObject.Find(string.Format(Inv, i).Trim('"') + "/Stone0")));
+        game.Run("drag " + string.Format(Inv, 0) + top, "drag " + string.Format(Inv, 1) + bottom,
             "click " + Hud + "BlacksmithSharpen/SharpenButton");
         var sword = (BaseWeapon)P.SharpenShopInventory[2];
         Assert.Equal(11, sword.Damage);
@@ -179,7 +215,8 @@ public class MarketTests
         Assert.Equal("50", Text("PurchaseCanvas(Clone)/Window/Product/Price"));
     }
 
-    // J33: with 3 artifacts, the level and the gold the portal teleports to the next biome's new mine; regenerating costs 100000.
+    // J33: with 3 artifacts, the level and the gold the portal opens; declined, it is there again on the next visit after a load,
+    // uncharged, and teleports to the next biome's new mine; regenerating costs 100000.
     [Fact]
     public void ConductorTeleportsToTheNextBiomeAndRegeneratesTheMine()
     {
@@ -196,6 +233,11 @@ public class MarketTests
         Assert.Equal(0, P.CountOfArtifacts);
         Assert.Equal(0, P.Stats.GoldBalance);
 
+        game.Run("click " + Hud + "AcceptTeleportWindow/DeclineButton", "quit");
+        game.Relaunch();
+        game.Run("wait 3", "click " + Hud + "SideMenu/MineMarketButton", "wait 5");
+        Assert.NotNull(GameObject.Find("Conductor/Portal"));
+        Assert.Equal(0, P.Stats.GoldBalance);
         game.Run("click " + Hud + "AcceptTeleportWindow/AcceptButton", "wait 40");
         Assert.Equal(GameState.Mine, GameManager.Instance.State);
         Assert.Equal(1, GameManager.Instance.currentMine.mineNumber);
@@ -209,6 +251,15 @@ public class MarketTests
         Assert.Equal(0, P.Stats.GoldBalance);
         Assert.False(old);
         Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
+    }
+
+    // J34: the claimed daily bonus chest stands in front of the mine's top row: a hold on it opens it.
+    [Fact]
+    public void DailyBonusChestOpensInFrontOfTheMine()
+    {
+        var game = TestGame.NewGame();
+        game.Run("click DailyBonus(Clone)/ClaimButton", "wait 0.5", "hold 0 0 -1 0.5");
+        Assert.NotNull(GameObject.Find("ChestMenu(Clone)"));
     }
 
     class Vec3Near : System.Collections.Generic.IEqualityComparer<Vector3>
