@@ -235,7 +235,7 @@ public class CombatPawn : MonoBehaviour {
     IEnumerator DeathCoroutine(CombatPawn defender, int EX, bool attackVictory)
     {
         yield return null;
-        NetworkManager.Instance.SendNotification(BattlePre.Instance.RivalID, true, EX);
+        NetworkManager.Instance.SendNotification(BattlePre.Instance.RivalID, attackVictory, EX);
         if (battleResultPrefab != null)
         {
             BattleResult obj = Instantiate(battleResultPrefab);

@@ -80,7 +80,7 @@ public class BattleTests
         Assert.Equal("-20", GameObject.Find("BattleResult(Clone)/Experience").GetComponent<Text>().text);
         Assert.Equal(20, GameManager.Instance.LocalPlayer.Experience);
         string rivalRecord = File.ReadAllText(Path.Combine(server, "player1.json"));
-        Assert.Contains("[\"Vasya\",\"True\",\"-20\"]", rivalRecord);
+        Assert.Contains("[\"Vasya\",\"False\",\"-20\"]", rivalRecord);
     }
 
     // J37: chosen scrolls leave the inventory, become battle buttons; casting spends energy and deals the scroll's damage.
