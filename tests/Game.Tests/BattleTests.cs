@@ -83,34 +83,38 @@ public class BattleTests
         Assert.Contains("[\"Vasya\",\"False\",\"-20\"]", rivalRecord);
     }
 
-    // J37: chosen scrolls leave the inventory, become battle buttons; casting spends energy and deals the scroll's damage.
+    // J37: scrolls bought at the blacksmith; a chosen scroll leaves the inventory, becomes a battle button; casting spends
+    // energy and deals the scroll's damage; the next battle window lists the scrolls left.
     [Fact]
     public void ChosenScrollIsCastInTheFight()
     {
         string server = ServerWithRival(1);
         var game = TestGame.NewGame("Vasya", server);
         Player player = GameManager.Instance.LocalPlayer;
-        player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/351"));
-        player.AddNewItem(Resources.Load<BaseScroll>("MagicScrolls/350"));
+        string shop = "click PlayerHUD(Clone)/BlacksmithShop/BlacksmithPanel/BlacksmithScroll/BlacksmithSlot", buy = "click PurchaseCanvas(Clone)/Window/AcceptButton";
+        game.Run("click PlayerHUD(Clone)/SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click PlayerHUD(Clone)/MarketBanners/Blacksmith",
+                 "click PlayerHUD(Clone)/Tabs/RightTab", shop + 0, buy, shop + 2, buy, shop + 2, buy, "click PlayerHUD(Clone)/SideMenu/MineMarketButton", "wait 5");
         game.Run("click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
         string slots = Pre + "PrepareScrollsSet/ScrollInventory/Inventory Panel/Inventory Scroll/";
-        game.Run("click \"" + slots + "SCroll Inventory Slot 0/PreBattleSlotItem(Clone)\"",
-                 "click \"" + slots + "SCroll Inventory Slot 1/PreBattleSlotItem(Clone)\"");
+        game.Run("click \"" + slots + "SCroll Inventory Slot 0/PreBattleSlotItem(Clone)\"");
         Assert.Equal(351, GameObject.Find(Pre + "PrepareScrollsSet/BattleSlots/Attack1").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
-        Assert.Equal(350, GameObject.Find(Pre + "PrepareScrollsSet/BattleSlots/Def").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
 
         game.Run("click " + Pre + "EnemiesTab", "click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton");
-        Assert.DoesNotContain(player.Inventory.Concat(player.HotInventory), x => x != null && x is BaseScroll);
+        Assert.DoesNotContain(player.Inventory.Concat(player.HotInventory), x => x != null && x.ObjectID == 351);
         game.Run("wait 3.2");
-        Scroll[] buttons = GameObject.Find("MainBattleCanvas/Scrolls").GetComponentsInChildren<Scroll>();
-        Assert.Equal(2, buttons.Length);
-        Scroll icicle = buttons.First(b => b.BaseScroll.ObjectID == 351);
+        Scroll icicle = GameObject.Find("MainBattleCanvas/Scrolls").GetComponentsInChildren<Scroll>().Single();
+        Assert.Equal(351, icicle.BaseScroll.ObjectID);
         float energy = ScrollsManager.Instance.EnergyFloat;
         Assert.True(energy > 5f);
 
         EngineHost.Click(icicle.gameObject);
         Assert.Equal(energy - 3f, ScrollsManager.Instance.EnergyFloat, 3);
         Assert.Equal(1f - 15f * 1.1f / 100f, Fill("MainBattleCanvas/RightHealth"), 3);
+
+        for (int i = 0; i < 300 && GameObject.Find("BattleResult(Clone)") == null; i++)
+            game.Run("wait 1");
+        game.Run("click \"BattleResult(Clone)/BackButton\"", "wait 3", "click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
+        Assert.Equal(new[] { "PetalStorm", "2 шт." }, GameObject.Find(Pre + "PrepareScrollsSet/ScrollInventory").GetComponentsInChildren<Text>().Select(t => t.text));
     }
 
     // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more, so do diamonds.

@@ -55,10 +55,10 @@ public class Player : MonoBehaviour {
     public int Level { get { return level; } }
     public int Experience { get { return experience; } }
     public int UnusedStatPoints { get { return unusedStatPoints; } }
-    public BaseObject[] Inventory { get { return inventory; } }
-    public BaseObject[] HotInventory { get { return hotInventory; } }
+    public BaseObject[] Inventory { get { return Live(inventory); } }
+    public BaseObject[] HotInventory { get { return Live(hotInventory); } }
     public BaseObject[] BrotherhoodInventory { get { return brotherhoodInventory; } }
-    public BaseObject[] MarketChestInventory { get { return marketChestInventory; } }
+    public BaseObject[] MarketChestInventory { get { return Live(marketChestInventory); } }
     public BaseObject[] SharpenShopInventory { get { return sharpenShopInventory; } }
     public BaseArmor[] Armors { get { return armors; } }
     public BaseWeapon Weapon { get { return weapon; } set { weapon = value; } }
@@ -80,6 +80,14 @@ public class Player : MonoBehaviour {
 
     public bool CanAddNewItemToInventory {
         get { return Array.Exists(inventory, x => x == null); }
+    }
+
+    // A destroyed item (a scroll used up in a battle) leaves its slot empty, as it reads null in the engine.
+    private static BaseObject[] Live(BaseObject[] items) {
+        for (int i = 0; i < items.Length; i++)
+            if (items[i] == null)
+                items[i] = null;
+        return items;
     }
 
     #endregion
