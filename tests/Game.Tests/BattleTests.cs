@@ -93,7 +93,8 @@ public class BattleTests
         Player player = GameManager.Instance.LocalPlayer;
         player.ChangePlayerBalance(350);                    // an Icicle (150) and two PetalStorms (100)
         string shop = "click PlayerHUD(Clone)/BlacksmithShop/BlacksmithPanel/BlacksmithScroll/BlacksmithSlot", buy = "click PurchaseCanvas(Clone)/Window/AcceptButton";
-        game.Run("click PlayerHUD(Clone)/SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click PlayerHUD(Clone)/MarketBanners/Blacksmith",
+        game.ToMarket();
+        game.Run("click PlayerHUD(Clone)/MarketBanners/Blacksmith",
                  "click PlayerHUD(Clone)/Tabs/RightTab", shop + 0, buy, shop + 2, buy, shop + 2, buy, "click PlayerHUD(Clone)/SideMenu/MineMarketButton", "wait 5");
         game.Run("click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
         string slots = Pre + "PrepareScrollsSet/ScrollInventory/Inventory Panel/Inventory Scroll/";

@@ -18,7 +18,7 @@ public class MarketTests
     static TestGame InMarket()
     {
         var game = TestGame.NewGame();
-        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2");
+        game.ToMarket();
         return game;
     }
 
@@ -208,7 +208,9 @@ public class MarketTests
 
         game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "quit");
         game.Relaunch();
-        game.Run("wait 3", "click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click " + Hud + "MarketBanners/Chest");
+        game.Run("wait 3");
+        game.ToMarket();
+        game.Run("click " + Hud + "MarketBanners/Chest");
         Assert.Equal(131, GameObject.Find(Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot0").GetComponentInChildren<InventorySlotItem>().Object.ObjectID);
 
         game.Run("click " + Hud + "MagicChest/ChestItemsPanel/ChestScroll/ChestSlot29/ActivateLineButton(Clone)");
@@ -245,8 +247,8 @@ public class MarketTests
 
         P.ChangePlayerBalance(100000);
         Mine old = GameManager.Instance.currentMine;
-        game.Run("click " + Hud + "SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2",
-            "click " + Hud + "MarketBanners/Conductor", "click " + Hud + "Tabs/RightTab",
+        game.ToMarket();
+        game.Run("click " + Hud + "MarketBanners/Conductor", "click " + Hud + "Tabs/RightTab",
             "click " + Hud + "ConductorMineRestart/RegenerateButton", "wait 40");
         Assert.Equal(0, P.Stats.GoldBalance);
         Assert.False(old);

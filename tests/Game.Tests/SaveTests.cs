@@ -46,7 +46,8 @@ public class SaveTests
         var game = TestGame.NewGame();
         int blocks = MineBlocks();
         GameManager.Instance.LocalPlayer.ChangePlayerBalance(1000);         // whatever the dealer's first item costs
-        game.Run("click " + SideMenu + "MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2", "click PlayerHUD(Clone)/MarketBanners/Dealer",
+        game.ToMarket();
+        game.Run("click PlayerHUD(Clone)/MarketBanners/Dealer",
             "click \"PlayerHUD(Clone)/MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot 0\"", "click PurchaseCanvas(Clone)/Window/AcceptButton", "pause");
         int bought = GameManager.Instance.LocalPlayer.Inventory[0].ObjectID;
 

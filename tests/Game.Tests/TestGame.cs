@@ -48,5 +48,11 @@ public class TestGame
         return game;
     }
 
+    // Side menu → market, the camera snapped to the dealer.
+    public void ToMarket()
+    {
+        Run("click PlayerHUD(Clone)/SideMenu/MineMarketButton", "wait 5", "hold 0 6 0 0.5", "wait 2");
+    }
+
     public const string MenuNameInput = "MainMenu/GameStartPanel/NameInput";
 }
