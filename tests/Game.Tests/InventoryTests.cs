@@ -130,22 +130,21 @@ public class InventoryTests
         Assert.Equal(41, GameObject.Find(Result + Item).GetComponent<InventorySlotItem>().Object.ObjectID);
     }
 
-    // J16: digging the nearest furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is
+    // J16: digging a furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is
     // taken; the furnace doesn't break while not empty; the big button closes it.
     [Fact]
     public void FurnaceBakesWhileOreAndFuelLast()
     {
         var game = Open((4, 3), (3, 2));
         game.Run("click " + Hud + "Tabs/BigButtonPanel");
-        FurnaceContainer furnace = Object.FindObjectsOfType<FurnaceContainer>()
-            .OrderBy(f => f.transform.position.z).First();
-        Vector3 at = furnace.transform.position;
-        string tap = string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1} {2} ", at.x, at.y, at.z);
-        // Blocks in front are dug through first (a furnace opened under a held finger closes again); a short tap opens it.
-        if (at.z > 0)
-            game.Run(tap + 4 * at.z);
-        if (FurnaceContainer.LastSelectedFurnace == null)
-            game.Run(tap + "0.13");
+        // The mine differs on every run, and in some no furnace can be dug to: one stands in the top row in front, in view.
+        BlockContainer block = Object.FindObjectsOfType<BlockContainer>().First(b => b.transform.position.y == 0
+            && b.transform.position.z == 0 && Mathf.Abs(b.transform.position.x) < 6);
+        Vector3 at = block.transform.position;
+        Object.DestroyImmediate(block.gameObject);
+        var furnace = (FurnaceContainer)Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Furnace"), at, Quaternion.identity);
+        furnace.OnPlace();
+        game.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1} {2} 0.13", at.x, at.y, at.z));
         Assert.Same(furnace, FurnaceContainer.LastSelectedFurnace);
         const string Slots = "FurnaceCanvas(Clone)/Furnace/";
         game.Run("drag " + In(Inv(0)) + " " + Slots + "Resource", "drag " + In(Inv(1)) + " " + Slots + "Fuel", "wait 5.2");
