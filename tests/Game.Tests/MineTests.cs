@@ -17,12 +17,13 @@ public class MineTests
         return Object.FindObjectsOfType<BlockContainer>().FirstOrDefault(b => Vector3.Distance(b.transform.position, p) < 0.1f);
     }
 
-    // The front blocks (the camera looks at them straight on) of one kind, visible ones from the top row, left to right.
+    // The front blocks (the camera looks at them straight on) of one kind, visible ones from the top row, hidden ones from
+    // the rows the camera shows, left to right.
     static BlockContainer[] Front(string name, bool visible = true)
     {
         BlockContainer[] all = Object.FindObjectsOfType<BlockContainer>();
         return all.Where(b => b.transform.position.z == 0 && b.Block.ObjectName == name && (b.Visibility > 0) == visible
-                              && (!visible || b.transform.position.y == 0) && Mathf.Abs(b.transform.position.x) < 6
+                              && (visible ? b.transform.position.y == 0 : b.transform.position.y > -6) && Mathf.Abs(b.transform.position.x) < 6
                               && all.Count(x => x.transform.position == b.transform.position) == 1)
             .OrderBy(b => b.transform.position.x).ToArray();
     }
