@@ -79,6 +79,7 @@ public class BattleTests
 
         Assert.Equal("-20", GameObject.Find("BattleResult(Clone)/Experience").GetComponent<Text>().text);
         Assert.Equal(20, GameManager.Instance.LocalPlayer.Experience);
+        game.Run("wait 0.1");                               // the note reaches the server a frame after the result shows
         string rivalRecord = File.ReadAllText(Path.Combine(server, "player1.json"));
         Assert.Contains("[\"Vasya\",\"False\",\"-20\"]", rivalRecord);
     }
