@@ -138,13 +138,12 @@ public class InventoryTests
         var game = Open((4, 3), (3, 2));
         game.Run("click " + Hud + "Tabs/BigButtonPanel");
         // The mine differs on every run, and in some no furnace can be dug to: one stands in the top row in front, in view.
-        BlockContainer block = Object.FindObjectsOfType<BlockContainer>().First(b => b.transform.position.y == 0
-            && b.transform.position.z == 0 && Mathf.Abs(b.transform.position.x) < 6);
+        BlockContainer block = MineTests.Front("DirtBlock")[0];
         Vector3 at = block.transform.position;
         Object.DestroyImmediate(block.gameObject);
         var furnace = (FurnaceContainer)Object.Instantiate(Resources.Load<BlockContainer>("Prefabs/Blocks/Furnace"), at, Quaternion.identity);
         furnace.OnPlace();
-        game.Run(string.Format(System.Globalization.CultureInfo.InvariantCulture, "tap {0} {1} {2} 0.13", at.x, at.y, at.z));
+        game.Run("tap " + MineTests.Point(at) + " 0.13");
         Assert.Same(furnace, FurnaceContainer.LastSelectedFurnace);
         const string Slots = "FurnaceCanvas(Clone)/Furnace/";
         game.Run("drag " + In(Inv(0)) + " " + Slots + "Resource", "drag " + In(Inv(1)) + " " + Slots + "Fuel", "wait 5.2");

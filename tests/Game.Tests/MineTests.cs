@@ -19,7 +19,7 @@ public class MineTests
 
     // The front blocks (the camera looks at them straight on) of one kind, visible ones from the top row, hidden ones from
     // the rows the camera shows, left to right.
-    static BlockContainer[] Front(string name, bool visible = true)
+    internal static BlockContainer[] Front(string name, bool visible = true)
     {
         BlockContainer[] all = Object.FindObjectsOfType<BlockContainer>();
         return all.Where(b => b.transform.position.z == 0 && b.Block.ObjectName == name && (b.Visibility > 0) == visible
@@ -33,7 +33,7 @@ public class MineTests
         return At(p) != null && At(p).Block.CouldBreak;
     }
 
-    static string Point(Vector3 p)
+    internal static string Point(Vector3 p)
     {
         return string.Format(CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
     }
