@@ -20,7 +20,7 @@ public class TestGame
         ServerFolder = serverFolder ?? Path.Combine(root, "server");
         UnityEngine.Random.InitState(1);
         Host = HostCommands.Start(SaveFolder, ServerFolder);
-        // The same mine every run (the game seeds it from the clock).
+        // One mine for every test of a run (the game seeds it from the clock); .NET hashes the seed anew in each run.
         Resources.Load<Mine>("Prefabs/Mines/Mine0").seed = "tests";
     }
 
