@@ -120,6 +120,54 @@ public class BattleTests
         Assert.Equal(new[] { "PetalStorm", "2 шт." }, GameObject.Find(Pre + "PrepareScrollsSet/ScrollInventory").GetComponentsInChildren<Text>().Select(t => t.text));
     }
 
+    // J37 with each scroll in two stacks (a divided stack): the window lists each scroll once with both stacks' copies and the chosen one
+    // costs one copy; no scroll is cast during a fight's countdown; a defence scroll cast again while active lasts its full time again.
+    [Fact]
+    public void ScrollsInTwoStacksAndADefenceCastAgain()
+    {
+        var game = TestGame.NewGame("Vasya", ServerWithRival(30));
+        Player player = GameManager.Instance.LocalPlayer;
+        player.Stats.Power = 30;                            // a long fight
+        foreach (int id in new[] { 350, 351, 350, 351 })
+            Assert.True(player.AddNewItemAtNull(UnityEngine.Object.Instantiate(Resources.Load<BaseObject>("MagicScrolls/" + id))));
+        game.Run("click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
+        Assert.Equal(new[] { "PetalStorm", "2 шт.", "Icicle", "2 шт." },
+            GameObject.Find(Pre + "PrepareScrollsSet/ScrollInventory").GetComponentsInChildren<Text>().Select(t => t.text));
+        Scroll petal = PetalFight(game);
+        Assert.Equal(1, player.Inventory.Count(x => x != null && x.ObjectID == 350));
+        Assert.Equal(2, player.Inventory.Count(x => x != null && x.ObjectID == 351));
+
+        var defence = (BaseScroll[])typeof(CombatManager).GetField("activeDefenceScroll", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(CombatManager.Instance);
+        for (int i = 0; i < 30 && ScrollsManager.Instance.EnergyFloat < 8.5f; i++)
+            game.Run("wait 1");
+        EngineHost.Click(petal.gameObject);
+        game.Run("wait 2");
+        EngineHost.Click(petal.gameObject);
+        Assert.True(ScrollsManager.Instance.EnergyFloat < 4f);
+        game.Run("wait 7");                                 // 9 s after the first cast, 7 after the second; a cast lasts 8 s
+        Assert.Equal(350, defence[0].ObjectID);
+        game.Run("wait 1.5");
+        Assert.Null(defence[0]);
+
+        for (int i = 0; i < 300 && GameObject.Find("BattleResult(Clone)") == null; i++)
+            game.Run("wait 1");
+        game.Run("click \"BattleResult(Clone)/BackButton\"", "wait 3", "click " + BattleButton, "wait 2", "click " + Pre + "ScrollsTab");
+        PetalFight(game);
+    }
+
+    // The first scroll chosen, the fight begun; in its countdown the scroll's button casts nothing.
+    static Scroll PetalFight(TestGame game)
+    {
+        game.Run("click \"" + Pre + "PrepareScrollsSet/ScrollInventory/Inventory Panel/Inventory Scroll/SCroll Inventory Slot 0/PreBattleSlotItem(Clone)\"",
+            "click " + Pre + "EnemiesTab", "click " + Pre + "SelectEnemySet/Enemies/Enemy0", "click " + Pre + "SelectEnemySet/BattleButton", "wait 1");
+        Scroll petal = GameObject.Find("MainBattleCanvas/Scrolls").GetComponentsInChildren<Scroll>().Single();
+        Assert.Equal(350, petal.BaseScroll.ObjectID);
+        Assert.False(CombatManager.Instance._battleState == BattleState.InProgress);
+        EngineHost.Click(petal.gameObject);
+        Assert.True(ScrollsManager.Instance.EnergyFloat >= 5f);
+        return petal;
+    }
+
     // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more, so do diamonds.
     [Fact]
     public void AttemptsLimitTheFightAndComeBack()

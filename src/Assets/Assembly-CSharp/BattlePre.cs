@@ -397,6 +397,8 @@ public class BattlePre : MonoBehaviour
                                 playerScrolls[t].StackSize = playerScrolls[i].StackSize + playerScrolls[t].StackSize;
 
                                 playerScrolls.RemoveAt(i);
+                                i--;
+                                break;
                             }
                         }
                     }
@@ -504,6 +506,7 @@ public class BattlePre : MonoBehaviour
                 {
                     Destroy(scr);
                 }
+                return true;
             }
         }
 
@@ -520,6 +523,7 @@ public class BattlePre : MonoBehaviour
                 {
                     Destroy(scr);
                 }
+                return true;
             }
         }
 
@@ -536,6 +540,7 @@ public class BattlePre : MonoBehaviour
                 {
                     Destroy(scr);
                 }
+                return true;
             }
         }
 

@@ -398,6 +398,7 @@ public class CombatManager : MonoBehaviour {
 	}
 	private IEnumerator BattleTimer()
 	{
+		battleStart = false;
 		RectTransform newStartTimer = Instantiate(battleStartPrefab);
 		Text timerText = null;
 		float timer = 3;
@@ -469,13 +470,13 @@ public class CombatManager : MonoBehaviour {
 				//instant
 				StopCoroutine( "ClearEnemyDefScroll" );
 				activeDefenceScroll[ 1 ] = _scroll;
-				StartCoroutine( ClearEnemyDefScroll( _scroll.activeTime ) );
+				StartCoroutine( "ClearEnemyDefScroll", _scroll.activeTime );
 			}
 			else
 			{
 				StopCoroutine( "ClearPlayersDefScroll" );
 				activeDefenceScroll[ 0 ] = _scroll;
-				StartCoroutine( ClearPlayersDefScroll( _scroll.activeTime ) );
+				StartCoroutine( "ClearPlayersDefScroll", _scroll.activeTime );
 			}
 			return;
 		}

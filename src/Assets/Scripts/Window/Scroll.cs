@@ -78,7 +78,7 @@ public class Scroll : MonoBehaviour
             {
                 button.interactable = false;               
             }
-            if (ScrollsManager.Instance.EnergyFloat > baseScroll.energy && !button.interactable)
+            else if (ScrollsManager.Instance.EnergyFloat > baseScroll.energy && !button.interactable)
             {
                 button.interactable = true;                
             }
