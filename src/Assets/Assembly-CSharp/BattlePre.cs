@@ -666,7 +666,7 @@ public class BattlePre : MonoBehaviour
             int battles = Mathf.FloorToInt((float)total_seconds / secondsToNextBattleIncrease);
             if (battles > 0)
             {
-                GameManager.Instance.lastSwordAddTime = dt_now;
+                GameManager.Instance.lastSwordAddTime = dt_last.AddSeconds(battles * secondsToNextBattleIncrease);
                 battlesCount += battles;
                 AvailableBattles = Mathf.Clamp(battlesCount, 0, maxBattlesCount);
             }
