@@ -58,6 +58,15 @@ public class BattleTests
         Assert.True(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
     }
 
+    // J36's bot draws each of its stats from level 1 to the level given, both ends included.
+    [Fact]
+    public void BotStatsRunFromOneToTheGivenLevel()
+    {
+        var drawn = Enumerable.Range(0, 200).Select(i => PlayerStats.GetRandomStats(7)).SelectMany(s => new[] { s.Power, s.Dexterity, s.Intelligence });
+        Assert.Equal(1, drawn.Min());
+        Assert.Equal(7, drawn.Max());
+    }
+
     // J35: a strong rival on the server is listed (tutorial 4 on the first battle window), fought with its saved stats;
     // the loss costs 20 experience and the rival is told.
     [Fact]

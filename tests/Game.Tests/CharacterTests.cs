@@ -82,6 +82,16 @@ public class CharacterTests
 
         Assert.Throws<ArgumentException>(() => game.Run("click " + Points + "PowerPlus"));
         Assert.Equal(3, player.Stats.Power);
+
+        // Health comes back at power 3's rate (1 + 0.5 × 2 a second); a point spent later sets block chance from its base.
+        player.Stats.ApplyDamage(50);
+        float health = player.Stats.Health;
+        game.Run("wait 2");
+        Assert.Equal(health + 4f, player.Stats.Health, 0);
+        player.AssignUnussedPoints(1);
+        game.Run("click " + Hud + "Tabs/LeftTab", "click " + Hud + "Tabs/RightTab", "click " + Stats + "SkillsButton",
+            "click " + Points + "PowerPlus", "click " + Points + "Accept");
+        Assert.Equal(0.1f + 0.05f * 3, player.Stats.BlockChance, 3);
     }
 
     // J20: the edit-name button and the input rename the player on the HUD; an empty name keeps the old one.

@@ -66,7 +66,7 @@ public class PlayerStats {
 			maxHealth = 100+20*(value-1);
 			health = maxHealth;
 			healthRestoreAmount = 1 + 0.5f*(value-1); 
-			blockChance = Mathf.Clamp(blockChance + 0.05f*(value-1), 0.1f, 0.7f); 
+			blockChance = Mathf.Clamp(0.1f + 0.05f*(value-1), 0.1f, 0.7f); 
 		}
 	}
 
@@ -147,9 +147,9 @@ public class PlayerStats {
 	
 
 	public void ReceiveStatsUpdater(int[] _modificators){
-		power += _modificators [0];
-		intelligence += _modificators [1];
-		dexterity += _modificators [2];
+		Power += _modificators [0];
+		Intelligence += _modificators [1];
+		Dexterity += _modificators [2];
 		
 	}
 
@@ -200,7 +200,7 @@ public class PlayerStats {
 
 	public float CritChance {
 		get{
-			critChance = Mathf.Clamp (0.1f + (dexterity) * 0.05f, 0.1f, 0.7f);
+			critChance = Mathf.Clamp (0.1f + (dexterity-1) * 0.05f, 0.1f, 0.7f);
 			return critChance;
 		}
 	}
@@ -260,9 +260,9 @@ public class PlayerStats {
 	public static PlayerStats GetRandomStats(int maxStatLevel = 5){
 		
 		return new PlayerStats{
-			Power = UnityEngine.Random.Range(0, maxStatLevel),
-			Dexterity = UnityEngine.Random.Range(0, maxStatLevel),
-			Intelligence = UnityEngine.Random.Range(0, maxStatLevel)
+			Power = UnityEngine.Random.Range(1, maxStatLevel + 1),
+			Dexterity = UnityEngine.Random.Range(1, maxStatLevel + 1),
+			Intelligence = UnityEngine.Random.Range(1, maxStatLevel + 1)
 		};
 	}
 
@@ -324,7 +324,7 @@ public class PlayerStats {
 
             if (node["health"] != null)
             {
-                this.health = node["health"].AsInt;
+                this.health = node["health"].AsFloat;
             }
 
             if (node["maxHealth"] != null)
@@ -380,7 +380,7 @@ public class PlayerStats {
 
             if (node["mana"] != null)
             {
-                this.mana = node["mana"].AsInt;
+                this.mana = node["mana"].AsFloat;
             }
 
             if (node["maxMana"] != null)
