@@ -252,33 +252,38 @@ public class GameManager : MonoBehaviour
             {
                 alreadySaving = true;
 
-                MineSave mineSv = mine.MakeSaveData();
-                PlayerSave plSave = localPlayer.MakePlayerSave();
-                MarketSave mkSave = marketManager.MakeSaveData();
-
-                if (mineSv != null && plSave != null && mkSave != null)
+                try
                 {
-                    GameSave gameSave = new GameSave();
-                    
-                    gameSave.SavedMine = mineSv;
-                    gameSave.SavedPlayer = plSave;
-                    gameSave.savedMarket = mkSave;
+                    MineSave mineSv = mine.MakeSaveData();
+                    PlayerSave plSave = localPlayer.MakePlayerSave();
+                    MarketSave mkSave = marketManager.MakeSaveData();
 
-                    if (gameSave != null)
+                    if (mineSv != null && plSave != null && mkSave != null)
                     {
-                        string jsonString = JsonUtility.ToJson(gameSave);
-                        var N = SimpleJSON.JSON.Parse(jsonString);
+                        GameSave gameSave = new GameSave();
+                    
+                        gameSave.SavedMine = mineSv;
+                        gameSave.SavedPlayer = plSave;
+                        gameSave.savedMarket = mkSave;
 
-                        File.WriteAllText(Application.persistentDataPath + "/MyMineSave.sav", jsonString);
+                        if (gameSave != null)
+                        {
+                            string jsonString = JsonUtility.ToJson(gameSave);
+                            var N = SimpleJSON.JSON.Parse(jsonString);
 
-                        Debug.Log("Save complete");
+                            File.WriteAllText(Application.persistentDataPath + "/MyMineSave.sav", jsonString);
 
-                        alreadySaving = false;
+                            Debug.Log("Save complete");
+                        }
+                    }
+                    else
+                    {
+                        Debug.LogError("No Mine or/and Player save");
                     }
                 }
-                else
+                finally
                 {
-                    Debug.LogError("No Mine or/and Player save");
+                    alreadySaving = false;
                 }
             }
             else
@@ -453,8 +458,12 @@ public class GameManager : MonoBehaviour
 
                             DestroyImmediate(_loadScreen);
                         }
-                        catch
+                        catch (Exception e)
                         {
+                            Debug.LogError(e);
+                            DestroyImmediate(_loadScreen);
+                            DestroyImmediate(topPanel.gameObject);
+                            DestroyImmediate(mine.gameObject);
                             BeginGame((int)startType.NewGame);
                         }
                     }

@@ -33,6 +33,14 @@ public class SaveTests
         game.Run("pause", "resume");
         Assert.True(File.Exists(SaveFile(game)));
 
+        // A write that fails (a folder stands where the file goes) leaves the next save free to write.
+        File.Delete(SaveFile(game));
+        Directory.CreateDirectory(SaveFile(game));
+        Assert.ThrowsAny<UnauthorizedAccessException>(() => GameManager.Instance.TryToSaveGame());
+        Directory.Delete(SaveFile(game));
+        game.Run("pause", "resume");
+        Assert.True(File.Exists(SaveFile(game)));
+
         File.Delete(SaveFile(game));
         typeof(GameManager).GetProperty("State").SetValue(GameManager.Instance, GameState.Battle);
         GameManager.Instance.TryToSaveGame();
@@ -105,6 +113,24 @@ public class SaveTests
         Assert.Equal(40, furnace.Result.ObjectID);
         Assert.Equal(3, furnace.Result.StackSize);
         Assert.Null(GameObject.Find("TutorialCanvas(Clone)/CharacterWindow"));
+    }
+
+    // J3 with a save cut short: the launch starts a new game in a generated mine (which saves), one top panel, no loading screen left.
+    [Fact]
+    public void LaunchWithACutShortSaveStartsANewGame()
+    {
+        var game = new TestGame();
+        File.WriteAllText(SaveFile(game), "{\"SavedMine\":{\"layersCount\":");
+        game.Relaunch();
+        for (int i = 0; i < 120 && !GameManager.Instance.generationIsFinished; i++)
+            EngineHost.Run(1f);
+        game.Run("wait 1");
+        Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
+        Assert.Single(UnityEngine.Object.FindObjectsOfType<TopPanelUI>());
+        Assert.Null(GameObject.Find("LoadingScreen(Clone)"));
+        File.Delete(SaveFile(game));
+        game.Run("pause", "resume");
+        Assert.True(File.Exists(SaveFile(game)));
     }
 
     static BaseObject Stack(int id, int count)
