@@ -54,9 +54,9 @@ public class MainMenuScript : MonoBehaviour
 
     public void BeginGame(int startCase)
     {
-        if (name != null)
+        if (newName != string.Empty)
         {
-            GameManager.Instance.AssignNameAndStart(name);
+            GameManager.Instance.AssignNameAndStart(newName);
         }
     }
 }
