@@ -62,7 +62,7 @@ public partial class SideMenuSlider : MonoBehaviour
 
 	public void HideSlider()
 	{
-		StopAllCoroutines();
+		StopCoroutine("HideSliderByTime");
 		if (!sliderHidden)
 		{
 			sliderHidden = true;
@@ -76,7 +76,7 @@ public partial class SideMenuSlider : MonoBehaviour
 	{
 		if (Time.time > nextSliderOnTime)
 		{
-			StopAllCoroutines ();
+			StopCoroutine ("HideSliderByTime");
 			if (!sliderHidden)
 			{
 				HideSlider ();
@@ -98,7 +98,7 @@ public partial class SideMenuSlider : MonoBehaviour
 
 				sliderHidden = false;
 
-				StartCoroutine (HideSliderByTime ());
+				StartCoroutine ("HideSliderByTime");
 			}
 
 			nextSliderOnTime = Time.time + 0.5f;

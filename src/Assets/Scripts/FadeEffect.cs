@@ -12,6 +12,7 @@ public class FadeEffect : MonoBehaviour {
 	void Start () {
 		_image = gameObject.GetComponent<Image> ();
 		_state = initState;
+		timer = _state ? duration : 0f;
 		_image.color = new Color (1f, 1f, 1f, _state ? 1f : 0f);
 		enabled = false;
 	}
