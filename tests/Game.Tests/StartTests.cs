@@ -1,3 +1,6 @@
+using System.Collections;
+using System.Linq;
+using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -22,5 +25,20 @@ public class StartTests
         Assert.Equal("50", GameObject.Find("TopPanel(Clone)/Money/Text").GetComponent<Text>().text);
         Assert.Equal(1, GameManager.Instance.tutorialStep[0]);
         Assert.NotNull(GameObject.Find("TutorialCanvas(Clone)"));
+
+        // The chests go in place of drawn blocks; a block drawn again after its chest took its place is passed over.
+        Mine mine = GameManager.Instance.currentMine;
+        Vector3 at = mine.blocksInMine[1500].transform.position;
+        int chests = Object.FindObjectsOfType<ChestContainer>().Count(c => c.transform.position == at);
+        typeof(Mine).GetField("randomStream", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(mine, new SameDraw());
+        mine.StartCoroutine((IEnumerator)typeof(Mine).GetMethod("SpawnChest", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(mine, null));
+        game.Run("wait 0.5");
+        Assert.InRange(Object.FindObjectsOfType<ChestContainer>().Count(c => c.transform.position == at) - chests, 0, 1);
+    }
+
+    // Draws the lowest number every time.
+    class SameDraw : System.Random
+    {
+        public override int Next(int minValue, int maxValue) { return minValue; }
     }
 }

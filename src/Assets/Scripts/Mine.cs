@@ -451,6 +451,7 @@ public class Mine : MonoBehaviour {
 					cont.InitVisibility ();
 				}
 				cont.transform.SetParent (Instance.transform);
+				blocksInMine [index] = cont;
             }
 		}
         yield return null;
