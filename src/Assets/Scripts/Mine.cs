@@ -441,7 +441,7 @@ public class Mine : MonoBehaviour {
     IEnumerator SpawnChest() {
 		int chestIndex = randomStream.Next (15, 20);
 		for (int i = 0; i < chestIndex; ++i) {
-			int index = randomStream.Next(1500, blocksInMine.Count);
+			int index = randomStream.Next(blocksInMine.Count > 1500 ? 1500 : 0, blocksInMine.Count);
             if (blocksInMine[index].Block.ObjectName != "Unbreakable" && blocksInMine[index].Block.ObjectName != "Chest")
             {
 				Vector3 pos = blocksInMine [index].transform.position;
