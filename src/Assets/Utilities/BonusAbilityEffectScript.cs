@@ -69,7 +69,7 @@ public class BonusAbilityEffect : MonoBehaviour
 
         for (int i = 0; i < blocksToDestroy.Length; ++i)
         {
-            if (blocksToDestroy[i].transform != null)
+            if (blocksToDestroy[i] != null)
             {
                 BlockContainer blockContainer = blocksToDestroy[i].transform.GetComponent<BlockContainer>();
                 if(blockContainer != null && blockContainer.Block.ObjectID != 18 && blockContainer.Block.ObjectID != 16 && blockContainer.Block.ObjectID != 19)
