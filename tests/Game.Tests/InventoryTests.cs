@@ -158,6 +158,16 @@ public class InventoryTests
         Assert.Equal(2, player.Inventory[5].StackSize);
         Assert.True(furnace.Result == null);
         Assert.True(furnace != null);
+        // The ore taken out while it bakes stops the bake: nothing is made, the coal stays; put back, it bakes anew.
+        BaseObject coal = Object.Instantiate(BaseObjectResources.GetObjectByID(3));
+        coal.StackSize = 1;
+        Assert.True(player.AddNewItem(coal));
+        game.Run("drag " + In(Inv(System.Array.IndexOf(player.Inventory, coal))) + " " + Slots + "Fuel", "wait 2",
+                 "drag " + Slots + "Resource" + Item + " " + Inv(6), "wait 4");
+        Assert.True(furnace.Result == null);
+        Assert.Equal(1, furnace.Fuel.StackSize);
+        game.Run("drag " + In(Inv(6)) + " " + Slots + "Resource", "wait 5.2");
+        Assert.Equal(1, furnace.Result.StackSize);
         game.Run("click " + Hud + "Tabs/BigButtonPanel");
         Assert.Null(GameObject.Find("FurnaceCanvas(Clone)"));
         Assert.Null(FurnaceContainer.LastSelectedFurnace);

@@ -210,7 +210,9 @@ public class FurnaceContainer : BlockContainer
 		}
         else
         {
+           StopAllCoroutines();
            StopBake();
+           CheckRecipe();
         }
 
     }
