@@ -82,6 +82,12 @@ public class SaveTests
         Vector3 furnacePlace = furnace.transform.position;
         furnace.Resource = Stack(4, 3);
         furnace.Fuel = Stack(3, 3);
+        // Another furnace holds stone as its result: it bakes no ingot onto it, nor meanwhile.
+        FurnaceContainer other = GameManager.Instance.currentMine.GetComponentsInChildren<FurnaceContainer>()[1];
+        Vector3 otherPlace = other.transform.position;
+        other.Result = Stack(2, 1);
+        other.Resource = Stack(4, 3);
+        other.Fuel = Stack(3, 3);
         game.Run("click " + SideMenu + "SliderButton", "wait 1", "click " + SideMenu + "SaveButton", "quit");
         // Half a minute away: the furnace bakes meanwhile (5 s an ingot, 3 ores).
         string saved = File.ReadAllText(SaveFile(game));
@@ -104,6 +110,9 @@ public class SaveTests
         furnace = UnityEngine.Object.FindObjectsOfType<FurnaceContainer>().First(f => f.transform.position == furnacePlace);
         Assert.Equal(40, furnace.Result.ObjectID);
         Assert.Equal(3, furnace.Result.StackSize);
+        other = UnityEngine.Object.FindObjectsOfType<FurnaceContainer>().First(f => f.transform.position == otherPlace);
+        Assert.Equal(2, other.Result.ObjectID);
+        Assert.Equal(1, other.Result.StackSize);
         Assert.Null(GameObject.Find("TutorialCanvas(Clone)/CharacterWindow"));
     }
 

@@ -373,7 +373,7 @@ public class FurnaceContainer : BlockContainer
 
 					if(_result !=null)
 					{
-						if(_result.RemainPlace >= recipe.ObjectCount)
+						if(_result.ObjectID == recipe.ResultID && _result.RemainPlace >= recipe.ObjectCount)
 						{
 							while(numberOfBakes>0 && canBake)
 							{
