@@ -64,6 +64,13 @@ public class MineTests
         BlockContainer hidden = Front("DirtBlock", false).Concat(Front("StoneBlock", false)).First();
         game.Run("hold " + Point(hidden.transform.position) + " 3");
         Assert.NotNull(At(hidden.transform.position));
+
+        // A visibility set again while the last one still fades in goes to the new value.
+        BlockContainer lit = Front("DirtBlock")[0];
+        lit.Visibility = 0f;
+        lit.Visibility = 1f;
+        game.Run("wait 1");
+        Assert.Equal(1f, lit.Visibility);
     }
 
     static T Copy<T>(string path, int stack = 1) where T : BaseObject

@@ -58,6 +58,7 @@ public class BlockContainer : MonoBehaviour, IDamagable
   protected float maxDamageCooldown = 1.0f;
 
   private Coroutine cooldownCoroutine;
+  private Coroutine visibilityCoroutine;
 
   [SerializeField]
   private TorchContainer lastTouchedTorch;
@@ -134,7 +135,11 @@ public class BlockContainer : MonoBehaviour, IDamagable
       float maxVisibilityByDepth = Mathf.Lerp(1.0f, 0.7f, transform.position.z / Mine.Instance.LayersCount);
       float clampedVisibility = Mathf.Clamp(value, 0.0f, maxVisibilityByDepth);
 
-      StartCoroutine(SmoothVisibility(clampedVisibility));
+      if (this.visibilityCoroutine != null)
+      {
+        this.StopCoroutine(this.visibilityCoroutine);
+      }
+      this.visibilityCoroutine = StartCoroutine(SmoothVisibility(clampedVisibility));
     }
   }
 
