@@ -171,7 +171,7 @@ public class BlockContainer : MonoBehaviour, IDamagable
         }
         else if (this.visibility > 0)
         {
-          if (this.render.sharedMaterial != this.defaultMaterial)
+          if (this.render.sharedMaterial == GameManager.Instance.DarkMaterial || this.render.sharedMaterial == GameManager.Instance.DarkenMaterial)
 			    {
             this.render.material = this.defaultMaterial;
 				  }
