@@ -138,6 +138,7 @@ public class CameraController : MonoBehaviour {
 
 						mainCamera.fieldOfView += difference * zoomSpeed;
 						mainCamera.fieldOfView = Mathf.Clamp (mainCamera.fieldOfView, 50, 65);
+						break;
 					}
 				}
 			}
