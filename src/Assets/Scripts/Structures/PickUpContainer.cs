@@ -37,6 +37,7 @@ public class PickUpContainer : MonoBehaviour,IPickable
             else
             {
                 moving = false;
+                pos = transform.position;
             }
 
         }
@@ -74,6 +75,7 @@ public class PickUpContainer : MonoBehaviour,IPickable
     public void MoveToEmptyPos(Vector3 _pos)
     {
         movePoint = _pos;
+        pos = transform.position;
         startTime = Time.time;
         journeyLength = Vector3.Distance(transform.position, movePoint);
         moving = true;
