@@ -184,6 +184,7 @@ public class BlockContainer : MonoBehaviour, IDamagable
               if (this.block.ObjectID == 7 && this.newValue != 0) {
 
                 this.visibility = this.newValue;
+                this.newValue = 0;
               }
              
               
