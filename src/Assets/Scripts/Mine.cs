@@ -656,9 +656,9 @@ public class Mine : MonoBehaviour {
 			                             blockContainers.gameObject.GetComponent<FurnaceContainer>();
 			                         if (furnaceContainer != null)
 			                         {
-			                             BaseObject resource = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
-			                             BaseObject fuel = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
-			                             BaseObject product = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
+			                             BaseObject resource = null;
+			                             BaseObject fuel = null;
+			                             BaseObject product = null;
 			                             if (blockContainerParams[j]["fuelID"].AsInt > 0)
 			                             {
 			                                 fuel =
