@@ -441,7 +441,7 @@ public class Mine : MonoBehaviour {
     IEnumerator SpawnChest() {
 		int chestIndex = randomStream.Next (15, 20);
 		for (int i = 0; i < chestIndex; ++i) {
-			int index = randomStream.Next(1500, blocksInMine.Count);
+			int index = randomStream.Next(blocksInMine.Count > 1500 ? 1500 : 0, blocksInMine.Count);
             if (blocksInMine[index].Block.ObjectName != "Unbreakable" && blocksInMine[index].Block.ObjectName != "Chest")
             {
 				Vector3 pos = blocksInMine [index].transform.position;
@@ -451,6 +451,7 @@ public class Mine : MonoBehaviour {
 					cont.InitVisibility ();
 				}
 				cont.transform.SetParent (Instance.transform);
+				blocksInMine [index] = cont;
             }
 		}
         yield return null;
@@ -655,9 +656,9 @@ public class Mine : MonoBehaviour {
 			                             blockContainers.gameObject.GetComponent<FurnaceContainer>();
 			                         if (furnaceContainer != null)
 			                         {
-			                             BaseObject resource = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
-			                             BaseObject fuel = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
-			                             BaseObject product = ScriptableObject.CreateInstance("BaseObject") as BaseObject;
+			                             BaseObject resource = null;
+			                             BaseObject fuel = null;
+			                             BaseObject product = null;
 			                             if (blockContainerParams[j]["fuelID"].AsInt > 0)
 			                             {
 			                                 fuel =
