@@ -30,11 +30,12 @@ public class CharacterTests
         return GameObject.Find(Stats + "Values/" + name).GetComponent<Text>().text;
     }
 
-    // J17: a sword refuses the helmet slot; the helmet and the sword in their slots raise armour and damage and paint the pawn.
+    // J17: a sword refuses the helmet slot; the helmet and the sword in their slots raise armour and damage and paint the pawn;
+    // a second helmet and sword take their places, each slot showing one item.
     [Fact]
     public void EquippingArmourAndWeaponChangesPanelAndPawn()
     {
-        TestGame game = CharacterTab("Items/Armor/IronHelmet", "Items/Weapons/IronSword");
+        TestGame game = CharacterTab("Items/Armor/IronHelmet", "Items/Weapons/IronSword", "Items/Armor/IronHelmet", "Items/Weapons/WoodenSword");
         Player player = GameManager.Instance.LocalPlayer;
         CombatPawn pawn = player.pawn.GetComponent<CombatPawn>();
         Assert.Equal("DefaultHelmetTexture", pawn.HelmetRenderer.materials[0].GetTexture("_MainTex").name);
@@ -49,6 +50,10 @@ public class CharacterTests
         Assert.Equal("6", Value("Armor"));
         Assert.Equal("16", Value("Damage"));
         Assert.Equal("IronHelmetTexture", pawn.HelmetRenderer.materials[0].GetTexture("_MainTex").name);
+
+        game.Run("drag " + Slot(2) + " " + Hud + "CharacterBase/Armor/Helmet", "drag " + Slot(3) + " " + Hud + "CharacterBase/Weapon");
+        Assert.Single(GameObject.Find(Hud + "CharacterBase/Armor/Helmet").GetComponentsInChildren<InventorySlotItem>());
+        Assert.Equal(70, Assert.Single(GameObject.Find(Hud + "CharacterBase/Weapon").GetComponentsInChildren<InventorySlotItem>()).Object.ObjectID);
     }
 
     // J18: level, experience bar and the 12 values of a new character.

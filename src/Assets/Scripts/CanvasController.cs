@@ -893,7 +893,7 @@ public class CanvasController : MonoBehaviour {
         {
             if (armorSlots[index].transform.childCount > 1)
             {
-                DestroyImmediate(armorSlots[index].transform.FindChild("InventorySlotItem(Clone)"));
+                DestroyImmediate(armorSlots[index].transform.FindChild("InventorySlotItem(Clone)").gameObject);
             }
             InventorySlotItem slotItem = Instantiate(slotItemPrefab) as InventorySlotItem;
             slotItem.Owner = armorSlots[index];
@@ -906,7 +906,7 @@ public class CanvasController : MonoBehaviour {
     {
         if (weaponSlot.transform.childCount > 1)
         {
-            DestroyImmediate(weaponSlot.transform.FindChild("InventorySlotItem(Clone)"));
+            DestroyImmediate(weaponSlot.transform.FindChild("InventorySlotItem(Clone)").gameObject);
         }
         InventorySlotItem slotItem = Instantiate(slotItemPrefab) as InventorySlotItem;
         slotItem.Owner = weaponSlot;
