@@ -75,6 +75,13 @@ public class InventoryTests
         game.Run("click " + Hud + "MultiTapFrame(Clone)", "click " + Inv(6));
         Assert.Null(player.Inventory[6]);
         Assert.False(player.PlayerHUD.multiTapDividing);
+
+        // The last free slot filled from the hot bar while the divider is open: applying it keeps the whole stack.
+        while (player.Inventory.Count(i => i == null) > 1)
+            player.AddNewItemAtNull(Object.Instantiate(BaseObjectResources.GetObjectByID(41)));
+        game.Run("hold " + Inv(0) + " 1.5", "drag " + In(Hot(0)) + " " + Inv(System.Array.FindIndex(player.Inventory, i => i == null)),
+            "type " + Hud + "ItemDivider(Clone)/Slider 3", "click " + Hud + "ItemDivider(Clone)/ApplyButton");
+        Assert.Equal(4, player.Inventory[0].StackSize);
     }
 
     // J13: an item dragged out of the slots asks for confirmation; refused it stays, accepted it is thrown away.

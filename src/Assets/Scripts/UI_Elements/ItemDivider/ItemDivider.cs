@@ -90,6 +90,10 @@ public class ItemDivider : MonoBehaviour
                 Destroy(newItem.gameObject);
                 Destroy(gameObject);
             }
+            else
+            {
+                oldItem.Object.StackSize += newItem.Object.StackSize;
+            }
         }
     }
 
