@@ -112,6 +112,7 @@ public class InventoryTests
         Assert.Equal("Урон: 8", GameObject.Find(Hud + "DetailedItemInfo/ArmorDamage").GetComponent<Text>().text);
         Assert.Contains(GameObject.Find(Hud + "DetailedItemInfo/Description").transform.Cast<Transform>(),
             t => t.Find("Text") != null && t.Find("Text").GetComponent<Text>().text == "+2 к силе.");
+        game.Run("click " + Inv(5), "click " + Inv(5));  // a double tap on an empty slot does nothing
     }
 
     // J15: ingredients laid out as a recipe show the result; dragging it takes one and uses one of each,
@@ -132,9 +133,14 @@ public class InventoryTests
         Assert.Equal(3, player.HotInventory[3].StackSize);
         Assert.All(cells, cell => Assert.True(player.CraftController.craftGrid[cell] == null));
         Assert.Null(GameObject.Find(Result + Item));
+        game.Run("wait 1", "click " + Result, "click " + Result);
 
         game.Run("drag " + In(Inv(0)) + " " + Grid(7), "drag " + In(Inv(5)) + " " + Grid(12));
         Assert.Equal(41, GameObject.Find(Result + Item).GetComponent<InventorySlotItem>().Object.ObjectID);
+        // With no room left, a double tap on the result takes nothing and uses no ingredient.
+        while (player.AddNewItem(Object.Instantiate(BaseObjectResources.GetObjectByID(41)))) { }
+        game.Run("wait 1", "click " + Result, "click " + Result);
+        Assert.Equal(1, player.CraftController.craftGrid[7].StackSize);
     }
 
     // J16: digging a furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is

@@ -187,14 +187,14 @@ public class InventorySlot : MonoBehaviour, IDropHandler, IPointerClickHandler
             // Конец мультитапа.
             lastClick = 0f;
             // Быстрое добавление результата из крафта.
-            if (Location == SlotLocation.CraftResult) {
+            if (Location == SlotLocation.CraftResult && SlotItem != null) {
               CraftResultTotalPickUp();
-            } else if (SlotItem.Object is BaseArmor || SlotItem.Object is BaseWeapon) {
+            } else if (SlotItem != null && (SlotItem.Object is BaseArmor || SlotItem.Object is BaseWeapon)) {
               Canvas.CallDetailedDescriptionPanel(SlotItem.Object);
             }
             // Если предмет брать больше одного, то через несколько тапов...
             if (Location <= SlotLocation.Craft
-            && SlotItem.Object != null && SlotItem.Object.StackSize > 1) {
+            && SlotItem != null && SlotItem.Object != null && SlotItem.Object.StackSize > 1) {
               Debug.Log("Activating multidivision");
               StartMultiDivision();
             }
@@ -222,8 +222,8 @@ public class InventorySlot : MonoBehaviour, IDropHandler, IPointerClickHandler
 		int stackMultiplier = craftController.lastRecipeStackMultiplier;
 		int newResultStackSize = stackMultiplier * craftController.lastFoundRecipe.CountToCraft;
 		craftObject.StackSize = newResultStackSize;
-		GameManager.Instance.LocalPlayer.AddNewItem(craftObject);
-		craftController.NotifyGetCraftResult(stackMultiplier);
+		if (GameManager.Instance.LocalPlayer.AddNewItem(craftObject))
+			craftController.NotifyGetCraftResult(stackMultiplier);
 	}
 
   private void StartMultiDivision() {
