@@ -198,8 +198,9 @@ public class InventorySlot : MonoBehaviour, IDropHandler, IPointerClickHandler
               Debug.Log("Activating multidivision");
               StartMultiDivision();
             }
+          } else {
+            lastClick = clickTime;
           }
-          lastClick = clickTime;
         }
       }
       // Детальное описание предмета.
