@@ -79,6 +79,26 @@ public class MarketTests
         Assert.Equal("Нет свободного места.", Text("PurchaseCanvas(Clone)/Window/Result"));
     }
 
+    // J24/J25: every item of a pool is offered, the first too (here the pool holds just as many rare items as there are
+    // slots); a new day's restock puts one scroll in each of the blacksmith's slots, in place of the day before's.
+    [Fact]
+    public void RestockOffersThePoolsFirstItemAndReplacesTheScrolls()
+    {
+        var game = TestGame.NewGame();
+        var rare = GameManager.Instance._rareObjects = GameManager.Instance._rareObjects.Take(5).ToList();
+        game.ToMarket();
+        game.Run("click " + Hud + "MarketBanners/Dealer");
+        Assert.Equal(rare.Select(o => o.ObjectID).OrderBy(id => id), Enumerable.Range(7, 5).Select(i => GameObject.Find(Hud
+            + "MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot " + i).GetComponentInChildren<MarketSlotItem>().Object.ObjectID).OrderBy(id => id));
+
+        typeof(MarketManager).GetField("lastMarketUpdate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(M, DateTime.Now.AddDays(-1));
+        game.Run("click TopPanel(Clone)/MineButton", "wait 5");
+        game.ToMarket();
+        game.Run("click " + Hud + "MarketBanners/Blacksmith", "click " + Hud + "Tabs/RightTab");
+        Assert.All(GameObject.Find(Hud + "BlacksmithShop/BlacksmithPanel/BlacksmithScroll").transform.Cast<Transform>().Take(3),
+            s => Assert.Single(s.GetComponentsInChildren<MarketSlotItem>()));
+    }
+
     // J25: the blacksmith's scrolls are sold for gold; the black market (server connection): its six packs, the ability item
     // and five legendary items.
     [Fact]

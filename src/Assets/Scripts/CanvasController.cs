@@ -1015,7 +1015,7 @@ public class CanvasController : MonoBehaviour {
     {
         if (!_neededUpdate)
         {
-            if (marketSlots[0].gameObject.transform.GetChild(0) == null || blackMarketSlots[0].gameObject.transform.GetChild(0) == null || blacksmithSlots[0].gameObject.transform.GetChild(0) == null)
+            if (marketSlots[0].gameObject.transform.childCount == 0 || blackMarketSlots[0].gameObject.transform.childCount == 0 || blacksmithSlots[0].gameObject.transform.childCount == 0)
             {
                 _neededUpdate = true;
             }
@@ -1101,10 +1101,10 @@ public class CanvasController : MonoBehaviour {
 
             index = UnityEngine.Random.Range(0, _someList.Count);
 
-            //Compare to all registered indexes in an array
+            //Compare to all registered indexes in an array (kept as index + 1, 0 marks a free place)
             for (int j = 0; j < _someArray.Length; j++)
             {
-                if (index == _someArray[j])
+                if (index + 1 == _someArray[j])
                 {
                     check = true;
                 }
@@ -1118,7 +1118,7 @@ public class CanvasController : MonoBehaviour {
                 {
                     if (_someArray[j] == 0)
                     {
-                        _someArray[j] = index;
+                        _someArray[j] = index + 1;
                         break;
                     }
                 }
@@ -1192,6 +1192,7 @@ public class CanvasController : MonoBehaviour {
             //Clearing the children
             foreach (Transform child in blackMarketSlots[i].transform)
             {
+                blackMarketSlots[i].enabled = true;
                 if (child != null)
                     Destroy(child.gameObject);
             }
@@ -1215,6 +1216,10 @@ public class CanvasController : MonoBehaviour {
         {
             BaseObject obj;
             obj = marketManagerScript.ScrollItems[i].objectToAdd;
+
+            //Clearing the previous item
+            foreach (MarketSlotItem oldItem in blacksmithSlots[i].GetComponentsInChildren<MarketSlotItem>(true))
+                Destroy(oldItem.gameObject);
 
             MarketSlotItem item = Instantiate(shopItemPrefab) as MarketSlotItem;
             item.transform.SetParent(blacksmithSlots[i].transform, false);
