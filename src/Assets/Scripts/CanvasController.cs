@@ -294,6 +294,10 @@ public class CanvasController : MonoBehaviour {
                         itemObj.StackSize++;
                         multyTapDividingItem.Object.StackSize--;
 
+                        if (multyTapDividingItem.Object.StackSize == 0)
+                        {
+                            StopMultiTapDividing();
+                        }
                         startUiDivision = false;
                     }
                 }
