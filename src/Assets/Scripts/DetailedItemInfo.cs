@@ -212,7 +212,7 @@ public class DetailedItemInfo : MonoBehaviour {
 			paramString = affixString + paramValue + " к урону ядом.";
 			break;
 		case 11:
-			paramString = affixString + paramValue / 100 + " к шансу критического урона.";
+			paramString = affixString + paramValue / 100f + " к шансу критического урона.";
 			break;
 
 		}
