@@ -14,7 +14,7 @@ public class CraftRecipesManager : MonoBehaviour
 	//Count of the all recipes.
 	public int RecipesCount
 	{
-		get{return _recipesPool.Length;}
+		get{return RecipesPool.Length;}
 	}
 
 	//Array of the all recipes
