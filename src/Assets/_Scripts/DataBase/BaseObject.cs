@@ -159,7 +159,7 @@ public class BaseObject : ScriptableObject {
     }
 
     public override int GetHashCode() {
-        return base.GetHashCode();
+        return objectID.GetHashCode();
     }
 
     public void AssignNewCost(bool gold, int _value) {
