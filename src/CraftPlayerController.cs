@@ -238,7 +238,7 @@ public class CraftPlayerController : MonoBehaviour {
                 if (newObject.SlotsCount>0 && newObject.ObjectStonesID.Length>0)
                 {
                     craftGrid[craftIndex].ObjectStonesID = new int[newObject.SlotsCount];
-                    craftGrid[craftIndex].ObjectStonesID = newObject.ObjectStonesID;
+                    newObject.ObjectStonesID.CopyTo(craftGrid[craftIndex].ObjectStonesID, 0);
                 }
                 //Aqui se debe actualziar la CraftGridHUD
                 player.PlayerHUD.AddNewCraftGridSlotUI(craftIndex);
