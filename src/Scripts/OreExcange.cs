@@ -87,9 +87,12 @@ public partial class OreExcange : MonoBehaviour {
 
 		MarketManager.Instance.ClearMarketItem ();
 
-		foreach (Transform item in SaleItemStore.transform) 
+		if (SaleItemStore != null)
 		{
-			GameObject.Destroy(item.gameObject);
+			foreach (Transform item in SaleItemStore.transform) 
+			{
+				GameObject.Destroy(item.gameObject);
+			}
 		}
 		Debug.Log ("Destroy item in slot");
 
