@@ -43,6 +43,12 @@ public class NotificationWindow : MonoBehaviour
 
             Text refToText = template.transform.FindChild("Text").GetComponent<Text>();
 
+            foreach (Transform oldEntry in template.transform.parent)
+            {
+                if (oldEntry != template.transform)
+                    Destroy(oldEntry.gameObject);
+            }
+
             for (int i = 0; i < _enemy.Length; i++)
             {
                 string resultText = bool.Parse(_result[i]) ? "Win" : "Lose";
