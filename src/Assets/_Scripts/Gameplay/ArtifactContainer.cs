@@ -6,7 +6,7 @@ public class ArtifactContainer : BlockContainer {
     [SerializeField]
     private Sprite artifactTwoThirdSprte;
     [SerializeField]
-    private SerializeField artifactFullSprite;
+    private Sprite artifactFullSprite;
     [SerializeField]
     private int quantityOfPieces;
 
