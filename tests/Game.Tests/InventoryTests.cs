@@ -75,6 +75,13 @@ public class InventoryTests
         game.Run("click " + Hud + "MultiTapFrame(Clone)", "click " + Inv(6));
         Assert.Null(player.Inventory[6]);
         Assert.False(player.PlayerHUD.multiTapDividing);
+
+        // The last free slot filled from the hot bar while the divider is open: applying it keeps the whole stack.
+        while (player.Inventory.Count(i => i == null) > 1)
+            player.AddNewItemAtNull(Object.Instantiate(BaseObjectResources.GetObjectByID(41)));
+        game.Run("hold " + Inv(0) + " 1.5", "drag " + In(Hot(0)) + " " + Inv(System.Array.FindIndex(player.Inventory, i => i == null)),
+            "type " + Hud + "ItemDivider(Clone)/Slider 3", "click " + Hud + "ItemDivider(Clone)/ApplyButton");
+        Assert.Equal(4, player.Inventory[0].StackSize);
     }
 
     // J13: an item dragged out of the slots asks for confirmation; refused it stays, accepted it is thrown away.
@@ -105,6 +112,7 @@ public class InventoryTests
         Assert.Equal("Урон: 8", GameObject.Find(Hud + "DetailedItemInfo/ArmorDamage").GetComponent<Text>().text);
         Assert.Contains(GameObject.Find(Hud + "DetailedItemInfo/Description").transform.Cast<Transform>(),
             t => t.Find("Text") != null && t.Find("Text").GetComponent<Text>().text == "+2 к силе.");
+        game.Run("click " + Inv(5), "click " + Inv(5));  // a double tap on an empty slot does nothing
     }
 
     // J15: ingredients laid out as a recipe show the result; dragging it takes one and uses one of each,
@@ -125,9 +133,14 @@ public class InventoryTests
         Assert.Equal(3, player.HotInventory[3].StackSize);
         Assert.All(cells, cell => Assert.True(player.CraftController.craftGrid[cell] == null));
         Assert.Null(GameObject.Find(Result + Item));
+        game.Run("wait 1", "click " + Result, "click " + Result);
 
         game.Run("drag " + In(Inv(0)) + " " + Grid(7), "drag " + In(Inv(5)) + " " + Grid(12));
         Assert.Equal(41, GameObject.Find(Result + Item).GetComponent<InventorySlotItem>().Object.ObjectID);
+        // With no room left, a double tap on the result takes nothing and uses no ingredient.
+        while (player.AddNewItem(Object.Instantiate(BaseObjectResources.GetObjectByID(41)))) { }
+        game.Run("wait 1", "click " + Result, "click " + Result);
+        Assert.Equal(1, player.CraftController.craftGrid[7].StackSize);
     }
 
     // J16: digging a furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is

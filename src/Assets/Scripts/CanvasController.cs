@@ -294,6 +294,10 @@ public class CanvasController : MonoBehaviour {
                         itemObj.StackSize++;
                         multyTapDividingItem.Object.StackSize--;
 
+                        if (multyTapDividingItem.Object.StackSize == 0)
+                        {
+                            StopMultiTapDividing();
+                        }
                         startUiDivision = false;
                     }
                 }
@@ -893,7 +897,7 @@ public class CanvasController : MonoBehaviour {
         {
             if (armorSlots[index].transform.childCount > 1)
             {
-                DestroyImmediate(armorSlots[index].transform.FindChild("InventorySlotItem(Clone)"));
+                DestroyImmediate(armorSlots[index].transform.FindChild("InventorySlotItem(Clone)").gameObject);
             }
             InventorySlotItem slotItem = Instantiate(slotItemPrefab) as InventorySlotItem;
             slotItem.Owner = armorSlots[index];
@@ -906,7 +910,7 @@ public class CanvasController : MonoBehaviour {
     {
         if (weaponSlot.transform.childCount > 1)
         {
-            DestroyImmediate(weaponSlot.transform.FindChild("InventorySlotItem(Clone)"));
+            DestroyImmediate(weaponSlot.transform.FindChild("InventorySlotItem(Clone)").gameObject);
         }
         InventorySlotItem slotItem = Instantiate(slotItemPrefab) as InventorySlotItem;
         slotItem.Owner = weaponSlot;
@@ -1015,7 +1019,7 @@ public class CanvasController : MonoBehaviour {
     {
         if (!_neededUpdate)
         {
-            if (marketSlots[0].gameObject.transform.GetChild(0) == null || blackMarketSlots[0].gameObject.transform.GetChild(0) == null || blacksmithSlots[0].gameObject.transform.GetChild(0) == null)
+            if (marketSlots[0].gameObject.transform.childCount == 0 || blackMarketSlots[0].gameObject.transform.childCount == 0 || blacksmithSlots[0].gameObject.transform.childCount == 0)
             {
                 _neededUpdate = true;
             }
@@ -1101,10 +1105,10 @@ public class CanvasController : MonoBehaviour {
 
             index = UnityEngine.Random.Range(0, _someList.Count);
 
-            //Compare to all registered indexes in an array
+            //Compare to all registered indexes in an array (kept as index + 1, 0 marks a free place)
             for (int j = 0; j < _someArray.Length; j++)
             {
-                if (index == _someArray[j])
+                if (index + 1 == _someArray[j])
                 {
                     check = true;
                 }
@@ -1118,7 +1122,7 @@ public class CanvasController : MonoBehaviour {
                 {
                     if (_someArray[j] == 0)
                     {
-                        _someArray[j] = index;
+                        _someArray[j] = index + 1;
                         break;
                     }
                 }
@@ -1192,6 +1196,7 @@ public class CanvasController : MonoBehaviour {
             //Clearing the children
             foreach (Transform child in blackMarketSlots[i].transform)
             {
+                blackMarketSlots[i].enabled = true;
                 if (child != null)
                     Destroy(child.gameObject);
             }
@@ -1215,6 +1220,10 @@ public class CanvasController : MonoBehaviour {
         {
             BaseObject obj;
             obj = marketManagerScript.ScrollItems[i].objectToAdd;
+
+            //Clearing the previous item
+            foreach (MarketSlotItem oldItem in blacksmithSlots[i].GetComponentsInChildren<MarketSlotItem>(true))
+                Destroy(oldItem.gameObject);
 
             MarketSlotItem item = Instantiate(shopItemPrefab) as MarketSlotItem;
             item.transform.SetParent(blacksmithSlots[i].transform, false);
