@@ -80,7 +80,8 @@ public class MarketTests
     }
 
     // J24/J25: every item of a pool is offered, the first too (here the pool holds just as many rare items as there are
-    // slots); a new day's restock puts one scroll in each of the blacksmith's slots, in place of the day before's.
+    // slots); a new day's restock puts one scroll in each of the blacksmith's slots, in place of the day before's, also with more
+    // scrolls than slots.
     [Fact]
     public void RestockOffersThePoolsFirstItemAndReplacesTheScrolls()
     {
@@ -92,10 +93,11 @@ public class MarketTests
             + "MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot " + i).GetComponentInChildren<MarketSlotItem>().Object.ObjectID).OrderBy(id => id));
 
         typeof(MarketManager).GetField("lastMarketUpdate", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(M, DateTime.Now.AddDays(-1));
+        M.ScrollItems.AddRange(Enumerable.Repeat(M.ScrollItems[0], 10));   // more scrolls than the blacksmith's 12 slots
         game.Run("click TopPanel(Clone)/MineButton", "wait 5");
         game.ToMarket();
         game.Run("click " + Hud + "MarketBanners/Blacksmith", "click " + Hud + "Tabs/RightTab");
-        Assert.All(GameObject.Find(Hud + "BlacksmithShop/BlacksmithPanel/BlacksmithScroll").transform.Cast<Transform>().Take(3),
+        Assert.All(GameObject.Find(Hud + "BlacksmithShop/BlacksmithPanel/BlacksmithScroll").transform.Cast<Transform>().Take(12),
             s => Assert.Single(s.GetComponentsInChildren<MarketSlotItem>()));
     }
 

@@ -1215,7 +1215,7 @@ public class CanvasController : MonoBehaviour {
     {
         int blacksmithObjectSlots = 0;
 
-        blacksmithObjectSlots = marketManagerScript.ScrollItems.Count;
+        blacksmithObjectSlots = Mathf.Min(marketManagerScript.ScrollItems.Count, blacksmithSlots.Length);
         for (int i = 0; i < blacksmithObjectSlots; i++)
         {
             BaseObject obj;
