@@ -168,7 +168,7 @@ public class MineTests
         var game = TestGame.NewGame();
         BonusAbility bonus = Player.PlayerHUD.bonusAbilityScript;
         Assert.Throws<System.ArgumentException>(() => game.Run("click " + Bonus + "MainButton"));
-        BlockContainer dirt = Front("DirtBlock").Concat(Front("StoneBlock")).First(x => Breakable(x.transform.position + Vector3.right)
+        BlockContainer dirt = Front("DirtBlock").Concat(Front("StoneBlock")).First(x => Breakable(x.transform.position + Vector3.right) && !(At(x.transform.position + Vector3.right) is FurnaceContainer)
             && Enumerable.Range(0, 4).Count(i => Breakable(x.transform.position + new Vector3(i, -1, 0))) >= 2);
         Vector3 free = dirt.transform.position;
         game.Run("hold " + Point(free) + " 1.8");
