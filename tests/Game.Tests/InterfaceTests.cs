@@ -39,13 +39,13 @@ public class InterfaceTests
     // Its first 157 draws spawn no gem fragment when a block breaks (GameManager's gem list is J6's).
     internal const int NoGemSeed = 323516;
 
-    // Holds on the highest dirt or stone block with nothing in front of it, then taps its drop.
+    // Holds on the highest dirt or stone block with nothing in front of it on the camera's ray, then taps its drop.
     internal static void Dig(TestGame game, float seconds)
     {
         var blocks = GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>();
-        var taken = new System.Collections.Generic.HashSet<Vector3>(System.Array.ConvertAll(blocks, b => b.transform.position));
         Vector3 p = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(blocks, b => b.transform.position.y),
-            b => b.Visibility > 0 && b.Block.ObjectID <= 2 && (b.transform.position.z == 0 || !taken.Contains(b.transform.position - Vector3.forward))).transform.position;
+            b => b.Visibility > 0 && b.Block.ObjectID <= 2 && Physics.Raycast(Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(b.transform.position)),
+                out RaycastHit hit) && hit.transform == b.transform).transform.position;
         string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
         UnityEngine.Random.InitState(NoGemSeed);
         game.Run("hold " + at + " " + seconds, "wait 1", "tap " + at, "wait 1");
