@@ -210,7 +210,6 @@ public class FurnaceContainer : BlockContainer
 		}
         else
         {
-           StopAllCoroutines();
            StopBake();
            CheckRecipe();
         }
