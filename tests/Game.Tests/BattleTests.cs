@@ -5,7 +5,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// F: battles against a rival and the training bot, scrolls, battle attempts.
+// Battles against a rival and the training bot, scrolls, battle attempts.
 public class BattleTests
 {
     const string BattleButton = "\"PlayerHUD(Clone)/SideMenu/BattleButton\"";
@@ -27,7 +27,7 @@ public class BattleTests
     static int ActiveSwords() =>
         Enumerable.Range(0, 5).Count(i => GameObject.Find(Pre + "SelectEnemySet/Attempts/Sword" + i).GetComponent<Image>().sprite.name == "ActiveSword");
 
-    // J36: no rival → the notification offers the bot; the fight runs to its end with no experience, wears the weapon and returns to the mine.
+    // No rival → the notification offers the bot; the fight runs to its end with no experience, wears the weapon and returns to the mine.
     [Fact]
     public void TrainingBotFightRunsToItsEndAndReturnsToTheMine()
     {
@@ -58,7 +58,7 @@ public class BattleTests
         Assert.True(GameManager.Instance.LocalPlayer.PlayerHUD.gameObject.activeSelf);
     }
 
-    // J36's bot draws each of its stats from level 1 to the level given, both ends included.
+    // The training bot draws each of its stats from level 1 to the level given, both ends included.
     [Fact]
     public void BotStatsRunFromOneToTheGivenLevel()
     {
@@ -67,7 +67,7 @@ public class BattleTests
         Assert.Equal(7, drawn.Max());
     }
 
-    // J35: a strong rival on the server is listed (tutorial 4 on the first battle window), fought with its saved stats;
+    // A strong rival on the server is listed (tutorial 4 on the first battle window), fought with its saved stats;
     // the loss costs 20 experience and the rival is told.
     [Fact]
     public void RivalFightUsesTheRivalsSaveAndGivesExperience()
@@ -93,7 +93,7 @@ public class BattleTests
         Assert.Contains("[\"Vasya\",\"False\",\"-20\"]", rivalRecord);
     }
 
-    // J37: scrolls bought at the blacksmith; a chosen scroll leaves the inventory, becomes a battle button; casting spends
+    // Scrolls bought at the blacksmith; a chosen scroll leaves the inventory, becomes a battle button; casting spends
     // energy and deals the scroll's damage; the next battle window lists the scrolls left.
     [Fact]
     public void ChosenScrollIsCastInTheFight()
@@ -129,7 +129,7 @@ public class BattleTests
         Assert.Equal(new[] { "PetalStorm", "2 шт." }, GameObject.Find(Pre + "PrepareScrollsSet/ScrollInventory").GetComponentsInChildren<Text>().Select(t => t.text));
     }
 
-    // J37 with each scroll in two stacks (a divided stack): the window lists each scroll once with both stacks' copies and the chosen one
+    // Each scroll in two stacks (a divided stack): the window lists each scroll once with both stacks' copies and the chosen one
     // costs one copy; no scroll is cast during a fight's countdown; a defence scroll cast again while active lasts its full time again.
     [Fact]
     public void ScrollsInTwoStacksAndADefenceCastAgain()
@@ -177,7 +177,7 @@ public class BattleTests
         return petal;
     }
 
-    // J38: 5 attempts at most; none left → no fight; one back after an hour; two ads give one more, so do diamonds.
+    // 5 attempts at most; none left → no fight; one back after an hour; two ads give one more, so do diamonds.
     [Fact]
     public void AttemptsLimitTheFightAndComeBack()
     {
@@ -213,7 +213,7 @@ public class BattleTests
         Assert.Equal(2, GameManager.Instance.possibleBattles);
     }
 
-    // J39: the rating window lists the server's players, most experienced first.
+    // The rating window lists the server's players, most experienced first.
     [Fact]
     public void RatingListsThePlayersByExperience()
     {

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// D: character (equipment, panel, stat points, rename, food, level up).
+// The character (equipment, panel, stat points, rename, food, level up).
 public class CharacterTests
 {
     const string Hud = "PlayerHUD(Clone)/";
@@ -30,7 +30,7 @@ public class CharacterTests
         return GameObject.Find(Stats + "Values/" + name).GetComponent<Text>().text;
     }
 
-    // J17: a sword refuses the helmet slot; the helmet and the sword in their slots raise armour and damage and paint the pawn;
+    // A sword refuses the helmet slot; the helmet and the sword in their slots raise armour and damage and paint the pawn;
     // a second helmet and sword take their places, each slot showing one item.
     [Fact]
     public void EquippingArmourAndWeaponChangesPanelAndPawn()
@@ -56,7 +56,7 @@ public class CharacterTests
         Assert.Equal(70, Assert.Single(GameObject.Find(Hud + "CharacterBase/Weapon").GetComponentsInChildren<InventorySlotItem>()).Object.ObjectID);
     }
 
-    // J18: level, experience bar and the 12 values of a new character.
+    // Level, experience bar and the 12 values of a new character.
     [Fact]
     public void PanelShowsLevelExperienceAndValues()
     {
@@ -70,7 +70,7 @@ public class CharacterTests
             Assert.Equal(values[i], Value(names[i]));
     }
 
-    // J19: two unused points into power raise health and damage; with none left + is gone.
+    // Two unused points into power raise health and damage; with none left + is gone.
     [Fact]
     public void SpendingStatPointsRaisesPower()
     {
@@ -99,7 +99,7 @@ public class CharacterTests
         Assert.Equal(0.1f + 0.05f * 3, player.Stats.BlockChance, 3);
     }
 
-    // J20: the edit-name button and the input rename the player on the HUD; an empty name keeps the old one.
+    // The edit-name button and the input rename the player on the HUD; an empty name keeps the old one.
     [Fact]
     public void RenamingShowsTheNewName()
     {
@@ -114,7 +114,7 @@ public class CharacterTests
         Assert.Null(GameObject.Find(Hud + "CharacterBase/NameInput"));
     }
 
-    // J21: food dropped on the portrait is eaten and heals over the next seconds; a pickaxe there is ignored.
+    // Food dropped on the portrait is eaten and heals over the next seconds; a pickaxe there is ignored.
     [Fact]
     public void FoodOnThePortraitHealsOverTime()
     {
@@ -132,7 +132,7 @@ public class CharacterTests
         Assert.True(player.Stats.Health > 80);
     }
 
-    // J22: experience past a level boundary (as a battle gives it) raises the level, grants a point and shows the new-level window back in the mine.
+    // Experience past a level boundary (as a battle gives it) raises the level, grants a point and shows the new-level window back in the mine.
     [Fact]
     public void ExperiencePastALevelRaisesItAndShowsTheWindow()
     {

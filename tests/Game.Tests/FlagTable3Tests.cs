@@ -2,7 +2,7 @@ using System.Collections.Generic;
 using VoxelImporter;
 using Xunit;
 
-// J46: VoxelImporter.FlagTable3 sets and reads flags in a table that grows as flags land outside it.
+// VoxelImporter.FlagTable3 sets and reads flags in a table that grows as flags land outside it.
 public class FlagTable3Tests
 {
     [Fact]

@@ -5,7 +5,7 @@ using UnityEngine.Audio;
 using UnityEngine.UI;
 using Xunit;
 
-// A: options, tutorial, navigation, exit dialog, test panel, small views (J42–J45, J47, J48).
+// Options, tutorial, navigation, exit dialog, test panel, small views.
 public class InterfaceTests
 {
     const string Hud = "PlayerHUD(Clone)/";
@@ -17,7 +17,7 @@ public class InterfaceTests
 
     static bool Active(string path) { return GameObject.Find(path) != null; }
 
-    // J42: stored options reach the mixer and the mine controls at launch; unset ones keep their defaults.
+    // Stored options reach the mixer and the mine controls at launch; unset ones keep their defaults.
     [Fact]
     public void StoredOptionsReachTheMixerAndControlsAtLaunch()
     {
@@ -36,7 +36,7 @@ public class InterfaceTests
         Assert.Equal(8f, Field(GameManager.Instance.LocalPlayer.MineController, "moveDeadZone"));
     }
 
-    // Its first 157 draws spawn no gem fragment when a block breaks (GameManager's gem list is J6's).
+    // Its first 157 draws spawn no gem fragment when a block breaks.
     internal const int NoGemSeed = 323516;
 
     // Holds on the highest dirt or stone block with nothing in front of it on the camera's ray, then taps its drop.
@@ -51,7 +51,7 @@ public class InterfaceTests
         game.Run("hold " + at + " " + seconds, "wait 1", "tap " + at, "wait 1");
     }
 
-    // J43: the first block picked up shows the inventory step, enough blocks the market step; each once, and none after a load.
+    // The first block picked up shows the inventory step, enough blocks the market step; each once, and none after a load.
     [Fact]
     public void TutorialStepsShowAtTheirTriggersOnce()
     {
@@ -82,7 +82,7 @@ public class InterfaceTests
         Assert.False(Active("TutorialCanvas(Clone)"));
     }
 
-    // J44: the side menu opens, closes and hides itself after 5 s; the tabs switch windows and the big button closes all;
+    // The side menu opens, closes and hides itself after 5 s; the tabs switch windows and the big button closes all;
     // the black market's tab is refused without the connection.
     [Fact]
     public void SideMenuAndTabsNavigateTheWindows()
@@ -112,7 +112,7 @@ public class InterfaceTests
         Assert.True(Active(Hud + "NotificationWindow"));
     }
 
-    // J45: the exit dialog's no keeps playing; its yes saves and quits.
+    // The exit dialog's no keeps playing; its yes saves and quits.
     [Fact]
     public void ExitDialogReturnsOrSavesAndQuits()
     {
@@ -129,7 +129,7 @@ public class InterfaceTests
         Assert.True(File.Exists(save));
     }
 
-    // J47: the developers' test panel moves the chests to the surface row, gives two stat points and 500 diamonds on the server.
+    // The developers' test panel moves the chests to the surface row, gives two stat points and 500 diamonds on the server.
     [Fact]
     public void TestChestOpenDoesWhatItSays()
     {
@@ -145,7 +145,7 @@ public class InterfaceTests
         Assert.Equal(2, GameManager.Instance.LocalPlayer.UnusedStatPoints);
         Assert.Equal("500", GameObject.Find("TopPanel(Clone)/Diamonds/Text").GetComponent<Text>().text);
     }
-    // J48: the loading screen's stage text, the FPS text, the fade in and out, the landscape switch.
+    // The loading screen's stage text, the FPS text, the fade in and out, the landscape switch.
     [Fact]
     public void SmallViewsShowWhatTheyMeasure()
     {

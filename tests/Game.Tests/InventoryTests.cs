@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// B: inventory, crafting and the furnace (J11–J16).
+// Inventory, crafting and the furnace.
 public class InventoryTests
 {
     const string Hud = "PlayerHUD(Clone)/";
@@ -30,7 +30,7 @@ public class InventoryTests
         return game;
     }
 
-    // J11: drags move to an empty slot, swap two items, stack the same ID, and a drop on the craft result is refused.
+    // Drags move to an empty slot, swap two items, stack the same ID, and a drop on the craft result is refused.
     [Fact]
     public void DraggingMovesSwapsAndStacks()
     {
@@ -57,7 +57,7 @@ public class InventoryTests
         Assert.Equal("3", GameObject.Find(Inv(0).Trim('"') + Item + "/Counter").GetComponent<Text>().text);
     }
 
-    // J12: a long press opens the divider, whose slider picks the part put into a free slot; a double tap starts
+    // A long press opens the divider, whose slider picks the part put into a free slot; a double tap starts
     // the multi-tap division, one item per tap on an empty slot, until the frame is tapped.
     [Fact]
     public void LongPressAndMultiTapSplitAStack()
@@ -84,7 +84,7 @@ public class InventoryTests
         Assert.Equal(4, player.Inventory[0].StackSize);
     }
 
-    // J13: an item dragged out of the slots asks for confirmation; refused it stays, accepted it is thrown away.
+    // An item dragged out of the slots asks for confirmation; refused it stays, accepted it is thrown away.
     [Fact]
     public void DraggingOutThrowsAwayAfterConfirmation()
     {
@@ -99,7 +99,7 @@ public class InventoryTests
         Assert.Null(GameObject.Find(Hud + "NotificationWindow"));
     }
 
-    // J14: a tap shows the item's description; a double tap on a weapon its details.
+    // A tap shows the item's description; a double tap on a weapon its details.
     [Fact]
     public void TapDescribesAndDoubleTapDetailsAWeapon()
     {
@@ -115,7 +115,7 @@ public class InventoryTests
         game.Run("click " + Inv(5), "click " + Inv(5));  // a double tap on an empty slot does nothing
     }
 
-    // J15: ingredients laid out as a recipe show the result; dragging it takes one and uses one of each,
+    // Ingredients laid out as a recipe show the result; dragging it takes one and uses one of each,
     // a double tap takes all that can be made. A recipe ending in an ID ending in 0 (40/0/40) is found too.
     [Fact]
     public void CraftingTakesOneOrAll()
@@ -143,7 +143,7 @@ public class InventoryTests
         Assert.Equal(1, player.CraftController.craftGrid[7].StackSize);
     }
 
-    // J16: digging a furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is
+    // Digging a furnace opens it; ore and coal bake an ingot per 5 s while both last; the result is
     // taken; the furnace doesn't break while not empty; the big button closes it.
     [Fact]
     public void FurnaceBakesWhileOreAndFuelLast()

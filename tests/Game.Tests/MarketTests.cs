@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// E: the market town.
+// The market town.
 public class MarketTests
 {
     const string Hud = "PlayerHUD(Clone)/";
@@ -25,7 +25,7 @@ public class MarketTests
     static string Text(string path) => GameObject.Find(path).GetComponent<Text>().text;
     static BaseObject Item(int id) => BaseObjectResources.GetObjectByID(id);
 
-    // J23: side menu → market (tutorial 3, camera snaps to a character with its banner); the top panel's mine, market and
+    // Side menu → market (tutorial 3, camera snaps to a character with its banner); the top panel's mine, market and
     // battle buttons and the side menu travel on; back in the mine the characters can't be reached.
     [Fact]
     public void SideMenuAndTopPanelTravelToTheMarketAndBack()
@@ -48,13 +48,13 @@ public class MarketTests
         Assert.Equal("Противник не найден. Провести тренировку?", Text(Hud + "NotificationWindow/Text"));
     }
 
-    // J24: 7 simple and 5 rare items; buying for gold adds the item, lowers the gold and marks it sold; too little gold, no room.
+    // 7 simple and 5 rare items; buying for gold adds the item, lowers the gold and marks it sold; too little gold, no room.
     [Fact]
     public void MarketSellsItsStockForGold()
     {
         var game = InMarket();
         game.Run("click " + Hud + "MarketBanners/Dealer");
-        // J48: the dealer's voice line.
+        // The dealer's voice line.
         Assert.StartsWith("DealerVoice", GameObject.Find(Hud + "MarketBanners/Dealer").GetComponent<AudioSource>().clip.name);
         string slot = "\"" + Hud + "MarketCanvas/MarketItemsPanel/MarketScroll/Market Slot {0}\"";
         MarketSlotItem[] items = Enumerable.Range(0, 12)
@@ -79,7 +79,7 @@ public class MarketTests
         Assert.Equal("Нет свободного места.", Text("PurchaseCanvas(Clone)/Window/Result"));
     }
 
-    // J24/J25: every item of a pool is offered, the first too (here the pool holds just as many rare items as there are
+    // Every item of a pool is offered, the first too (here the pool holds just as many rare items as there are
     // slots); a new day's restock puts one scroll in each of the blacksmith's slots, in place of the day before's, also with more
     // scrolls than slots.
     [Fact]
@@ -101,7 +101,7 @@ public class MarketTests
             s => Assert.Single(s.GetComponentsInChildren<MarketSlotItem>()));
     }
 
-    // J25: the blacksmith's scrolls are sold for gold; the black market (server connection): its six packs, the ability item
+    // The blacksmith's scrolls are sold for gold; the black market (server connection): its six packs, the ability item
     // and five legendary items.
     [Fact]
     public void BlacksmithSellsScrollsAndBlackMarketListsPacksAbilityAndLegendaryItems()
@@ -122,7 +122,7 @@ public class MarketTests
         Assert.Equal(5, items.Skip(7).Select(i => i.Object.ObjectID).Distinct().Count());
     }
 
-    // J26: the stats panel's reset is bought for diamonds: too few are refused; with enough the points come back and the server takes the price.
+    // The stats panel's reset is bought for diamonds: too few are refused; with enough the points come back and the server takes the price.
     [Fact]
     public void StatsResetIsBoughtForDiamonds()
     {
@@ -139,7 +139,7 @@ public class MarketTests
         Assert.Equal(10, MessageServer.Load(ServerTests.PlayerId(game)).Diamonds);
     }
 
-    // J28: an ore in the guild's sale slot is quoted, then sold for gold.
+    // An ore in the guild's sale slot is quoted, then sold for gold.
     [Fact]
     public void GuildBuysTheOreInItsSaleSlot()
     {
@@ -158,7 +158,7 @@ public class MarketTests
         Assert.Equal(0, GameObject.Find(Hud + "GuildPanel/SaleOreScroll/SaleSlot").transform.childCount);
     }
 
-    // J29: the woodshop gives one wood per 120 minutes since the last pick-up; upgrading costs gold.
+    // The woodshop gives one wood per 120 minutes since the last pick-up; upgrading costs gold.
     [Fact]
     public void WoodshopGivesAccruedWoodAndUpgrades()
     {
@@ -177,7 +177,7 @@ public class MarketTests
         Assert.Equal("Уровень 2 (до 20 дерева)", Text(Hud + "GuildPanel/WoodShop/Level"));
     }
 
-    // J30: wood is refused by both slots; ingots, furnaces and bread show no sockets; two identical swords sharpen into
+    // Wood is refused by both slots; ingots, furnaces and bread show no sockets; two identical swords sharpen into
     // a stronger one; a stone goes into a free socket.
     [Fact]
     public void BlacksmithSharpensSwordsAndInstallsStones()
@@ -203,7 +203,7 @@ public class MarketTests
         Assert.Equal(11, ((BaseWeapon)P.SharpenShopInventory[2]).Damage);
     }
 
-    // J31: one brotherhood item for every MinutesPerItemAdd since the last one.
+    // One brotherhood item for every MinutesPerItemAdd since the last one.
     [Fact]
     public void BrotherhoodAddsItemsOverTime()
     {
@@ -217,7 +217,7 @@ public class MarketTests
         Assert.Equal(4, P.BrotherhoodInventory.Count(i => i != null));
     }
 
-    // J32: an item dragged into the magic chest is kept there, across a save; the next line is offered for diamonds.
+    // An item dragged into the magic chest is kept there, across a save; the next line is offered for diamonds.
     [Fact]
     public void MagicChestStoresItemsAndOffersALine()
     {
@@ -239,7 +239,7 @@ public class MarketTests
         Assert.Equal("50", Text("PurchaseCanvas(Clone)/Window/Product/Price"));
     }
 
-    // J33: with 3 artifacts, the level and the gold the portal opens; declined, it is there again on the next visit after a load,
+    // With 3 artifacts, the level and the gold the portal opens; declined, it is there again on the next visit after a load,
     // uncharged, and teleports to the next biome's new mine; regenerating costs 100000.
     [Fact]
     public void ConductorTeleportsToTheNextBiomeAndRegeneratesTheMine()
@@ -277,7 +277,7 @@ public class MarketTests
         Assert.True(GameManager.Instance.currentMine.blocksInMine.Count > 1500);
     }
 
-    // J34: the claimed daily bonus chest stands in front of the mine's top row: a hold on it opens it.
+    // The claimed daily bonus chest stands in front of the mine's top row: a hold on it opens it.
     [Fact]
     public void DailyBonusChestOpensInFrontOfTheMine()
     {

@@ -4,7 +4,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// B: the mine — dig, pick up, chests, hot bar, bonus abilities, camera (J5–J10).
+// The mine — dig, pick up, chests, hot bar, bonus abilities, camera.
 public class MineTests
 {
     const string HotSlot = "PlayerHUD(Clone)/Hot Inventory/Hot Inventory Slot ";
@@ -43,7 +43,7 @@ public class MineTests
         return Player.Inventory.Concat(Player.HotInventory).Where(x => x != null && x.ObjectName == name).Sum(x => x.StackSize);
     }
 
-    // J5: holding on a visible block digs it in its break time (the wrong tool takes longer), the drop falls and is taken
+    // Holding on a visible block digs it in its break time (the wrong tool takes longer), the drop falls and is taken
     // by the same touch, the tool loses strength; letting go for over 1 s resets the damage; a hidden block can't be dug.
     [Fact]
     public void HoldingDigsAVisibleBlockInItsBreakTime()
@@ -80,7 +80,7 @@ public class MineTests
         return item;
     }
 
-    // J6: tapping a drop puts it into the inventory onto its stack; with no room for it the drop stays.
+    // Tapping a drop puts it into the inventory onto its stack; with no room for it the drop stays.
     [Fact]
     public void TappingADropTakesItOntoItsStackUnlessThereIsNoRoom()
     {
@@ -102,7 +102,7 @@ public class MineTests
         Assert.NotNull(GameObject.Find("PlayerHUD(Clone)/MovingIcon(Clone)"));
     }
 
-    // J7: digging a visible chest opens its menu (the first opening holds the artifact, counted on the top panel);
+    // Digging a visible chest opens its menu (the first opening holds the artifact, counted on the top panel);
     // "take all" puts its items into the inventory; cancelling (confirmed) takes nothing; both remove the chest.
     [Fact]
     public void AChestOpensItsMenuAndTakeAllFillsTheInventory()
@@ -138,7 +138,7 @@ public class MineTests
         Assert.Equal(held, Player.Inventory.Concat(Player.HotInventory).Where(x => x != null).Sum(x => x.StackSize));
     }
 
-    // J8: a selected hot-bar slot digs with its item: a shovel digs dirt faster than the pickaxe, an empty slot is the bare hand.
+    // A selected hot-bar slot digs with its item: a shovel digs dirt faster than the pickaxe, an empty slot is the bare hand.
     [Fact]
     public void TheSelectedHotBarSlotDigsWithItsItem()
     {
@@ -158,7 +158,7 @@ public class MineTests
         Assert.Equal(100, ((BaseTool)Player.HotInventory[0]).Strength);
     }
 
-    // J9: digging fills the bonus meter; only when full is the main button there, and its abilities place the bonus block
+    // Digging fills the bonus meter; only when full is the main button there, and its abilities place the bonus block
     // (TNT) through the block placer beside a tapped block, also right after a dig: the bomb destroys a line of blocks
     // through it, then the TNT explodes (chests kept); the light gives its neighbours the magic torch's light, the radar
     // marks the chests around.
@@ -231,7 +231,7 @@ public class MineTests
         }
     }
 
-    // J10: a swipe pans the camera against the finger, kept within the mine (x within ±8, y from 0 down to -36); a pinch zooms.
+    // A swipe pans the camera against the finger, kept within the mine (x within ±8, y from 0 down to -36); a pinch zooms.
     [Fact]
     public void DraggingPansTheCameraWithinTheMine()
     {

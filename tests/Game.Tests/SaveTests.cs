@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// A: save, load and restart (J2, J3, J4).
+// Save, load and restart.
 public class SaveTests
 {
     const string SideMenu = "PlayerHUD(Clone)/SideMenu/";
@@ -15,7 +15,7 @@ public class SaveTests
 
     static int MineBlocks() { return GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>().Length; }
 
-    // J2: the side menu's save (and the app's pause) writes the dug mine, the player and the market; in battle saving is refused.
+    // The side menu's save (and the app's pause) writes the dug mine, the player and the market; in battle saving is refused.
     [Fact]
     public void SideMenuSaveWritesMinePlayerAndMarket()
     {
@@ -47,7 +47,7 @@ public class SaveTests
         Assert.False(File.Exists(SaveFile(game)));
     }
 
-    // J2 in the market, where the mine is inactive: the pause saves the purchase and the whole mine.
+    // A save in the market, where the mine is inactive: the pause saves the purchase and the whole mine.
     [Fact]
     public void PauseInTheMarketSavesThePurchaseAndTheMine()
     {
@@ -73,7 +73,7 @@ public class SaveTests
         return count;
     }
 
-    // J3: saved and quit, the next launch with the same save folder skips the name window and brings back
+    // Saved and quit, the next launch with the same save folder skips the name window and brings back
     // the name, the mine, the inventories, the balance, the market's state and the furnace, which baked meanwhile.
     [Fact]
     public void LaunchWithASaveRestoresTheGame()
@@ -124,7 +124,7 @@ public class SaveTests
         Assert.Null(GameObject.Find("TutorialCanvas(Clone)/CharacterWindow"));
     }
 
-    // J3 with a save cut short: the launch starts a new game in a generated mine (which saves), one top panel, no loading screen left.
+    // A save cut short: the launch starts a new game in a generated mine (which saves), one top panel, no loading screen left.
     [Fact]
     public void LaunchWithACutShortSaveStartsANewGame()
     {
@@ -149,7 +149,7 @@ public class SaveTests
         return item;
     }
 
-    // J4: settings → game → new game → yes quits and deletes the save; the next launch asks a name.
+    // Settings → game → new game → yes quits and deletes the save; the next launch asks a name.
     [Fact]
     public void RestartDeletesTheSaveAndTheNextLaunchAsksAName()
     {

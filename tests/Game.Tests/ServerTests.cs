@@ -6,7 +6,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// E: the game server: login, diamonds, purchases, daily bonus, rivals, notifications.
+// The game server: login, diamonds, purchases, daily bonus, rivals, notifications.
 public class ServerTests
 {
     internal static int PlayerId(TestGame game)
@@ -28,7 +28,7 @@ public class ServerTests
         game.Run("wait 1");
     }
 
-    // J41: a new game signs in and uploads the player; the top panel shows the server's balance at the next login;
+    // A new game signs in and uploads the player; the top panel shows the server's balance at the next login;
     // a second save folder on the same server is another player, who gets the first one as a rival, also when
     // the battle was asked before the sign-in.
     [Fact]
@@ -57,7 +57,7 @@ public class ServerTests
             pre => pre.transform.Find("SelectEnemySet/Enemies/Enemy0/Name").GetComponent<Text>().text == "Ann");
     }
 
-    // J26: with enough diamonds a wallet gives its gold and the server's balance drops; with too few it is refused.
+    // With enough diamonds a wallet gives its gold and the server's balance drops; with too few it is refused.
     [Fact]
     public void DiamondPurchaseSpendsServerDiamondsOrIsRefused()
     {
@@ -82,7 +82,7 @@ public class ServerTests
         Assert.Equal(15, MessageServer.Load(id).Diamonds);
     }
 
-    // J27: a rouble pack the store leaves unpaid credits nothing; only a paid one credits its diamonds.
+    // A rouble pack the store leaves unpaid credits nothing; only a paid one credits its diamonds.
     [Fact]
     public void RoublePackCreditsOnlyWhenPaid()
     {
@@ -102,7 +102,7 @@ public class ServerTests
         Assert.Equal("550", TextOf("TopPanel(Clone)/Diamonds/Text"));
     }
 
-    // J34: the daily bonus window comes at login once a day; claiming gives that day's reward.
+    // The daily bonus window comes at login once a day; claiming gives that day's reward.
     [Fact]
     public void DailyBonusOncePerDay()
     {
@@ -133,7 +133,7 @@ public class ServerTests
         }
     }
 
-    // J40: a battle fought against a player leaves a notification shown at that player's next login, once.
+    // A battle fought against a player leaves a notification shown at that player's next login, once.
     [Fact]
     public void BattleAgainstPlayerIsNotifiedAtItsNextLogin()
     {

@@ -5,10 +5,10 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// A: start and save.
+// The start of a new game.
 public class StartTests
 {
-    // J1: no save → name window; an empty name is ignored; a name generates the mine with the player, HUD, balance and tutorial 0.
+    // No save → name window; an empty name is ignored; a name generates the mine with the player, HUD, balance and tutorial 0.
     [Fact]
     public void NewGameAsksANameAndGeneratesTheMine()
     {
