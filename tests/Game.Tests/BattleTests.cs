@@ -202,7 +202,7 @@ public class BattleTests
         game.Run("click " + Pre + "SelectEnemySet/AdButton");
         Assert.Equal(2, ActiveSwords());
 
-        int id = int.Parse(File.ReadAllText(Path.Combine(game.SaveFolder, "ServerPlayerId.txt")));
+        int id = ServerTests.PlayerId(game);
         CyroNor.MessageServer.MessageServer.SendDiamonds(id, 20, false);
         game.Run("click " + Pre + "SelectEnemySet/DiamondButton", "wait 0.5", "click PurchaseCanvas(Clone)/Window/AcceptButton", "wait 0.5");
         Assert.Equal(3, ActiveSwords());

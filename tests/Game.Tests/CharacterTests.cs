@@ -60,7 +60,7 @@ public class CharacterTests
     [Fact]
     public void PanelShowsLevelExperienceAndValues()
     {
-        TestGame game = CharacterTab();
+        CharacterTab();
         Assert.Equal("1", GameObject.Find(Stats + "Level").GetComponent<Text>().text);
         Assert.Equal(0f, GameObject.Find(Stats + "Experience").GetComponent<Slider>().value);
         string[] names = { "Health", "Manna", "Speed", "Crit", "Armor", "Damage",

@@ -1,4 +1,5 @@
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.Audio;
@@ -43,7 +44,7 @@ public class InterfaceTests
     internal static void Dig(TestGame game, float seconds)
     {
         var blocks = GameManager.Instance.currentMine.GetComponentsInChildren<BlockContainer>();
-        Vector3 p = System.Linq.Enumerable.First(System.Linq.Enumerable.OrderByDescending(blocks, b => b.transform.position.y),
+        Vector3 p = blocks.OrderByDescending(b => b.transform.position.y).First(
             b => b.Visibility > 0 && b.Block.ObjectID <= 2 && Physics.Raycast(Camera.main.ScreenPointToRay(Camera.main.WorldToScreenPoint(b.transform.position)),
                 out RaycastHit hit) && hit.transform == b.transform).transform.position;
         string at = string.Format(System.Globalization.CultureInfo.InvariantCulture, "{0} {1} {2}", p.x, p.y, p.z);
@@ -145,6 +146,7 @@ public class InterfaceTests
         Assert.Equal(2, GameManager.Instance.LocalPlayer.UnusedStatPoints);
         Assert.Equal("500", GameObject.Find("TopPanel(Clone)/Diamonds/Text").GetComponent<Text>().text);
     }
+
     // The loading screen's stage text, the FPS text, the fade in and out, the landscape switch.
     [Fact]
     public void SmallViewsShowWhatTheyMeasure()
