@@ -24,7 +24,7 @@ namespace UnityEngine.SceneManagement
             if (layout != null)
             {
                 var sources = layout.transform.children.Select(t => t.gameObject).ToList();
-                var roots = Serializer.CloneTree(sources, null, new Dictionary<object, object>(System.Collections.Generic.ReferenceEqualityComparer.Instance));
+                var roots = Serializer.CloneTree(sources, null, new Dictionary<object, object>(ReferenceEqualityComparer.Instance));
                 foreach (var root in roots) EngineHost.Activate(root);
             }
             op.isDone = true;
