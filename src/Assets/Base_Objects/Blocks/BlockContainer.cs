@@ -22,7 +22,7 @@ public class BlockContainer : MonoBehaviour, IDamagable
   [SerializeField]
   private float visibility;
 
-  private float newValue ;
+  private float loadedFurnaceVisibility;
 
   protected static readonly Vector3[] dirs = new Vector3[6]
   {
@@ -181,10 +181,10 @@ public class BlockContainer : MonoBehaviour, IDamagable
             if (this.render.material.HasProperty("_Illumination"))
             {
 
-              if (this.block.ObjectID == 7 && this.newValue != 0) {
+              if (this.block.ObjectID == 7 && this.loadedFurnaceVisibility != 0) {
 
-                this.visibility = this.newValue;
-                this.newValue = 0;
+                this.visibility = this.loadedFurnaceVisibility;
+                this.loadedFurnaceVisibility = 0;
               }
              
               
@@ -297,7 +297,6 @@ public class BlockContainer : MonoBehaviour, IDamagable
       if (this.isBreaking)
       {
         float maxBreakAngle = 0.07f;
-        float breakAngle = 0.01f;
         Quaternion newRotation = this.transform.rotation;
 
         this.transform.rotation = new Quaternion(newRotation.x, newRotation.y + UnityEngine.Random.Range(-maxBreakAngle, maxBreakAngle) * 0.2f, newRotation.z, newRotation.w);
@@ -355,10 +354,10 @@ public class BlockContainer : MonoBehaviour, IDamagable
       }
     }
 
-    ParticleSystem DestroyFX;
-		DestroyFX = ParticleSystem.Instantiate<ParticleSystem>(Resources.Load<ParticleSystem>("FX/DestroyFX"), this.transform.position, Quaternion.identity);
+    ParticleSystem destroyFX;
+		destroyFX = ParticleSystem.Instantiate<ParticleSystem>(Resources.Load<ParticleSystem>("FX/DestroyFX"), this.transform.position, Quaternion.identity);
 
-    DestroyFX.GetComponent<Renderer>().material = this.FxMaterial;
+    destroyFX.GetComponent<Renderer>().material = this.FxMaterial;
 
     string blockName = this.block.ObjectName;
     if (blockName == "DirtBlock" || blockName == "GrassBlock" || blockName == "RootBlock" || blockName == "SnowBlock")
@@ -701,14 +700,14 @@ public class BlockContainer : MonoBehaviour, IDamagable
     }
     else
     {
-      BlockContainer[] hitInfo = this.GetSurroundBlocks(BLOCK_MASK, TorchContainer.TorchRadius);
-      if (hitInfo != null)
+      BlockContainer[] surroundBlocks = this.GetSurroundBlocks(BLOCK_MASK, TorchContainer.TorchRadius);
+      if (surroundBlocks != null)
       {
-          for (int i = 0; i < hitInfo.Length; ++i)
+          for (int i = 0; i < surroundBlocks.Length; ++i)
           {
-            if (hitInfo[i].transform != null)
+            if (surroundBlocks[i].transform != null)
             {
-              hitInfo[i].UpdateVisibility();
+              surroundBlocks[i].UpdateVisibility();
             }
         }
       }
@@ -722,8 +721,8 @@ public class BlockContainer : MonoBehaviour, IDamagable
       Debug.Log("Furnace recived visability =" + newVisiblity);
       Debug.Log("visability =" + visibility);
 
-      newValue = newVisiblity;
-      Debug.Log("New value init = " + newValue);
+      loadedFurnaceVisibility = newVisiblity;
+      Debug.Log("New value init = " + loadedFurnaceVisibility);
     } 
 
       visibility = newVisiblity;
