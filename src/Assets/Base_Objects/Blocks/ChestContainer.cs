@@ -15,7 +15,7 @@ public class ChestContainer : BlockContainer
 
 
   protected BaseObject[] chestItems;
-  private int[] chestNumber = new int[3] { 1, 3, 6 };
+  private int[] artifactOpenNumbers = new int[3] { 1, 3, 6 };
   public readonly int chestSize = 5;
   public int simpleObject = 80;
   public int rareObject = 98;
@@ -58,7 +58,7 @@ public class ChestContainer : BlockContainer
     this.chestItems = new BaseObject[chestSize];
     for (int i = 0; i < chestSize; ++i)
     {
-      this.GiveObject();
+      this.PickRarity();
 
         this.chestItems[i] = Instantiate<BaseObject>(objects[UnityEngine.Random.Range(0, objects.Count)]);
       if (UnityEngine.Random.Range(0, 100) > 50)
@@ -77,32 +77,32 @@ public class ChestContainer : BlockContainer
     base.Start();
   }
 
-  private void GiveObject()
+  private void PickRarity()
   {
     int randomPercent = UnityEngine.Random.Range(1, 101);
     if (randomPercent < simpleObject)
     {
       objects = simpleObjects;
-      stackSizeRarity = (int)UnityEngine.Random.Range(5, 11) / 10f;
+      stackSizeRarity = UnityEngine.Random.Range(5, 11) / 10f;
       
     }
     else if (randomPercent < rareObject)
     {
       objects = rareObjects;
-      stackSizeRarity = (int)UnityEngine.Random.Range(1, 6) / 10f;
+      stackSizeRarity = UnityEngine.Random.Range(1, 6) / 10f;
     }
     else
     {
       objects = legendaryObjects;
-      stackSizeRarity = (int)UnityEngine.Random.Range(1, 3) / 10f;
+      stackSizeRarity = UnityEngine.Random.Range(1, 3) / 10f;
     }
   }
 
   public void GiveArtifact()
   {
-    for (int i = 0; i < chestNumber.Length; i++ )
+    for (int i = 0; i < artifactOpenNumbers.Length; i++ )
     {
-      if (gameManager.openNumber == chestNumber[i])
+      if (gameManager.openNumber == artifactOpenNumbers[i])
       {
         int randomSlot = UnityEngine.Random.Range(0, chestSize);
 
