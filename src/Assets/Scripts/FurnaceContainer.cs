@@ -102,7 +102,7 @@ public class FurnaceContainer : BlockContainer
 	private float workTime;
 
 	//End time.
-	private float TargetTime;
+	private float targetTime;
 
 	[SerializeField]
 	protected Texture burningTexture;
@@ -325,10 +325,10 @@ public class FurnaceContainer : BlockContainer
 	/// <value>The progress.</value>
 	public float Progress
 	{
-		get { return workTime/TargetTime; }
+		get { return workTime/targetTime; }
 		set
 		{
-			TargetTime = value;
+			targetTime = value;
 			workTime = 0f;
 		}
 	}
@@ -398,9 +398,9 @@ public class FurnaceContainer : BlockContainer
 							Debug.LogFormat("Remain: fuel amount ={0}, resource amount = {1}, number of possible bakes {2}",
 							              _fuel.StackSize, _resource.StackSize, numberOfBakes);
 							
-							bool cancel =true;
+							bool keepBaking =true;
 							
-							while(cancel)
+							while(keepBaking)
 							{
 								numberOfBakes-=1;
 								result.StackSize+=recipe.ObjectCount;
@@ -409,7 +409,7 @@ public class FurnaceContainer : BlockContainer
 								
 								if(result.RemainPlace <= recipe.ObjectCount ||_fuel.StackSize ==0 || _resource.StackSize ==0 || numberOfBakes ==0)
 								{
-									cancel =false;
+									keepBaking =false;
 								}
 							}
 							result.StackSize -= 1;
