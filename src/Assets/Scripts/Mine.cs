@@ -208,8 +208,8 @@ public class Mine : MonoBehaviour {
 							if (maybeDirs.Count == 0) {
 								shouldNextBeNearby = false;
 							} else {
-								int totalIndex = randomStream.Next(maybeDirs.Count);
-								spawnPoint = lastSpawnPoint + maybeDirs [totalIndex];
+								int dirIndex = randomStream.Next(maybeDirs.Count);
+								spawnPoint = lastSpawnPoint + maybeDirs [dirIndex];
 								currentHeapSize++;
 							}
 						} else {
@@ -251,9 +251,9 @@ public class Mine : MonoBehaviour {
         yield return StartCoroutine(MakeCavesForChunk(chunk, randomStream, emptyBlockCount));
 	}
 
-    IEnumerator MakeCavesForChunk(MineChunk chunk, System.Random randomStream, int emptyBlocks)
+    IEnumerator MakeCavesForChunk(MineChunk chunk, System.Random randomStream, int emptyBlockCount)
     {
-        if (emptyBlocks > chunk.EmptyHeapCapasity) {
+        if (emptyBlockCount > chunk.EmptyHeapCapasity) {
             int currentIteration = 0;
             int emptyCurrentHeap = 0;
             Vector3 emptyPosition = new Vector3();
@@ -263,7 +263,7 @@ public class Mine : MonoBehaviour {
             lastSpawn = GenerationStart - transform.up * (float)randomStream.Next(chunk.StartDepth, chunk.ReachDepth)
                 + transform.right * (float)randomStream.Next(rowWidth)
                 + transform.forward * (float)randomStream.Next(layersCount);
-            for (int j = 0; j < emptyBlocks - 1; j++) {
+            for (int j = 0; j < emptyBlockCount - 1; j++) {
                 if (nextShouldBeHeap) {
                     if (emptyCurrentHeap < chunk.EmptyHeapCapasity) {
                         RaycastHit hit;
@@ -335,7 +335,7 @@ public class Mine : MonoBehaviour {
                             yield return null;
                         }
                     }
-                    nextShouldBeHeap = (randomStream.Next() > 0) ? true : false;
+                    nextShouldBeHeap = randomStream.Next() > 0;
                     if (nextShouldBeHeap) {
                         emptyCurrentHeap = 0;
                     }
@@ -439,8 +439,8 @@ public class Mine : MonoBehaviour {
 	}
 
     IEnumerator SpawnChest() {
-		int chestIndex = randomStream.Next (15, 20);
-		for (int i = 0; i < chestIndex; ++i) {
+		int chestCount = randomStream.Next (15, 20);
+		for (int i = 0; i < chestCount; ++i) {
 			int index = randomStream.Next(blocksInMine.Count > 1500 ? 1500 : 0, blocksInMine.Count);
             if (blocksInMine[index].Block.ObjectName != "Unbreakable" && blocksInMine[index].Block.ObjectName != "Chest")
             {
@@ -520,7 +520,6 @@ public class Mine : MonoBehaviour {
 	    mine.openNum = GameManager.Instance.openNumber;
 	    BlockContainer[] conts = this.GetComponentsInChildren<BlockContainer>(true);
 	    Dictionary<int, List<BlockContainerParams>> blockDictionary = new Dictionary<int, List<BlockContainerParams>>();
-	    List<Params> testParams = new List<Params>();
 	    List<int> IDs = new List<int>();
 	    for (int i = 0; i < conts.Length; i++)
 	    {
@@ -642,52 +641,51 @@ public class Mine : MonoBehaviour {
 			             // Get containers and params
 			             for (int j = 0; j < blockParams.Count; j++)
 			             {
-			                 JSONNode blockContainerParams = blockParams;
-			                 BlockContainer blockContainers = Instantiate(curResource.ContainerPrefab,
-			                     ToVector(blockContainerParams[j]["position"].ToString()),
-			                     ToQuaternion(blockContainerParams[j]["rotation"].ToString()));
-			                 if (blockContainers != null)
+			                 BlockContainer blockContainer = Instantiate(curResource.ContainerPrefab,
+			                     ToVector(blockParams[j]["position"].ToString()),
+			                     ToQuaternion(blockParams[j]["rotation"].ToString()));
+			                 if (blockContainer != null)
 			                 {
-			                     blockContainers.LoadVisibility(blockContainerParams[j]["visibility"].AsFloat,
-			                         blockContainerParams[j]["alreadyUpdated"].AsBool);
+			                     blockContainer.LoadVisibility(blockParams[j]["visibility"].AsFloat,
+			                         blockParams[j]["alreadyUpdated"].AsBool);
 			                     if (curResource.ObjectID == 7)
 			                     {
 			                         FurnaceContainer furnaceContainer =
-			                             blockContainers.gameObject.GetComponent<FurnaceContainer>();
+			                             blockContainer.gameObject.GetComponent<FurnaceContainer>();
 			                         if (furnaceContainer != null)
 			                         {
 			                             BaseObject resource = null;
 			                             BaseObject fuel = null;
 			                             BaseObject product = null;
-			                             if (blockContainerParams[j]["fuelID"].AsInt > 0)
+			                             if (blockParams[j]["fuelID"].AsInt > 0)
 			                             {
 			                                 fuel =
-			                                     Instantiate(BaseObjectResources.GetObjectByID(blockContainerParams[j]["fuelID"].AsInt));
-			                                 fuel.StackSize = blockContainerParams[j]["fuelStackSize"].AsInt;
+			                                     Instantiate(BaseObjectResources.GetObjectByID(blockParams[j]["fuelID"].AsInt));
+			                                 fuel.StackSize = blockParams[j]["fuelStackSize"].AsInt;
 			                                 Debug.Log("Fuel stack " + fuel.StackSize);
 			                             }
 			                             else
 			                             {
 			                                 fuel = null;
 			                             }
-			                             if (blockContainerParams[j]["resourceID"].AsInt > 0)
+			                             if (blockParams[j]["resourceID"].AsInt > 0)
 			                             {
 			                                 resource =
 			                                     Instantiate(
-			                                         BaseObjectResources.GetObjectByID(blockContainerParams[j]["resourceID"].AsInt));
-			                                 resource.StackSize = blockContainerParams[j]["resourceStackSize"].AsInt;
+			                                         BaseObjectResources.GetObjectByID(blockParams[j]["resourceID"].AsInt));
+			                                 resource.StackSize = blockParams[j]["resourceStackSize"].AsInt;
 			                                 Debug.Log("Resource stack " + resource.StackSize);
 			                             }
 			                             else
 			                             {
 			                                 resource = null;
 			                             }
-			                             if (blockContainerParams[j]["productID"].AsInt > 0)
+			                             if (blockParams[j]["productID"].AsInt > 0)
 			                             {
 			                                 product =
 			                                     Instantiate(
-			                                         BaseObjectResources.GetObjectByID(blockContainerParams[j]["productID"].AsInt));
-			                                 product.StackSize = blockContainerParams[j]["productStackSize"].AsInt;
+			                                         BaseObjectResources.GetObjectByID(blockParams[j]["productID"].AsInt));
+			                                 product.StackSize = blockParams[j]["productStackSize"].AsInt;
 			                                 Debug.Log("Product stack " + product.StackSize);
 			                             }
 			                             else
@@ -698,7 +696,7 @@ public class Mine : MonoBehaviour {
 			                         }
 			                     }
 			                 }
-			                 blockContainers.transform.SetParent(Instance.transform);
+			                 blockContainer.transform.SetParent(Instance.transform);
 			             }
 			         }
 			     }
