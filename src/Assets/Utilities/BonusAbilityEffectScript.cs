@@ -43,7 +43,7 @@ public class BonusAbilityEffect : MonoBehaviour
 
     private void MakeExplosionBlocks() {
         
-        float explosionRange = 4 + (float)effectStrength;
+        float explosionRange = 4 + effectStrength;
         Vector3 direction = Vector3.down;
 
         if (effectDirection != Vector3.zero) {
@@ -55,7 +55,7 @@ public class BonusAbilityEffect : MonoBehaviour
 
         if (hits.Length > 0)
         {
-            GameObject[] blocksToDestroy = new GameObject[hits.Length]; ;
+            GameObject[] blocksToDestroy = new GameObject[hits.Length];
             for (int i = 0; i < hits.Length; ++i)
             {
                 blocksToDestroy[i] = hits[i].transform.gameObject;
@@ -89,7 +89,7 @@ public class BonusAbilityEffect : MonoBehaviour
     }
 
     private void MakeLocator() {
-        RaycastHit[] hits = Physics.SphereCastAll(this.transform.position, (float)effectStrength + 3, Vector3.forward, 0);
+        RaycastHit[] hits = Physics.SphereCastAll(this.transform.position, effectStrength + 3, Vector3.forward, 0);
         for (int i = 0; i < hits.Length; ++i)
         {
             if (hits[i].transform != null)
@@ -98,7 +98,7 @@ public class BonusAbilityEffect : MonoBehaviour
                 if (blockContainer != null && blockContainer.GetType() == typeof(ChestContainer))
                 {
                     Vector3 markPos = new Vector3(blockContainer.transform.position.x, blockContainer.transform.position.y, -1.0f);
-                    GameObject marker = Instantiate(this.detectedChestMark, markPos, Quaternion.identity);
+                    Instantiate(this.detectedChestMark, markPos, Quaternion.identity);
 
                 }
                 if (blockContainer != null)
@@ -115,11 +115,11 @@ public class BonusAbilityEffect : MonoBehaviour
     {
         yield return new WaitForSeconds(.2f);
 
-        GameObject Wave;
+        GameObject wave;
         WaveLocator locatorScript;
 
-        Wave = Instantiate(this.waveEffect, this.transform.position, Quaternion.identity);
-        locatorScript = Wave.GetComponent<WaveLocator>();
+        wave = Instantiate(this.waveEffect, this.transform.position, Quaternion.identity);
+        locatorScript = wave.GetComponent<WaveLocator>();
 
 
         if (locatorScript != null)
