@@ -14,8 +14,7 @@ public class PickUpContainer : MonoBehaviour,IPickable
 	void Start()
 	{
         pos = transform.position;
-		float a = Random.Range(5, 10);
-		speed += a;
+		speed += Random.Range(5, 10);
 	}
 
     /// <summary>
