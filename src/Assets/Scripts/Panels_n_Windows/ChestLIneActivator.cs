@@ -40,8 +40,7 @@ public class ChestLIneActivator : MonoBehaviour {
 
 		int numberOfCreatedLine = CanvasControllerScript.ActiveChestSlotsCount / 6;
 
-		BaseObject newLine = new BaseObject();
-		newLine = chestLinePrefabDiamond;
+		BaseObject newLine = chestLinePrefabDiamond;
 
 		newLine.AssignNewCost (false, ((numberOfCreatedLine - 3) * 50));
 
