@@ -58,10 +58,10 @@ public class ChestMenu : MonoBehaviour
             if (chestContainer.ChestItems[i].ObjectID == 200)
             {
                 //видно только анимацию
-                Vector3 node = slots[i].GetComponent<RectTransform>().position;
+                Vector3 slotPosition = slots[i].GetComponent<RectTransform>().position;
                 
                 // сообщаем гейм менеджеру о том, что получен артефакт
-                GameManager.Instance.TopPanelUIScript.ChestHasArtifact(node);
+                GameManager.Instance.TopPanelUIScript.ChestHasArtifact(slotPosition);
                 GameManager.Instance.LocalPlayer.AddNewItem(chestContainer.ChestItems[i]);
                 continue;
             }
