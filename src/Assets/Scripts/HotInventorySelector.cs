@@ -46,13 +46,13 @@ public class HotInventorySelector : MonoBehaviour {
   public IEnumerator CheckIsThisReset() {
     yield return null;
     if (slot.SlotItem != null) {
-      GameObject getFocus = EventSystem.current.currentSelectedGameObject;
-      if (getFocus == null) {
+      GameObject focused = EventSystem.current.currentSelectedGameObject;
+      if (focused == null) {
         EventSystem.current.SetSelectedGameObject(EventSystem.current.firstSelectedGameObject);
       }
       else {
-        HotInventorySelector getHotInventory = getFocus.GetComponent<HotInventorySelector>();
-        if (getHotInventory == null)
+        HotInventorySelector hotSelector = focused.GetComponent<HotInventorySelector>();
+        if (hotSelector == null)
           EventSystem.current.SetSelectedGameObject(EventSystem.current.firstSelectedGameObject);
       }
     }
