@@ -17,12 +17,12 @@ public class TestChestOpen : MonoBehaviour
 
     public void PressedOpenFindAllChests()
     {
-        GameObject[] receivedArray = GameObject.FindGameObjectsWithTag("Block");
-        foreach (GameObject gameobject in receivedArray)
+        GameObject[] blocks = GameObject.FindGameObjectsWithTag("Block");
+        foreach (GameObject block in blocks)
         {
-            if (gameobject.GetComponent<ChestContainer>() != null)
+            if (block.GetComponent<ChestContainer>() != null)
             {
-                gameobject.transform.position = new Vector3(1f, 0f, gameobject.transform.position.z);
+                block.transform.position = new Vector3(1f, 0f, block.transform.position.z);
             }
         }
     }
