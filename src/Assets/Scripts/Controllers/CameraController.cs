@@ -92,8 +92,7 @@ public class CameraController : MonoBehaviour {
 						touchZero = Input.GetTouch (0);
 						touchZeroPrevPos = touchZero.position - touchZero.deltaPosition;
 
-						float tf = 1.0f / Time.deltaTime;
-						Debug.Log (tf);
+						Debug.Log (1.0f / Time.deltaTime);
 
 						cameraTransform.position += cameraTransform.TransformDirection ((touchZeroPrevPos - touchZero.position) * mainCamera.orthographicSize / mainCamera.pixelHeight * 8 * speedMultiplier);
 					
@@ -190,7 +189,7 @@ public class CameraController : MonoBehaviour {
 	void FindCameraViews () {
 		cameraViews = GameObject.FindGameObjectsWithTag ("CameraView");
 		if (cameraViews.Length > 0) {
-			cameraViews = cameraViews.OrderBy (cameraViews => cameraViews.name).ToArray ();
+			cameraViews = cameraViews.OrderBy (view => view.name).ToArray ();
 		}
 	}
 
