@@ -70,7 +70,6 @@ public class BonusAbility : MonoBehaviour {
 		if(placingAbility) {
 			for(int i = 0; i<Input.touchCount; i++){
 				Touch touch = Input.touches[i];
-				float timeStart = Time.time;
 				if(!EventSystem.current.IsPointerOverGameObject(Input.touches[i].fingerId)){
 					if(touch.phase == TouchPhase.Began){
 						Ray ray = Camera.main.ScreenPointToRay(touch.position);
