@@ -462,7 +462,7 @@ public class BlockContainer : MonoBehaviour, IDamagable
     float value = 0.0f;
     int index = -1;
 
-    BlockContainer[] torches = this.GetSurroundBlocks(1 << LayerMask.NameToLayer("Torch"), TorchContainer.TorchRadius, magicLight);
+    BlockContainer[] torches = this.GetSurroundBlocks(TORCH_MASK, TorchContainer.TorchRadius, magicLight);
     if (torches.Length > 0)
     {
       float minDist = Mathf.Infinity;
