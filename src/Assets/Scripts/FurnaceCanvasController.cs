@@ -127,10 +127,10 @@ public class FurnaceCanvasController : MonoBehaviour {
     // тупо ждем
     yield return null;
     yield return null;
-    int resultInt = result.transform.childCount;
-    int resourceInt = resource.transform.childCount;
-    int fuelInt = fuel.transform.childCount;
-    if (resultInt + resourceInt + fuelInt > 0) {
+    int resultCount = result.transform.childCount;
+    int resourceCount = resource.transform.childCount;
+    int fuelCount = fuel.transform.childCount;
+    if (resultCount + resourceCount + fuelCount > 0) {
       breakButtonImage.color = Color.grey;
       possibleBreak = false;
     }
