@@ -42,13 +42,13 @@ public class PlayerParameters{
 		ClearAllData();
 
 		//расчёты характеристик
-		int tempInt1 = stats.Power;
-		int tempInt2 = stats.Intelligence;
-		int tempInt3 = stats.Dexterity;
+		int basePower = stats.Power;
+		int baseIntelligence = stats.Intelligence;
+		int baseDexterity = stats.Dexterity;
 
-		resultPower = tempInt1;
-		resultAgility = tempInt3;
-		resultIntelligence = tempInt2;
+		resultPower = basePower;
+		resultAgility = baseDexterity;
+		resultIntelligence = baseIntelligence;
 
 		float critByWeapon = 0;
 		float critByArmor = 0;
@@ -123,67 +123,52 @@ public class PlayerParameters{
 
 
 		//Vitality modifications
-		initialHealth = 100 + 20 * (tempInt1 - 1);
-		int tempReg1 = 100 + 20 * (resultPower - 1);;
-		int tempReg2;
-		tempReg2 = Mathf.Clamp (tempReg1, initialHealth, 1500);
-		maxHealth = (float)tempReg2;
+		initialHealth = 100 + 20 * (basePower - 1);
+		int healthWithItems = 100 + 20 * (resultPower - 1);
+		maxHealth = Mathf.Clamp (healthWithItems, initialHealth, 1500);
 		
 
 		//Mental modifications
-		initialManna = 10 + 10 * (tempInt2 - 1);	
-		float tempReg3 = 10 + 10 * (resultIntelligence - 1);
-		float tempReg4;
-		tempReg4 = Mathf.Clamp (tempReg3, (float)initialManna, 1000f);
-		maxManna = (float)tempReg4;
+		initialManna = 10 + 10 * (baseIntelligence - 1);	
+		float mannaWithItems = 10 + 10 * (resultIntelligence - 1);
+		maxManna = Mathf.Clamp (mannaWithItems, initialManna, 1000f);
 		
 
 
 		//agility modifications
-		initialSpeed = 450 + 20 * (tempInt3 - 1);
+		initialSpeed = 450 + 20 * (baseDexterity - 1);
 	
-		float tempReg5 = 450 + 20 * (resultAgility - 1);
-		float tempReg6;
-		tempReg6 = Mathf.Clamp (tempReg5, (float)initialSpeed, 1500f);
-		maxSpeed = (float)tempReg6;
+		float speedWithItems = 450 + 20 * (resultAgility - 1);
+		maxSpeed = Mathf.Clamp (speedWithItems, initialSpeed, 1500f);
 		
 
 
-		initialChanceOfCritDodge = Mathf.Clamp (0.1f + (tempInt3 - 1) * 0.02f, 0.1f, 0.8f);
+		initialChanceOfCritDodge = Mathf.Clamp (0.1f + (baseDexterity - 1) * 0.02f, 0.1f, 0.8f);
 		resultChanceOfCritDodge = Mathf.Clamp (0.1f + (resultAgility - 1) * 0.02f, 0.1f, 0.8f); 
 		
 
 		//calculation of crit Chance
-		float sumCritChance = Mathf.Clamp (resultChanceOfCritDodge + critByWeapon, 0.1f, 0.85f);
-		totalCritChance = sumCritChance;
+		totalCritChance = Mathf.Clamp (resultChanceOfCritDodge + critByWeapon, 0.1f, 0.85f);
 		
-		float sumDodgeChance = Mathf.Clamp (resultChanceOfCritDodge + critByArmor, 0.1f, 0.85f);
-		
-		totalDodgeChance = sumDodgeChance;
+		totalDodgeChance = Mathf.Clamp (resultChanceOfCritDodge + critByArmor, 0.1f, 0.85f);
 		
 
 		//calculations of damage
 
 		initialDamage = damageZeroLevel+Mathf.RoundToInt(resultPower*0.5f);
 	
-		int tempReg7 = initialDamage + damageOfWeapon;
-		int tempReg8;
-		tempReg8 = Mathf.Clamp(tempReg7, initialDamage, 300);
-		physicalDamage = tempReg8;
+		int damageWithWeapon = initialDamage + damageOfWeapon;
+		physicalDamage = Mathf.Clamp(damageWithWeapon, initialDamage, 300);
 		
 
 		//calculations of resistances
 
 
-		int idTemp = fireResist; 
-		fireResist = ResistanceCalculation(idTemp);
-		int idicTemp = coldResist; 
-		coldResist = ResistanceCalculation(idicTemp);
-		int idgtemp = poisonRisist; 
-		poisonRisist = ResistanceCalculation(idgtemp);
+		fireResist = ResistanceCalculation(fireResist);
+		coldResist = ResistanceCalculation(coldResist);
+		poisonRisist = ResistanceCalculation(poisonRisist);
 		
-		int idtemp = physicalResistance ;
-		physicalResistance = ResistanceCalculation(idtemp);
+		physicalResistance = ResistanceCalculation(physicalResistance);
 
        if (ReturnSetAssemblyInfo(_armors))
         {
@@ -204,9 +189,7 @@ public class PlayerParameters{
 		float resistLevel = Mathf.Clamp(_resistance,0,100);
 
 		float resistCalc = (1-(100f/(resistLevel+100f)))*100f;
-		int percentResist = 0;
-		percentResist = Mathf.RoundToInt(resistCalc);
-		return percentResist;
+		return Mathf.RoundToInt(resistCalc);
 
 	}
 

@@ -274,30 +274,25 @@ public class PlayerStats {
 	//Making Statistic calculation article
 	
 	public float ReturnHealth(int _power){
-		float tempReturn = 100 + 20 * (_power-1);
-		float tempreturn2 = Mathf.Clamp(tempReturn, 100f, 1500f);
+		float healthAtLevel = 100 + 20 * (_power-1);
         
-        return tempreturn2;
+        return Mathf.Clamp(healthAtLevel, 100f, 1500f);
 	}
 
 	public float ReturnManna(int _intelligence){
-		float tempReturn = 10 + 10 * (_intelligence-1);
-		float tempreturn2 = Mathf.Clamp(tempReturn, 10f, 1000f);
+		float mannaAtLevel = 10 + 10 * (_intelligence-1);
 
-        return tempreturn2;
+        return Mathf.Clamp(mannaAtLevel, 10f, 1000f);
 	}
 
 	public float ReturnSpeed(int _dexterity){
-		float tempReturn = 450 + 20 * (_dexterity-1);
-		float tempreturn2 = Mathf.Clamp(tempReturn, 400f, 1500f);
+		float speedAtLevel = 450 + 20 * (_dexterity-1);
 
-        return tempreturn2;
+        return Mathf.Clamp(speedAtLevel, 400f, 1500f);
 	}
 
 	public float ReturnCrit(int _dexterity){
-		float tempReturn = Mathf.Clamp(0.1f + (_dexterity-1) * 0.05f, 0.1f, 0.7f);
-
-        return tempReturn;
+		return Mathf.Clamp(0.1f + (_dexterity-1) * 0.05f, 0.1f, 0.7f);
 	}
 
     public int GoldBalance
@@ -335,11 +330,6 @@ public class PlayerStats {
             if (node["healthRestoreAmount"] != null)
             {
                 this.healthRestoreAmount = node["healthRestoreAmount"].AsFloat;
-            }
-
-            if (node["blockChance"] != null)
-            {
-                this.blockChance = node["blockChance"].AsFloat;
             }
 
             if (node["blockChance"] != null)
