@@ -183,7 +183,6 @@ public class CombatManager : MonoBehaviour {
 
 	public void AssignScrollsToBattle( BaseScroll[] _scrolls )
 	{
-		scrollsArray = new BaseScroll[3];
 		scrollsArray = _scrolls;
 	}
 
@@ -234,9 +233,7 @@ public class CombatManager : MonoBehaviour {
 				attackerPawn.EquipArmor( GameManager.Instance.LocalPlayer.Armors );
 				attackerPawn.EquipWeapon( GameManager.Instance.LocalPlayer.Weapon);
 
-				float tempSpeed = ReturnSpeed( playerParams.maxSpeed );
-
-				attackerPawn.SetSpeed( tempSpeed );
+				attackerPawn.SetSpeed( ReturnSpeed( playerParams.maxSpeed ) );
 
 
 				attackerHealthMax = playerParams.maxHealth;
@@ -263,43 +260,41 @@ public class CombatManager : MonoBehaviour {
 					bool isMe = true;
 					if ( isMe )
 					{
-						BaseArmor[] tempArmors = new BaseArmor[ 4 ];
+						BaseArmor[] enemyArmors = new BaseArmor[ 4 ];
 						for (int i2 = 0; i2 < enemySave.SavedArmors.Length; i2++)
 						{
 							if ( enemySave.SavedArmors[ i2 ] != null )
 							{
-								BaseArmor tempObj = ( BaseObjectResources.GetObjectByID( enemySave.SavedArmors[ i2 ].positionIndex ) ) as BaseArmor;
-								SerializedBaseObject temporalySStones = new SerializedBaseObject(); //temporally class to store serialized data;
-								temporalySStones = enemySave.SavedArmors[ i2 ];
-								if (tempObj != null)
+								BaseArmor armorAsset = ( BaseObjectResources.GetObjectByID( enemySave.SavedArmors[ i2 ].positionIndex ) ) as BaseArmor;
+								SerializedBaseObject savedArmor = enemySave.SavedArmors[ i2 ];
+								if (armorAsset != null)
 								{
-									BaseArmor dfbd2 = Instantiate<BaseArmor>( tempObj );
-									if ( temporalySStones.installedStones != null && temporalySStones.installedStones.Length > 0 )
+									BaseArmor armor = Instantiate<BaseArmor>( armorAsset );
+									if ( savedArmor.installedStones != null && savedArmor.installedStones.Length > 0 )
 									{
-										dfbd2.ObjectStonesID = new int [ dfbd2.SlotsCount ];
-										dfbd2.ObjectStonesID = temporalySStones.installedStones;
+										armor.ObjectStonesID = new int [ armor.SlotsCount ];
+										armor.ObjectStonesID = savedArmor.installedStones;
 
 									}
-									defender.armors[ i2 ] = dfbd2; //Setting armors for enemy player
-									tempArmors[ i2 ] = dfbd2;
-									defenderPawn.EquipArmor( tempArmors );
+									defender.armors[ i2 ] = armor; //Setting armors for enemy player
+									enemyArmors[ i2 ] = armor;
+									defenderPawn.EquipArmor( enemyArmors );
 								}
 							}
 						}
 
 						if ( enemySave.SavedWeapon != null )
 						{
-							BaseWeapon tempObj = ( BaseObjectResources.GetObjectByID( enemySave.SavedWeapon.positionIndex ) ) as BaseWeapon;
-							SerializedBaseObject temporalySStones = new SerializedBaseObject(); //temporally class to store serialized data;
-							temporalySStones = enemySave.SavedWeapon;
-							Debug.Log ( "serialedObject strength =" + temporalySStones.strength );
-							if (tempObj != null)
+							BaseWeapon weaponAsset = ( BaseObjectResources.GetObjectByID( enemySave.SavedWeapon.positionIndex ) ) as BaseWeapon;
+							SerializedBaseObject savedWeapon = enemySave.SavedWeapon;
+							Debug.Log ( "serialedObject strength =" + savedWeapon.strength );
+							if (weaponAsset != null)
 							{
-								BaseWeapon wp = Instantiate<BaseWeapon>( tempObj );
-								if ( temporalySStones.installedStones != null && temporalySStones.installedStones.Length > 0 )
+								BaseWeapon wp = Instantiate<BaseWeapon>( weaponAsset );
+								if ( savedWeapon.installedStones != null && savedWeapon.installedStones.Length > 0 )
 								{
 									wp.ObjectStonesID = new int [ wp.SlotsCount ];
-									wp.ObjectStonesID = temporalySStones.installedStones;
+									wp.ObjectStonesID = savedWeapon.installedStones;
 
 								}
 								defender.Weapon = wp; //Setting weapon for enemy player
@@ -322,8 +317,7 @@ public class CombatManager : MonoBehaviour {
 					defenderHealthMax = enemyParams.maxHealth;
 					defenderHealth = defenderHealthMax;
 
-					float tempSpeed = ReturnSpeed( enemyParams.maxSpeed );
-					defenderPawn.SetSpeed( tempSpeed );
+					defenderPawn.SetSpeed( ReturnSpeed( enemyParams.maxSpeed ) );
 				}
 
 
@@ -340,8 +334,7 @@ public class CombatManager : MonoBehaviour {
 			defenderHealthMax = playerParams.maxHealth;
 			defenderHealth = defenderHealthMax;
 
-			float tempSpeed = ReturnSpeed( playerParams.maxSpeed );
-			defenderPawn.SetSpeed( tempSpeed );
+			defenderPawn.SetSpeed( ReturnSpeed( playerParams.maxSpeed ) );
 
 			defenderPawn.EquipArmor( GameManager.Instance.LocalPlayer.Armors );
 			defenderPawn.EquipWeapon( GameManager.Instance.LocalPlayer.Weapon );
@@ -372,8 +365,7 @@ public class CombatManager : MonoBehaviour {
 
 	float ReturnSpeed( float _playersSpeed ) // return speedMod value
 	{
-		float tempSpeed = _playersSpeed;
-		float upSpeed = Mathf.Clamp( tempSpeed - 450f, 1f, 580f );
+		float upSpeed = Mathf.Clamp( _playersSpeed - 450f, 1f, 580f );
 		float leverage = upSpeed / 580f;
 
 		float speedPercenter = 0.9f * leverage; // 0.9f is max speed addition ( bearable 0.8f - max 0.9f )
@@ -799,8 +791,8 @@ public class CombatManager : MonoBehaviour {
 		}
 		else
 		{
-			victoryExp = Mathf.RoundToInt( 0f );
-			defeatExp = Mathf.RoundToInt( 0f );
+			victoryExp = 0;
+			defeatExp = 0;
 		}
 
 		if (attackVictory)
@@ -982,11 +974,11 @@ public class CombatManager : MonoBehaviour {
 			float tempDamage = Mathf.Round( attackerP.physicalDamage * ( 1f - physicalBlock / 100f ) ); //divide to 100 and transfer from int to float
 			physicalDmg = tempDamage;
 
-			bool halfDmg = defenderP.totalDodgeChance > UnityEngine.Random.value ? true : false;
+			bool halfDmg = defenderP.totalDodgeChance > UnityEngine.Random.value;
 			tempDamage = halfDmg ? physicalDmg / 2f : physicalDmg; //DMG still can be halfed
 
 			physicalDmg = tempDamage;
-			bool critDmg = attackerP.totalCritChance > UnityEngine.Random.value ? true : false;
+			bool critDmg = attackerP.totalCritChance > UnityEngine.Random.value;
 			tempDamage = critDmg ? physicalDmg * 1.5f : physicalDmg;
 
 			float fireResist = ( 100f - defenderP.fireResist ) / 100f;
@@ -995,9 +987,9 @@ public class CombatManager : MonoBehaviour {
 
 			float coldDamage = Mathf.Clamp( attackerP.coldDamage * coldResist, 0, 500 );
 			float fireDamage = Mathf.Clamp( attackerP.fireDamage * fireResist, 0, 500 );
-			float psnlDamage = Mathf.Clamp( attackerP.poisonDamage * poisonResist, 0, 500 );
+			float poisonDamage = Mathf.Clamp( attackerP.poisonDamage * poisonResist, 0, 500 );
 
-			float manaDamage = coldDamage + fireDamage + psnlDamage;
+			float manaDamage = coldDamage + fireDamage + poisonDamage;
 
 			float dmgResult = tempDamage + manaDamage;
 
