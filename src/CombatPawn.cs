@@ -213,9 +213,9 @@ public class CombatPawn : MonoBehaviour {
         Anim.SetBool("isSword", isWeaponEquiped);
     }
 
-    public void Death(CombatPawn defender, int EX, bool attackVictory)
+    public void Death(CombatPawn defender, int experience, bool attackVictory)
     {
-        StartCoroutine(DeathCoroutine(defender, EX, attackVictory));
+        StartCoroutine(DeathCoroutine(defender, experience, attackVictory));
     }
 
     IEnumerator DropLoot(CombatPawn defender)
@@ -232,14 +232,14 @@ public class CombatPawn : MonoBehaviour {
         yield return new WaitForSeconds(1);
     }
 
-    IEnumerator DeathCoroutine(CombatPawn defender, int EX, bool attackVictory)
+    IEnumerator DeathCoroutine(CombatPawn defender, int experience, bool attackVictory)
     {
         yield return null;
-        NetworkManager.Instance.SendNotification(BattlePre.Instance.RivalID, attackVictory, EX);
+        NetworkManager.Instance.SendNotification(BattlePre.Instance.RivalID, attackVictory, experience);
         if (battleResultPrefab != null)
         {
             BattleResult obj = Instantiate(battleResultPrefab);
-            obj.ShowInfo(attackVictory, EX);
+            obj.ShowInfo(attackVictory, experience);
         }
     }
 
@@ -268,8 +268,7 @@ public class CombatPawn : MonoBehaviour {
                 {
                     if (distValue > hitDistance && canMove)
                     {
-                        Vector3 _z = defender.transform.position;
-                        gameObject.transform.position = Vector3.Lerp(gameObject.transform.position, _z, Time.deltaTime * unitSpeed);
+                        gameObject.transform.position = Vector3.Lerp(gameObject.transform.position, defender.transform.position, Time.deltaTime * unitSpeed);
                     }
                 }
                 else
@@ -310,9 +309,8 @@ public class CombatPawn : MonoBehaviour {
     {
         if (defender != null)
         {
-            int dirRandom = 0;
-            dirRandom = -(int)Mathf.Sign(defender.transform.position.x - base.transform.position.x);
-            gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(dirRandom * Random.Range(.5F, 1), Random.Range(.5F, 1), 0) * 1000 * jumpForce);
+            int direction = -(int)Mathf.Sign(defender.transform.position.x - base.transform.position.x);
+            gameObject.GetComponent<Rigidbody>().AddForce(new Vector3(direction * Random.Range(.5F, 1), Random.Range(.5F, 1), 0) * 1000 * jumpForce);
             creteDamage = false;
 
         }
@@ -440,9 +438,7 @@ public class CombatPawn : MonoBehaviour {
     public void SlowDownPawn(float _time)
     {
         StopCoroutine("ReturnSpeed");
-        float _unitSpeed = unitSpeed;
-        _unitSpeed = unitSpeed / 3;
-        anim.speed = _unitSpeed;
+        anim.speed = unitSpeed / 3;
         StartCoroutine("ReturnSpeed", _time);
     }
 
