@@ -321,11 +321,11 @@ public class BattlePre : MonoBehaviour
         raw = string.Empty;
         data.TryGetMember<string>("data", out raw);
 
-        string[] dt = raw.Split(',');
+        string[] rivalsData = raw.Split(',');
 
-        for (int i = 0; i < dt.Length && i < this.data.Length; i++)
+        for (int i = 0; i < rivalsData.Length && i < this.data.Length; i++)
         {
-            this.data[i] = dt[i];
+            this.data[i] = rivalsData[i];
         }
 
         for (int i = 0; i < Mathf.Clamp(names.Length, 1, 3); i++)
@@ -422,7 +422,7 @@ public class BattlePre : MonoBehaviour
                     {
                         for (int i = 0; i < slotsCount; i++)
                         {
-                            InventorySlot slot = Instantiate(slotPrefab) as InventorySlot;
+                            InventorySlot slot = Instantiate(slotPrefab);
                             slot.Init(SlotLocation.ScrollInvetory, i);
                             temporaryScrollInventory[i] = slot;
                             temporaryScrollInventory[i].transform.SetParent(scrollInv, false);
@@ -433,7 +433,7 @@ public class BattlePre : MonoBehaviour
 
                             if (i <= playerScrollsCount - 1)
                             {
-                                PreBattleSlotItem cell = Instantiate(slotItemPrefab) as PreBattleSlotItem;
+                                PreBattleSlotItem cell = Instantiate(slotItemPrefab);
                                 cell.transform.SetParent(temporaryScrollInventory[i].transform, false);
                                 cell.ReceivedSlotInfo(playerScrolls[i], this);
                             }
@@ -612,14 +612,14 @@ public class BattlePre : MonoBehaviour
             }
             if (activeScrolls[i] != null)
             {
-                InventorySlotItem cell = Instantiate(inventorySlotItemPrefab) as InventorySlotItem;
+                InventorySlotItem cell = Instantiate(inventorySlotItemPrefab);
                 cell.transform.SetParent(battleScrollSlots[i].transform, false);
                 cell.Object = activeScrolls[i];
                 cell.transform.position = battleScrollSlots[i].transform.position;
             }
             else
             {
-                GameObject slotTypeImg = Instantiate(slotTypeImage) as GameObject;
+                GameObject slotTypeImg = Instantiate(slotTypeImage);
                 if (i == 0)
                 {
                     slotTypeImg.GetComponent<Image>().sprite = slotTypeSprite[0];
@@ -673,8 +673,7 @@ public class BattlePre : MonoBehaviour
 
             if (AvailableBattles < maxBattlesCount)
             {
-                float secondsPassedFromLastBattle = (float)total_seconds;
-                StartCoroutine(CoundDownTimer(secondsPassedFromLastBattle));
+                StartCoroutine(CoundDownTimer((float)total_seconds));
             }
         }
         return AvailableBattles;
@@ -729,8 +728,8 @@ public class BattlePre : MonoBehaviour
 
     public void DisplayVideoAds()
     {
-        AdvertisementView go = GameManager.Instance.gameObject.GetComponent<AdvertisementView>();
-        go.ShowRewardedAd();
+        AdvertisementView adView = GameManager.Instance.gameObject.GetComponent<AdvertisementView>();
+        adView.ShowRewardedAd();
     }
 
     public void IncreaseBattleCountByDiamond()
