@@ -27,11 +27,11 @@ public class BattleResult : MonoBehaviour {
         }
     }
 
-    public void ShowInfo(bool isWinner, int EX)
+    public void ShowInfo(bool isWinner, int experience)
     {
         if (experienceMessage != null)
         {
-            experienceMessage.text = string.Empty + EX;
+            experienceMessage.text = string.Empty + experience;
         }
 
 

@@ -28,8 +28,7 @@ public class FpsDisplay : MonoBehaviour
 		{
 			// display two fractional digits (f2 format)
 			float fps = accum/frames;
-			string format = System.String.Format("FrameRate = {0:F2}",fps);
-			FpsDisplayText.text = format;
+			FpsDisplayText.text = System.String.Format("FrameRate = {0:F2}",fps);
 			
 			timeleft = updateInterval;
 			accum = 0.0F;

@@ -57,7 +57,7 @@ public class DailyBouns : MonoBehaviour
             GameManager.Instance.LocalPlayer.ChangePlayerBalance(0, addPrice);
         } else GameManager.Instance.LocalPlayer.ChangePlayerBalance(addPrice, 0);
         
-        ChestContainer _chest = Instantiate(bounsChest, Camera.main.GetComponent<CameraController>().dailyChest.transform.position,Quaternion.identity) as ChestContainer;
+        ChestContainer _chest = Instantiate(bounsChest, Camera.main.GetComponent<CameraController>().dailyChest.transform.position,Quaternion.identity);
         if(_chest != null)
         {
             _chest.isBounsChest = true;

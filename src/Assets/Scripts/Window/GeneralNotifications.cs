@@ -90,7 +90,7 @@ public class GeneralNotifications : MonoBehaviour
 
         else if (typeOfNotification == 3 || typeOfNotification == 5)
         {
-            BattlePre battlePref = Instantiate(CombatManager.Instance.battlePrePrefab) as BattlePre;
+            BattlePre battlePref = Instantiate(CombatManager.Instance.battlePrePrefab);
             battlePref.BattleWithBot();
         }
         DiscardChanges();

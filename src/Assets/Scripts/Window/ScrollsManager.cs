@@ -166,14 +166,13 @@ public class ScrollsManager : MonoBehaviour
     void Start()
     {
         BaseScroll[] scrollsSlots = CombatManager.Instance.scrollsArray; // указаны в CombatManager
-        GameObject _scrollPanel = gameObject;
         foreach (BaseScroll _scroll in scrollsSlots) // создаёт объект для окна с информацией о свитках
 
         {
             if (_scroll != null)
             {
                 GameObject _scrollButton = 
-                    Instantiate(scrollButtonPrefab, _scrollPanel.transform);
+                    Instantiate(scrollButtonPrefab, gameObject.transform);
                 _scrollButton.transform.localScale = new Vector3(1, 1, 1);
                 Scroll _scrollScript = _scrollButton.GetComponent<Scroll>();
                 if (_scrollScript != null )

@@ -55,11 +55,11 @@ public class NotificationWindow : MonoBehaviour
 
                 refToText.text = _enemy[i] + ", " + resultText + ", " + _exp[i] + " exp.";
 
-                GameObject newTemp = Instantiate(template) as GameObject;
+                GameObject entry = Instantiate(template);
 
-                newTemp.SetActive(true);
+                entry.SetActive(true);
 
-                newTemp.transform.parent = template.transform.parent;
+                entry.transform.parent = template.transform.parent;
             }
 
             gameObject.SetActive(true);
