@@ -543,8 +543,7 @@ public class GameManager : MonoBehaviour
 
     void CreateBacground(GameObject bacgroundObject = null)
     {
-        GameObject bcgMine = Instantiate(bacgroundObject) as GameObject;
-        mineBacground = bcgMine;
+        mineBacground = Instantiate(bacgroundObject);
     }
 
     public void GoToNewBiom()
@@ -557,8 +556,7 @@ public class GameManager : MonoBehaviour
             if (currentBiomID < minesArray.Length - 1)
                 currentBiomID++;
 
-            Mine nextMine = mine.nextBiom;
-            StartCoroutine(NewBiom(nextMine, false));
+            StartCoroutine(NewBiom(mine.nextBiom, false));
         }
         else
         {
@@ -731,7 +729,7 @@ public class GameManager : MonoBehaviour
         openNumber = 0;
         DestroyImmediate(mine.gameObject);
 
-        mine = Instantiate(minesArray[currentBiomID]) as Mine;
+        mine = Instantiate(minesArray[currentBiomID]);
         DontDestroyOnLoad(mine.gameObject);
 
         yield return null;
@@ -748,7 +746,7 @@ public class GameManager : MonoBehaviour
         DestroyImmediate(mine.gameObject);
 
         yield return null;
-        mine = Instantiate(nextMine) as Mine;
+        mine = Instantiate(nextMine);
         DontDestroyOnLoad(mine.gameObject);
 
         yield return null;
@@ -788,7 +786,7 @@ public class GameManager : MonoBehaviour
 
             State = GameState.Battle;
 
-            GameObject _loadScreen = Instantiate(loadingScreenUI) as GameObject;
+            GameObject _loadScreen = Instantiate(loadingScreenUI);
             _loadScreen.SetActive(true);
 
             yield return SceneManager.LoadSceneAsync(FightingScene);
@@ -990,7 +988,7 @@ public class GameManager : MonoBehaviour
             if (mine != null)
                 mine.gameObject.SetActive(false);
 
-            GameObject _loadScreen = Instantiate(loadingScreenUI) as GameObject;
+            GameObject _loadScreen = Instantiate(loadingScreenUI);
             _loadScreen.SetActive(true);
 
             yield return SceneManager.LoadSceneAsync(MarketScene);
