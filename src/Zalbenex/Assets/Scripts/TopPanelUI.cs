@@ -137,9 +137,8 @@ public class TopPanelUI : MonoBehaviour
     //обновляет сердца
     public void UpdateHealthDisplay(float currHP, float maxHP)// update UI to show health
     {
-        float fanctAmount = fullHeartHPAmount;
-        int maxHeartsCount = Mathf.CeilToInt(maxHP / fanctAmount); //сварачиваем результат в верхнюю сторону
-        int currHeartsCount = Mathf.CeilToInt(currHP / fanctAmount); //количествочество целых сердец
+        int maxHeartsCount = Mathf.CeilToInt(maxHP / fullHeartHPAmount); //сварачиваем результат в верхнюю сторону
+        int currHeartsCount = Mathf.CeilToInt(currHP / fullHeartHPAmount); //количествочество целых сердец
         int emptyHeartsCoun = maxHeartsCount - currHeartsCount;
 
         for (int i = 0; i < fullHeartsSetsArray.Length; i++)
@@ -171,8 +170,7 @@ public class TopPanelUI : MonoBehaviour
     public void ChestHasArtifact(Vector3 _artifactSlotPos)
     {
         UnityEngine.Debug.Log("Found artifact");
-        int artifactIndex = 0;
-        artifactIndex = GameManager.Instance.LocalPlayer.ReturnArtifactsCount();
+        int artifactIndex = GameManager.Instance.LocalPlayer.ReturnArtifactsCount();
         switch (artifactIndex)
         {
             case 0: receivedArtifactUI = ArtifactsSet.transform.GetChild(0).gameObject; break;
