@@ -748,8 +748,7 @@ public class BattlePre : MonoBehaviour
         float seconds = secondsToNextBattleIncrease;
         if (!full) seconds /= 2;
 
-        DateTime new_dt = dt.AddSeconds((-1f * seconds) - 1);
-        GameManager.Instance.lastSwordAddTime = new_dt;
+        GameManager.Instance.lastSwordAddTime = dt.AddSeconds((-1f * seconds) - 1);
 
         timerText.text = string.Empty;
 
