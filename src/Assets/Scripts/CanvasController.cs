@@ -164,7 +164,7 @@ public class CanvasController : MonoBehaviour {
     // Use this for initialization
     void Awake()
     {
-        Object.DontDestroyOnLoad((Object)gameObject);
+        Object.DontDestroyOnLoad(gameObject);
         InitHUD();
     }
 
@@ -270,12 +270,10 @@ public class CanvasController : MonoBehaviour {
             }
             else if (somePressedSlot.SlotItem== null)
             {
-                int index = somePressedSlot.Index;
+                BaseObject singleItem = Instantiate(multyTapDividingItem.Object) as BaseObject;
+                singleItem.StackSize = 1;
 
-                BaseObject newItemCount = Instantiate(multyTapDividingItem.Object) as BaseObject;
-                newItemCount.StackSize = 1;
-
-                GameManager.Instance.LocalPlayer.AddNewItemAtAnyLocation(newItemCount, somePressedSlot);
+                GameManager.Instance.LocalPlayer.AddNewItemAtAnyLocation(singleItem, somePressedSlot);
 
                 multyTapDividingItem.Object.StackSize--;
 
@@ -313,9 +311,8 @@ public class CanvasController : MonoBehaviour {
     public bool DoesItGeneralClick(InventorySlot somePressedSlot)
     {
         bool generalUiDivision = true;
-        int locationId = (int)somePressedSlot.Location;
 
-        if (locationId <= 3)
+        if (somePressedSlot.Location <= SlotLocation.Craft)
         {
 
             if (multiTapDividing)
@@ -327,11 +324,10 @@ public class CanvasController : MonoBehaviour {
                 }
                 else if (somePressedSlot.SlotItem == null)
                 {
-                    int index = somePressedSlot.Index;
-                    BaseObject newItemCount = Instantiate(multyTapDividingItem.Object) as BaseObject;
-                    newItemCount.StackSize = 1;
+                    BaseObject singleItem = Instantiate(multyTapDividingItem.Object) as BaseObject;
+                    singleItem.StackSize = 1;
 
-                    GameManager.Instance.LocalPlayer.AddNewItemAtAnyLocation(newItemCount, somePressedSlot);
+                    GameManager.Instance.LocalPlayer.AddNewItemAtAnyLocation(singleItem, somePressedSlot);
                     multyTapDividingItem.Object.StackSize -= 1;
 
                     if (multyTapDividingItem == null || multyTapDividingItem.Object.StackSize == 0)
@@ -444,9 +440,9 @@ public class CanvasController : MonoBehaviour {
         BlackMarketItems = MarketCanvas.transform.FindChild("BlackMarketItemsPanel").gameObject;
         BlackMarketScroll = BlackMarketItems.transform.FindChild("BlackMarketScroll").gameObject;
 
-        Guild = transform.transform.FindChild("GuildPanel").gameObject;
+        Guild = transform.FindChild("GuildPanel").gameObject;
         MarketManager.Instance.ExchangeScript = Guild.GetComponent<OreExcange>();
-        Brotherhood = transform.transform.FindChild("BrotherhoodPanel").gameObject;
+        Brotherhood = transform.FindChild("BrotherhoodPanel").gameObject;
 
         BlacksmithShop = transform.FindChild("BlacksmithShop").gameObject;
         Transform BlacksmithShopPanel = BlacksmithShop.transform.FindChild("BlacksmithPanel").transform;
@@ -972,8 +968,7 @@ public class CanvasController : MonoBehaviour {
                             {
                                 if (_specObjects[i].ObjectID == 207)
                                 {
-                                    BaseObject obj = _specObjects[i];
-                                    item.ReceivedSlotInfo(obj);
+                                    item.ReceivedSlotInfo(_specObjects[i]);
                                     break;
                                 }
                             }
@@ -1065,34 +1060,34 @@ public class CanvasController : MonoBehaviour {
             }
 
             item.transform.SetParent(marketSlots[i].transform, false);
-            item.GetComponent<MarketSlotItem>().ReceivedSlotInfo(objectInstance);
+            item.ReceivedSlotInfo(objectInstance);
             item.Object = objectInstance;
             item.Owner = marketSlots[i];
         }
     }
     //Iterates through all objects to get random object, and record the index of the assigned object in a temporary array
-    private BaseObject GetRandomObject(int _case)
+    private BaseObject GetRandomObject(int rarity)
     {
         int index;
         bool objectFound = false;
         int iteration = 0;
 
-        List<BaseObject> _someList = new List<BaseObject>();
-        int[] _someArray = new int[10];
+        List<BaseObject> pool = new List<BaseObject>();
+        int[] takenIndexes = new int[10];
 
-        switch (_case)
+        switch (rarity)
         {
             case 1:
-                _someList = GameManager.Instance._simpleObjects;
-                _someArray = temporarySimpleObjectsIndex;
+                pool = GameManager.Instance._simpleObjects;
+                takenIndexes = temporarySimpleObjectsIndex;
                 break;
             case 2:
-                _someList = GameManager.Instance._rareObjects;
-                _someArray = temporaryRareObjectsIndex;
+                pool = GameManager.Instance._rareObjects;
+                takenIndexes = temporaryRareObjectsIndex;
                 break;
             case 3:
-                _someList = GameManager.Instance._legendaryObjects;
-                _someArray = temporaryLegendaryObjectsIndex;
+                pool = GameManager.Instance._legendaryObjects;
+                takenIndexes = temporaryLegendaryObjectsIndex;
                 break;
             default :
                 Debug.Log("Mistake");
@@ -1101,32 +1096,32 @@ public class CanvasController : MonoBehaviour {
 
         while (!objectFound)
         {
-            bool check = false;
+            bool taken = false;
 
-            index = UnityEngine.Random.Range(0, _someList.Count);
+            index = UnityEngine.Random.Range(0, pool.Count);
 
             //Compare to all registered indexes in an array (kept as index + 1, 0 marks a free place)
-            for (int j = 0; j < _someArray.Length; j++)
+            for (int j = 0; j < takenIndexes.Length; j++)
             {
-                if (index + 1 == _someArray[j])
+                if (index + 1 == takenIndexes[j])
                 {
-                    check = true;
+                    taken = true;
                 }
             }
 
             //Adding a new index to array, if it is not match 
-            if (!check)
+            if (!taken)
             {
                 objectFound = true;
-                for (int j = 0; j < _someArray.Length; j++)
+                for (int j = 0; j < takenIndexes.Length; j++)
                 {
-                    if (_someArray[j] == 0)
+                    if (takenIndexes[j] == 0)
                     {
-                        _someArray[j] = index + 1;
+                        takenIndexes[j] = index + 1;
                         break;
                     }
                 }
-                return _someList[index];
+                return pool[index];
             }
 
             iteration++;
@@ -1202,7 +1197,7 @@ public class CanvasController : MonoBehaviour {
             }
 
             item.transform.SetParent(blackMarketSlots[i].transform, false);
-            item.GetComponent<MarketSlotItem>().ReceivedSlotInfo(objectInstance);
+            item.ReceivedSlotInfo(objectInstance);
             item.Object = objectInstance;
             item.Owner = blackMarketSlots[i];
         }
@@ -1213,13 +1208,10 @@ public class CanvasController : MonoBehaviour {
     }
     private void AssignBlacksmithItems()
     {
-        int blacksmithObjectSlots = 0;
-
-        blacksmithObjectSlots = Mathf.Min(marketManagerScript.ScrollItems.Count, blacksmithSlots.Length);
+        int blacksmithObjectSlots = Mathf.Min(marketManagerScript.ScrollItems.Count, blacksmithSlots.Length);
         for (int i = 0; i < blacksmithObjectSlots; i++)
         {
-            BaseObject obj;
-            obj = marketManagerScript.ScrollItems[i].objectToAdd;
+            BaseObject obj = marketManagerScript.ScrollItems[i].objectToAdd;
 
             //Clearing the previous item
             foreach (MarketSlotItem oldItem in blacksmithSlots[i].GetComponentsInChildren<MarketSlotItem>(true))
@@ -1227,7 +1219,7 @@ public class CanvasController : MonoBehaviour {
 
             MarketSlotItem item = Instantiate(shopItemPrefab) as MarketSlotItem;
             item.transform.SetParent(blacksmithSlots[i].transform, false);
-            item.GetComponent<MarketSlotItem>().ReceivedSlotInfo(obj);
+            item.ReceivedSlotInfo(obj);
             item.Object = obj;
             item.Owner = blacksmithSlots[i];
         }
@@ -1313,7 +1305,7 @@ public class CanvasController : MonoBehaviour {
             Transform chestSlotsScroll = chestItemsPanel.transform.FindChild("ChestScroll");
 
             bool _shouldCreateLine = false;
-            if (_activeChestSlots + 6 <= 192) //Проверяем, не заполнен ли уже сундук
+            if (_activeChestSlots + 6 <= ChestSlotsCount) //Проверяем, не заполнен ли уже сундук
             {
                 _shouldCreateLine = true;
             }
@@ -1321,8 +1313,7 @@ public class CanvasController : MonoBehaviour {
             chestSlots = new InventorySlot[ChestSlotsCount];
             for (int i = 0; i < activeChestSlotsCount; i++)
             {
-                InventorySlot chestSlot = new InventorySlot();
-                chestSlot = Instantiate(slotPrefab) as InventorySlot;
+                InventorySlot chestSlot = Instantiate(slotPrefab) as InventorySlot;
                 chestSlot.Init(SlotLocation.MarketChest, i);
                 chestSlots[i] = chestSlot;
                 chestSlots[i].transform.SetParent(chestSlotsScroll, false);
@@ -1343,18 +1334,16 @@ public class CanvasController : MonoBehaviour {
         Transform chestSlotsScroll = chestItemsPanel.transform.FindChild("ChestScroll");
         for (int i = 0; i < 6; i++)
         {
-            InventorySlot chestSlot = new InventorySlot();
-            chestSlot = Instantiate(slotPrefab) as InventorySlot;
+            InventorySlot chestSlot = Instantiate(slotPrefab) as InventorySlot;
             chestSlot.Init(SlotLocation.MarketChest, activeChestSlotsCount + i);
             chestSlots[activeChestSlotsCount + i] = chestSlot;
             chestSlots[activeChestSlotsCount + i].gameObject.name = string.Format("ChestSlot{0}", chestSlots[activeChestSlotsCount + i].Index);
-            chestSlots[activeChestSlotsCount + i].transform.transform.SetParent(chestSlotsScroll, false);
+            chestSlots[activeChestSlotsCount + i].transform.SetParent(chestSlotsScroll, false);
             chestSlots[activeChestSlotsCount + i].transform.SetAsLastSibling();
             GameObject blockedObject = null;
             if (i == 5)
             {
                 blockedObject = Instantiate(ActivateLineButtonPrefab) as GameObject;
-                ChestLIneActivator button = blockedObject.GetComponent<ChestLIneActivator>();
             }
             else
             {
@@ -1363,8 +1352,8 @@ public class CanvasController : MonoBehaviour {
 
             blockedObject.transform.SetParent(chestSlots[activeChestSlotsCount + i].transform, false);
             blockedObject.transform.position = chestSlots[activeChestSlotsCount + i].transform.position;
-            var secondScript = chestSlots[activeChestSlotsCount + i].GetComponent<InventorySlot>();
-            secondScript.enabled = false;
+            var slot = chestSlots[activeChestSlotsCount + i].GetComponent<InventorySlot>();
+            slot.enabled = false;
         }
     }
 
@@ -1377,13 +1366,13 @@ public class CanvasController : MonoBehaviour {
                 foreach (Transform child in chestSlots[activeChestSlotsCount + i].transform)
                 {
                     StartCoroutine(DestroyWithDelay(i/ 10f, child.gameObject));
-                    var secondScript = chestSlots[activeChestSlotsCount + i].GetComponent<InventorySlot>();
-                    secondScript.enabled = true;
+                    var slot = chestSlots[activeChestSlotsCount + i].GetComponent<InventorySlot>();
+                    slot.enabled = true;
                 }
             }
             activeChestSlotsCount += 6;
         }
-        if (activeChestSlotsCount < 192)
+        if (activeChestSlotsCount < ChestSlotsCount)
         {
             AddDisabledLine();
         }
