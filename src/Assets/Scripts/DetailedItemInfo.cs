@@ -68,20 +68,20 @@ public class DetailedItemInfo : MonoBehaviour {
 				baseDiscriptionHeader.GetComponent<Text> ().text = "Базовые характеристики";
 				baseDiscriptionHeader.transform.SetParent (discriptionPanel.transform, false);
 				baseDiscriptionHeader.transform.SetAsLastSibling ();
-				bool isHaveEplicitmParams = false;
+				bool hasImplicitParams = false;
 				if (_object.PowerModificator != 0) {
-					isHaveEplicitmParams = true;
+					hasImplicitParams = true;
 					AssignLine (1, _object.PowerModificator);
 				}
 				if (_object.IntelligentModificator != 0) {
-					isHaveEplicitmParams = true;
+					hasImplicitParams = true;
 					AssignLine (2, _object.IntelligentModificator);
 				}
 				if (_object.AgilityModificator != 0) {
-					isHaveEplicitmParams = true;
+					hasImplicitParams = true;
 					AssignLine (3, _object.AgilityModificator);
 				}
-				if (!isHaveEplicitmParams) {
+				if (!hasImplicitParams) {
 					AssignLine (-1, 0);
 				}
 			}
@@ -95,16 +95,16 @@ public class DetailedItemInfo : MonoBehaviour {
 			stonesHeader.transform.SetParent (discriptionPanel.transform, false);
 			stonesHeader.transform.SetAsLastSibling ();
 			if (!isStone) {
-				bool isHaveStoned = false;
+				bool hasStones = false;
 				BaseObject currentStoneObject = null;
 				for (int i = 0; i < _object.slotsCount; i++) {
 					if (_object.ObjectStonesID [i] > 0) {
-						isHaveStoned = true;
+						hasStones = true;
 						currentStoneObject = BaseObjectResources.GetObjectByID (_object.ObjectStonesID [i]);
 						GetStoneDetails (currentStoneObject);
 					}
 				}
-				if (!isHaveStoned) {
+				if (!hasStones) {
 					AssignLine (-1, 0);
 				}
 			} else {

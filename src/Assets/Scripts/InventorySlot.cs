@@ -177,7 +177,7 @@ public class InventorySlot : MonoBehaviour, IDropHandler, IPointerClickHandler
 
         MarketSlotItem marketSlotItem = GetComponentInChildren<MarketSlotItem>();
         if (marketSlotItem != null) {
-          BaseObject targetObject = GetComponentInChildren<MarketSlotItem>().Object;
+          BaseObject targetObject = marketSlotItem.Object;
           GameManager.Instance.LocalPlayer.PlayerHUD.PressedBuyItem(targetObject, null);
         }
         else {
@@ -204,9 +204,9 @@ public class InventorySlot : MonoBehaviour, IDropHandler, IPointerClickHandler
         }
       }
       // Детальное описание предмета.
-      InventorySlotItem isi = GetComponentInChildren<InventorySlotItem>();
-      if (isi != null) {
-        Canvas.PlayerPressedInventorySlot(isi.Object);
+      InventorySlotItem pressedItem = GetComponentInChildren<InventorySlotItem>();
+      if (pressedItem != null) {
+        Canvas.PlayerPressedInventorySlot(pressedItem.Object);
       }
     }
     isPointerDown = false;

@@ -158,8 +158,6 @@ public class InventorySlotItem : MonoBehaviour, IBeginDragHandler, IDragHandler,
 
         for (int i = 0; i < Input.touchCount; i++)
         {
-            Touch touch = Input.touches[i];
-
             if (EventSystem.current.IsPointerOverGameObject(Input.touches[i].fingerId))
             {
                 if (eventData.pointerCurrentRaycast.gameObject.tag != "CloseAllWindows")
