@@ -33,31 +33,31 @@ public partial class OreExcange : MonoBehaviour {
 		{
 			itemToSell = newObject;
 
-			float strenges = 1;
+			float strengthShare = 1;
 
 			if (newObject is BaseArmor)
 			{
 				float str = (newObject as BaseArmor).Strength;
 				float maxStr = (newObject as BaseArmor).MaxStrength;
-				strenges = (str / maxStr);
+				strengthShare = (str / maxStr);
 			}
 
 			if (newObject is BaseWeapon)
 			{
 				float str = (newObject as BaseWeapon).Strength;
 				float maxStr = (newObject as BaseWeapon).MaxStrength;
-				strenges = (str / maxStr);
+				strengthShare = (str / maxStr);
 			}
 
 			if (newObject is BaseTool)
 			{
 				float str = (newObject as BaseTool).Strength;
 				float maxStr = (newObject as BaseTool).MaxStrength;
-				strenges = (str / maxStr);
+				strengthShare = (str / maxStr);
 			}
 
 			
-			itemSellPrice = Mathf.CeilToInt (newObject.ObjectGoldSellPrice * newObject.StackSize * strenges);
+			itemSellPrice = Mathf.CeilToInt (newObject.ObjectGoldSellPrice * newObject.StackSize * strengthShare);
 		
 			objectPriceText.text = "" + itemSellPrice;
 

@@ -118,12 +118,12 @@ public class ConductorMenu : MonoBehaviour {
 
     }
 
-	private void CheckWarpCondition(int art, int lvl, int balnc)
+	private void CheckWarpCondition(int artifactCount, int level, int balance)
 	{
 		// visualize UI status of the possibility to oprn a portal
 		int numberOfFills = 0;
 
-		if (art >= minimumArifactsCountToWarp)
+		if (artifactCount >= minimumArifactsCountToWarp)
 		{
             ArtifactFrame.color = Color.green;
 			ArtifactCountText.color = Color.green;
@@ -135,7 +135,7 @@ public class ConductorMenu : MonoBehaviour {
 			ArtifactCountText.color = Color.red;
 		}
 
-		if (lvl >= GameManager.Instance.TeleportMinimumLevel)
+		if (level >= GameManager.Instance.TeleportMinimumLevel)
 		{
 			this.LevelFrame.color = Color.green;
 			this.playerLevelText.color = Color.green;
@@ -150,7 +150,7 @@ public class ConductorMenu : MonoBehaviour {
             minLvlText.text = GameManager.Instance.TeleportMinimumLevel.ToString();
         }
 
-		if (balnc >= GameManager.Instance.TeleportPrice)
+		if (balance >= GameManager.Instance.TeleportPrice)
 		{
 			this.BalanceFrame.color = Color.green;
 			this.BalanceText.color = Color.green;
@@ -192,12 +192,12 @@ public class ConductorMenu : MonoBehaviour {
 			// deactivate all windows
 			GameManager.Instance.LocalPlayer.PlayerHUD.DeactivateAllWindows ();
 
-			GameObject iridscentConductor = GameObject.FindGameObjectWithTag ("MarketConductor");
+			GameObject conductor = GameObject.FindGameObjectWithTag ("MarketConductor");
 
-			if (iridscentConductor != null) {
+			if (conductor != null) {
 
 				// Get a PortalActivator component and activation script
-				if (iridscentConductor.GetComponent<PortalActivator> ().ActivatePortal ()) {
+				if (conductor.GetComponent<PortalActivator> ().ActivatePortal ()) {
 
 					// подтираем нужный к оплате товар
 					ReduceSourceItems ();

@@ -6,7 +6,7 @@ public class MarketBannerScript : MonoBehaviour
     [SerializeField]
     private Animator marketBannerAnim;
 
-    private bool enabled = false;
+    private bool bannersShown = false;
 
     private bool swithcedOff = false;
 
@@ -53,7 +53,7 @@ public class MarketBannerScript : MonoBehaviour
 
     public void CameraMovedRight(bool movedFromRight, int charID)
     {
-        if (!enabled)
+        if (!bannersShown)
         {
             string characterNameString = string.Empty;
             string dialog = string.Empty;
@@ -98,7 +98,7 @@ public class MarketBannerScript : MonoBehaviour
 
             marketBannerAnim.SetTrigger("show");
 
-            enabled = true;
+            bannersShown = true;
         }
     }
 
@@ -114,14 +114,14 @@ public class MarketBannerScript : MonoBehaviour
 
     public void DisableMarketBanners()
     {
-        if (enabled)
+        if (bannersShown)
         {
             if (marketBannerAnim != null)
             {
                 marketBannerAnim.SetTrigger("hide");
             }
 
-            enabled = false;
+            bannersShown = false;
         }
 
         rightTopBanner.SetActive(false);

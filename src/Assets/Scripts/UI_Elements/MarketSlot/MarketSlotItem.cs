@@ -17,7 +17,7 @@ public class MarketSlotItem : MonoBehaviour
 
     private int slotIndex;
 
-    private BaseObject currentBaseBlock;
+    private BaseObject currentObject;
 
     private Player currentPlayer;
 
@@ -96,7 +96,7 @@ public class MarketSlotItem : MonoBehaviour
 
     public void ReceivedSlotInfo(BaseObject obj)
     {
-        currentBaseBlock = obj;
+        currentObject = obj;
         Object = obj;
         ItemImage.GetComponent<Image>().sprite = obj.Icon;
         ItemName.GetComponent<Text>().text = obj.ObjectName;
