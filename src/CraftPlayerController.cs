@@ -86,7 +86,7 @@ public class CraftPlayerController : MonoBehaviour {
     /// <summary>
     /// Functio que verifica si hay alguna receta y la actualiza
     /// </summary>
-    public void CheckRecipe(bool foolStack = false)
+    public void CheckRecipe(bool fullStack = false)
     {
         //declaracion de variables de esapcio fisico
         int firstRow = gridSize;
@@ -95,7 +95,7 @@ public class CraftPlayerController : MonoBehaviour {
         int lastCol = 0;
 
         lastRecipeStackMultiplier = 1;
-        if (foolStack)
+        if (fullStack)
         {
             lastRecipeStackMultiplier = 100;
         }
