@@ -56,9 +56,9 @@ public partial class TabsController : MonoBehaviour
 
 	public void PressedWindow(int _windowIndex = -1)
 	{
-		string tabText1 = string.Empty;
-		string tabText2 = string.Empty;
-		string tabText3 = string.Empty;
+		string panelTitle = string.Empty;
+		string leftTabTitle = string.Empty;
+		string rightTabTitle = string.Empty;
 
 		displayPanel = true;
 		displayTabs = true;
@@ -73,18 +73,18 @@ public partial class TabsController : MonoBehaviour
 			break;
 		//Character Stat Table
 		case 0:
-			tabText1 = "Персонаж";
-			tabText2 = "Крафт";
-			tabText3 = "Персонаж";
+			panelTitle = "Персонаж";
+			leftTabTitle = "Крафт";
+			rightTabTitle = "Персонаж";
 			leftTabID = 0;
 			rightTabID = 1;
 
 			break;
 		//Crafting Table
 		case 1:
-			tabText1 = "Персонаж";
-			tabText2 = "Крафт";
-			tabText3 = "Персонаж";
+			panelTitle = "Персонаж";
+			leftTabTitle = "Крафт";
+			rightTabTitle = "Персонаж";
 			leftTabID = 0;
 			rightTabID = 1;
 
@@ -92,45 +92,45 @@ public partial class TabsController : MonoBehaviour
 			break;
 		//Tradesman
 		case 2:
-			tabText1 = "Продавец";
-			tabText2 = "Магазин";
-			tabText3 = "Черный рынок";
+			panelTitle = "Продавец";
+			leftTabTitle = "Магазин";
+			rightTabTitle = "Черный рынок";
 			leftTabID = 2;
 			rightTabID = 3;
 
 			break;
 		//Shop
 		case 3:
-			tabText1 = "Продавец";
-			tabText2 = "Магазин";
-			tabText3 = "Черный рынок";
+			panelTitle = "Продавец";
+			leftTabTitle = "Магазин";
+			rightTabTitle = "Черный рынок";
 			leftTabID = 2;
 			rightTabID = 3;
 
 			break;
 		//Guild
 		case 4:
-			tabText1 = "Братство";
-			tabText2 = "Гильдия";
-			tabText3 = "Склад";
+			panelTitle = "Братство";
+			leftTabTitle = "Гильдия";
+			rightTabTitle = "Склад";
 			leftTabID = 4;
 			rightTabID = 5;
 
 			break;
 		//Guild 2
 		case 5:
-			tabText1 = "Братство";
-			tabText2 = "Гильдия";
-			tabText3 = "Склад";
+			panelTitle = "Братство";
+			leftTabTitle = "Гильдия";
+			rightTabTitle = "Склад";
 			leftTabID = 4;
 			rightTabID = 5;
 
 			break;
 		//SharpenShop Spells
 		case 6:
-			tabText1 = "Кузнец";
-			tabText2 = "Заточить";
-			tabText3 = "Заклинания";
+			panelTitle = "Кузнец";
+			leftTabTitle = "Заточить";
+			rightTabTitle = "Заклинания";
 			leftTabID = 7;
 			rightTabID = 6;
 
@@ -138,9 +138,9 @@ public partial class TabsController : MonoBehaviour
 
 			//SharpenShop
 		case 7:
-			tabText2 = "Заточить";
-			tabText3 = "Заклинания";
-			tabText1 = "Кузнец";
+			leftTabTitle = "Заточить";
+			rightTabTitle = "Заклинания";
+			panelTitle = "Кузнец";
 			leftTabID = 7;
 			rightTabID = 6;
 
@@ -148,9 +148,9 @@ public partial class TabsController : MonoBehaviour
 			break;
 		//Chest
 		case 9:
-			tabText2 = "Волшебный сундук";
-			tabText3 = "Тайник";
-			tabText1 = "Хранилище";
+			leftTabTitle = "Волшебный сундук";
+			rightTabTitle = "Тайник";
+			panelTitle = "Хранилище";
 			leftTabID = 9;
 			rightTabID = 9;
 
@@ -158,16 +158,16 @@ public partial class TabsController : MonoBehaviour
 			
 		//Teleport
 		case 10:
-			tabText2 = "Телепорт";
-			tabText3 = "Обновить";
-			tabText1 = "Проводник";
+			leftTabTitle = "Телепорт";
+			rightTabTitle = "Обновить";
+			panelTitle = "Проводник";
 			leftTabID = 10;
 			rightTabID = 11;
 			break;
 		case 11:
-			tabText2 = "Телепорт";
-			tabText3 = "Обновить";
-			tabText1 = "Проводник";
+			leftTabTitle = "Телепорт";
+			rightTabTitle = "Обновить";
+			panelTitle = "Проводник";
 			leftTabID = 10;
 			rightTabID = 11;
 			break;
@@ -183,17 +183,17 @@ public partial class TabsController : MonoBehaviour
 			break;
 			//Setting, Control, Author
 		case 15:
-			tabText2 = "Управление";
-			tabText3 = "Авторы";
-			tabText1 = "Настройки";
+			leftTabTitle = "Управление";
+			rightTabTitle = "Авторы";
+			panelTitle = "Настройки";
 			leftTabID = 15;
 			rightTabID = 16;
 
 			break;
 		case 16:
-			tabText2 = "Управление";
-			tabText3 = "Авторы";
-			tabText1 = "Настройки";
+			leftTabTitle = "Управление";
+			rightTabTitle = "Авторы";
+			panelTitle = "Настройки";
 			leftTabID = 15;
 			rightTabID = 16;
 			break;
@@ -212,15 +212,15 @@ public partial class TabsController : MonoBehaviour
 
 		if (displayPanel) 
 		{
-			this.tabText.text = tabText1;
+			this.tabText.text = panelTitle;
 		}
 
 		bigButtonPanel.SetActive (displayPanel);
 
 		if (displayTabs) 
 		{
-			this.leftTabText.text = tabText2;
-			this.rightTabText.text = tabText3;
+			this.leftTabText.text = leftTabTitle;
+			this.rightTabText.text = rightTabTitle;
 		}
 		this.leftTab.SetActive (displayTabs);
 		this.rightTab.SetActive (displayTabs);
