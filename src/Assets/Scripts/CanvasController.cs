@@ -175,9 +175,9 @@ public class CanvasController : MonoBehaviour {
         itemDescriptionScript.gameObject.SetActive(true);
 	}
 
-    public void ButtonSoundPlay(int i = 0)
+    public void ButtonSoundPlay(int sound = 0)
     {
-        switch (i)
+        switch (sound)
         {
             case 0:
                 gameManager.audioSource.clip = gameManager.audioManager.button;
@@ -759,13 +759,13 @@ public class CanvasController : MonoBehaviour {
         GameManager.Instance.LocalPlayer.CanBreak = false;
     }
 
-    public void GeneralConfirmationWindow(int _type, InventorySlot _someSlot = null)
+    public void GeneralConfirmationWindow(int _type, InventorySlot _slot = null)
     {
         notificationWindow.SetActive(true);
         GeneralNotifications scr = notificationWindow.GetComponent<GeneralNotifications>();
         if(scr != null)
         {
-            scr.Init(_type,_someSlot);
+            scr.Init(_type,_slot);
         }
     }
 
@@ -1263,7 +1263,7 @@ public class CanvasController : MonoBehaviour {
             inventoryOncePressed = true;
             GameManager.Instance.tutorialStep[1] = 1;
         }
-        BaseArmor[] _loadedArmors = Resources.LoadAll<BaseArmor>("Armor/Default/");
+        BaseArmor[] _defaultArmors = Resources.LoadAll<BaseArmor>("Armor/Default/");
 
         GameManager.Instance.ButtonPlaySound();
 
@@ -1272,14 +1272,14 @@ public class CanvasController : MonoBehaviour {
 
             for (int i = 0; i < GameManager.Instance.LocalPlayer.Armors.Length; i++)
             {
-                BaseArmor _someArmor = GameManager.Instance.LocalPlayer.Armors[i];
-                if (_someArmor != null)
+                BaseArmor _equippedArmor = GameManager.Instance.LocalPlayer.Armors[i];
+                if (_equippedArmor != null)
                 {
                     if (pawn == null)
                         pawn = GameObject.Find("CharacterDummy");
                     if (pawn != null)
                     {
-                        pawn.GetComponent<CombatPawn>().ApplyArmorMaterial(i, _someArmor.ArmorTexture);
+                        pawn.GetComponent<CombatPawn>().ApplyArmorMaterial(i, _equippedArmor.ArmorTexture);
                     }
                 }
                 else
@@ -1288,7 +1288,7 @@ public class CanvasController : MonoBehaviour {
                        pawn = GameManager.Instance.LocalPlayer.pawn;
                     if (pawn != null)
                     {
-                        pawn.GetComponent<CombatPawn>().ApplyArmorMaterial(i, _loadedArmors[i].ArmorTexture);
+                        pawn.GetComponent<CombatPawn>().ApplyArmorMaterial(i, _defaultArmors[i].ArmorTexture);
                     }
                     else Debug.Log("Mo pawn");
                 }

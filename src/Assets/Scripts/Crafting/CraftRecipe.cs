@@ -76,13 +76,13 @@ public class CraftRecipe : ScriptableObject
     /// Inits the Objects.
     /// </summary>
     /// <param name="_recipeID">Recipe I.</param>
-    /// <param name="_objects">Objects.</param>
+    /// <param name="_ingredients">Ingredients.</param>
     /// <param name="_objectToCraft">Object to craft.</param>
     /// <param name="_countToCraft">Count to craft.</param>
-    public void Init(int _recipeID, string _objects, BaseObject _objectToCraft ,int _countToCraft)
+    public void Init(int _recipeID, string _ingredients, BaseObject _objectToCraft ,int _countToCraft)
     {
         recipeID = _recipeID;
-        recipeIngredientsString = _objects;
+        recipeIngredientsString = _ingredients;
         objectToCraft = _objectToCraft;
         countToCraft = _countToCraft;
     }

@@ -159,12 +159,12 @@ public class WoodShop : MonoBehaviour
             UnityEngine.Debug.Log("Upgrade woodshop");
             if (workshopUpdatePrefab == null)
             {
-                var specialObjactsArray = GameManager.Instance._specialObjects;
-                for (int i = 0; i < specialObjactsArray.Count; i++)
+                var specialObjects = GameManager.Instance._specialObjects;
+                for (int i = 0; i < specialObjects.Count; i++)
                 {
-                    if (specialObjactsArray[i].ObjectID == 103)
+                    if (specialObjects[i].ObjectID == 103)
                     {
-                        workshopUpdatePrefab = specialObjactsArray[i];
+                        workshopUpdatePrefab = specialObjects[i];
                     }
                 }
             }
